@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace DrasaVan
+{
+    /// <summary>
+    /// Persists across scene loads and grants the current level a 5000 point bonus once, on Awake.
+    /// </summary>
+    public class AddScore : MonoBehaviour
+    {
+
+        private HUDMenu hudMenu;
+        
+        void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+            if(!Debug.isDebugBuild)
+            {
+                gameObject.SetActive(false);
+            }
+            Init();
+
+        }
+        /// <summary>
+        /// Runs even in release builds, because deactivating the object does not stop the rest of
+        /// Awake.
+        /// </summary>
+        void Init()
+        {
+            PlayPanel.instance.level.AddScore(5000);
+            enabled = false;
+            Fiches.ShowFich = false;
+        }
+    }
+}

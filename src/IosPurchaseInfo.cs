@@ -1,0 +1,5 @@
+public class IosPurchaseInfo
+{
+    public string productId;
+    public string appReceipt;
+}
