@@ -181,7 +181,7 @@ public class AskBoostWindowController : OrientableWindowController
 				WindowsManager.instance.ShowInfo(LocaleManager.instance.GetItem("window-error-title"), LocaleManager.instance.GetItem("internet-alert"));
 				return;
 			}
-			Close(bResumePlay:false, bDispose:true);
+			Close(false, true);
 			WindowsManager.instance.ShowBank();
 			return;
 		}
@@ -228,7 +228,7 @@ public class AskBoostWindowController : OrientableWindowController
 			{
 				PlayPanel.instance.Resume();
 			}
-			Close(bResumePlay:false, bDispose:true);
+			Close(false, true);
 		});
 	}
 
@@ -243,13 +243,13 @@ public class AskBoostWindowController : OrientableWindowController
 			// belongs to the old profile; otherwise the window is reopened with friends loaded.
 			if (platformId != "0" && platformId != SettingsManager.GetId())
 			{
-				Close(bResumePlay: false, bDispose: true);
+				Close(false, true);
 				GlobalSceneManager.instance.ShowMap();
 			}
 			else
 			{
 				LevelScene.levelData.LoadFrendsForInvite();
-				Close(bResumePlay: false, bDispose: true);
+				Close(false, true);
 				WindowsManager.instance.ShowAskBoost(boostLib.id);
 			}
 		});
@@ -265,7 +265,7 @@ public class AskBoostWindowController : OrientableWindowController
 
 	void CloseAndResume()
 	{
-		Close(bResumePlay:false, bDispose:true);
+		Close(false, true);
 		PlayPanel.instance.Resume();
 	}
 	protected override void OnClosed ()

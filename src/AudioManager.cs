@@ -113,7 +113,7 @@ public class AudioManager : MonoBehaviour
 	/// <summary>Play audio in scene.</summary>
 	/// <param name="audioName">Name of audio clip.</param>
 	/// <param name="isMusic">If true - audio is treated as music.</param>
-	public GameObject Play(string audioName, bool isMusic, GameObject parent, float volumeScale = 1)
+	public GameObject Play(string audioName, bool isMusic = false, GameObject parent = null, float volumeScale = 1)
 	{
 		if (!isMusic && !soundEnabled)
 		{

@@ -34,8 +34,8 @@ public class AuthorizeWindowController : WindowController {
 		if(isPressed)
 		{
 			// Logs out of the current platform before starting the new login.
-			PlatformCurrent.instance.LogOut();
-			PlatformVK.instance.LogIn(null, null);
+			PlatformCurrent.LogOut();
+			PlatformVK.instance.SignIn(null, null);
 			Close(false);
 		}
 	}
@@ -44,8 +44,8 @@ public class AuthorizeWindowController : WindowController {
 	{
 		if(isPressed)
 		{
-			PlatformCurrent.instance.LogOut();
-			PlatformFacebook.instance.LogIn(null, null);
+			PlatformCurrent.LogOut();
+			PlatformFB.Instance.SignIn(null, null);
 			Close(false);
 		}
 	}

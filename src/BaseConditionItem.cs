@@ -9,7 +9,7 @@ public class BaseConditionItem
 	public ConditionController item;
     protected LevelData level;
 
-	public BaseConditionItem() {
+	public BaseConditionItem(BaseLevelCondition condition = null) {
 
 	}
 

@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -15,4 +18,43 @@ public abstract class BaseLibItem
     /// Key in the library dictionary; must be unique within one library.
     /// </summary>
     [SerializeField] public int id;
+
+    private static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new JTokenConstructorConverter() } });
+
+    /// <summary>
+    /// Sets the public fields named like the keys of a catalogue entry (names match case-insensitively);
+    /// an entry that is not an object (e.g. a fragment's [id, num]) is left to the subclass.
+    /// </summary>
+    public virtual void Load(JToken source)
+    {
+        if (source is JObject)
+        {
+            using (JsonReader reader = source.CreateReader())
+                serializer.Populate(reader, this);
+        }
+    }
+
+    /// <summary>
+    /// Builds the catalogue's value types (Drops, Needs, Price, ...) through their JToken constructors.
+    /// </summary>
+    private class JTokenConstructorConverter : JsonConverter
+    {
+        public override bool CanWrite { get { return false; } }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType.GetConstructor(new[] { typeof(JToken) }) != null;
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            JToken token = JToken.Load(reader);
+            return token.Type == JTokenType.Null ? null : Activator.CreateInstance(objectType, token);
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();
+        }
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// Base library
@@ -11,11 +12,90 @@ public abstract class BaseLibrary
     /// Dictionary of items
     /// </summary>
     protected Dictionary<int, BaseLibItem> itemsDict = new Dictionary<int, BaseLibItem>();
+
+    /// <summary>
+    /// Set by Load; LibraryList.PostLoad calls PostLoad until the library reports done.
+    /// </summary>
+    public bool isNeedPostLoad { get; protected set; }
+
+    // Empties the typed items list of a library loaded through Load<T>.
+    private Action clearItemsList;
     
     /// <summary>
-    /// Init library
+    /// Init library: called once its items are loaded
     /// </summary>
     public abstract void Init();
+
+    /// <summary>
+    /// New item for one catalogue entry; libraries with a typed items list load through Load<T> instead.
+    /// </summary>
+    public virtual BaseLibItem CreateItem()
+    {
+        throw new InvalidOperationException(GetType().Name + " loads a typed items list");
+    }
+
+    /// <summary>
+    /// Fills the library from its catalogue key (an array of entries, or an object of them).
+    /// </summary>
+    public virtual void Load(JToken source)
+    {
+        Clear();
+        foreach (JToken token in Entries(source))
+        {
+            BaseLibItem item = CreateItem();
+            item.Load(token);
+            itemsDict.Add(item.id, item);
+        }
+        Init();
+        isNeedPostLoad = true;
+    }
+
+    /// <summary>
+    /// Load for libraries that keep their items in a typed list; Init then fills the dictionary from it.
+    /// </summary>
+    protected void Load<T>(List<T> itemsList, JToken source) where T : BaseLibItem, new()
+    {
+        Clear();
+        clearItemsList = itemsList.Clear;
+        itemsList.Clear();
+        foreach (JToken token in Entries(source))
+        {
+            T item = new T();
+            item.Load(token);
+            itemsList.Add(item);
+        }
+        Init();
+        isNeedPostLoad = true;
+    }
+
+    private static IEnumerable<JToken> Entries(JToken source)
+    {
+        if (source == null || source.Type == JTokenType.Null)
+            return new JToken[0];
+        return source is JObject obj ? obj.PropertyValues() : source.Children();
+    }
+
+    /// <summary>
+    /// Returns true once the library has finished its post-load work.
+    /// </summary>
+    public virtual bool PostLoad()
+    {
+        PostLoadDone();
+        return true;
+    }
+
+    protected virtual void PostLoadDone()
+    {
+        isNeedPostLoad = false;
+    }
+
+    public virtual void Clear()
+    {
+        itemsDict.Clear();
+        if (clearItemsList != null)
+            clearItemsList();
+        isNeedPostLoad = false;
+    }
     
     /// <summary>
     /// Init library items
@@ -38,7 +118,7 @@ public abstract class BaseLibrary
     /// </summary>
     /// <param name="id">id of item in library</param>
     /// <returns>library item</returns>
-    protected BaseLibItem GetBaseItem(int id)
+    public BaseLibItem GetBaseItem(int id)
     {
         BaseLibItem result;
         // An unknown id gives null, not an exception.

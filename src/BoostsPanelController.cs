@@ -361,7 +361,7 @@ public class BoostsPanelController : MonoBehaviour
             Destroy(tween);
             _currentFlashingBoost.transform.localScale = size;
             _currentFlashingBoost = null;
-            PlayPanel.instance.isSmartBoostFlashing = true;
+            PlayPanel.instance.isSmartBoostFlashing = false;
         }
     }
 

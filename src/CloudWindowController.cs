@@ -69,7 +69,7 @@ public class CloudWindowController : OrientableWindowController {
 
     void CloseWindow()
     {
-        Close(bResumePlay:false, bDispose:true);
+        Close(false, true);
         // Listeners are told the flow finished with status None before they are all removed, so
         // each sees exactly one finish.
         CloudDelegate.InvokeOnFinish(CloudDelegate.ECloudStatusCode.None);

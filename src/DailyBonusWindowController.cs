@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Utils;
 using System.Collections.Generic;
 using PF;
 using PFExtensions;
@@ -79,7 +78,7 @@ public class DailyBonusWindowController : PanelWindowController
 		// Friends are not fetched offline, unsynchronized or on the local platform.
 		if (!SettingsManager.IsSynchronized ()
 			|| !Garmerel.Native.Crossplatform.DeviceInfo.IsNetworkAvailable ()
-			|| SettingsManager.IsPlatform (PF.PlatformLocal.name)) {
+			|| SettingsManager.IsPlatform (PlatformLocal.name)) {
 			
 			return;
 		}

@@ -274,6 +274,8 @@ public class FriendsManager
         // friends.
         friendsList.AddRange(appFriendsList);
         friendsList.AddRange(nonAppFriendsList);
+        // The friends in the game, whose scores the top and outrun requests ask for.
+        pids = string.Join(",", appFriendsList.Select(f => f.SocialId));
 
         UserData.instance.InitializeViralityFriends(nonAppFriendsList, appFriendsList);
         FirendsCallBack();

@@ -21,6 +21,13 @@ public class GlobalSceneManager : MonoBehaviour {
 
     public static event Action OnSceneLoaded;
 
+    /// <summary>
+    /// Scenes the map is returned to, passed as the map's target level (0: the current level).
+    /// </summary>
+    public static class LastScene {
+        public const int MAIN = 0;
+    }
+
     public static GlobalSceneManager instance { get; private set; }
 
     public GameObject startScene;
@@ -31,6 +38,8 @@ public class GlobalSceneManager : MonoBehaviour {
 	public GameObject presentsScene;
     public GameObject levelScene;
 	public GameObject adMapScene;
+    public GameObject trophyScene;
+    public GameObject comicsScene;
 
     [NonSerialized]
 	public GameObject currentScene;
@@ -199,6 +208,14 @@ public class GlobalSceneManager : MonoBehaviour {
             GlobalSceneManager.IsInGameFriendTabOn = true;
             StartCoroutine(ShowScene(friendsScene));
         }
+    }
+
+    public void ShowTrophy() {
+        StartCoroutine(ShowScene(trophyScene));
+    }
+
+    public void ShowComics() {
+        StartCoroutine(ShowScene(comicsScene));
     }
 
     public void ShowPresents() {

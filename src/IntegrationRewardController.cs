@@ -55,17 +55,17 @@ public class IntegrationRewardController : WindowController {
     }
 
     private void OnTakeBtnClick(GameObject btn) {
-        Close(notify: false, triggerCloseEvent: true);
+        Close(false, true);
         base.OnClosed();
     }
 
     private void OnCloseBtnClick(GameObject btn) {
-        Close(notify: false, triggerCloseEvent: true);
+        Close(false, true);
         base.OnClosed();
     }
     
     private void SetBoostGrid() {
-        BoostDropItem[] boosts = _currentIntegration.drops.GetBoostItems();
+        BoostDropItem[] boosts = _currentIntegration.drops.GetBoostItems().ToArray();
         foreach (BoostDropItem boost in boosts) {
             BoostLibItem boostLibItem = BoostLibrary.instance.GetItem(boost.libItem);
             IntegrationBoostItemController itemController = NGUITools.AddChild(_grid.gameObject, _boostPrefab).GetComponent<IntegrationBoostItemController>();

@@ -1139,6 +1139,8 @@ public class LevelData
             fishCountToCollect--;
         }
         gems.RemoveGem(gem);
+        if (onFeedCatCollectedCountChange != null && feedCatCondition != null)
+            onFeedCatCollectedCountChange(feedCatCondition.value - fishCountToCollect);
     }
 
 	public GemData GenerateNewGem()

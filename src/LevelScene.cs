@@ -723,6 +723,8 @@ public class LevelScene : BaseScene
 
                 if (!additionalMovesShowed)
                 {
+                    // With no boost to offer the extra-moves window has nothing to sell: the level fails.
+                    if (boost == null) WindowsManager.instance.ShowLevelFail(levelData); else
                     WindowsManager.instance.ShowAdditionalMoves(levelData, boost);
                 }
             }

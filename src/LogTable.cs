@@ -683,6 +683,14 @@ public class LogTable
         return jobj;
     }
 
+    public enum BulbulatorStepType
+    {
+        AUTHORISED = 1,
+        GET = 2,
+        SHARE_SUCCESS = 3,
+        RATE_APP_LOW = 4
+    }
+
     public static JObject AddTransactionBulbulatorStepClick(int step)
     {
         JObject jobj = new JObject();

@@ -242,7 +242,7 @@ public class Main : MonoBehaviour
     //-----PFTIMER-----
     public void PFInvoke(float delay, System.Action callback)
     {
-        Invoke(delay, callback);
+        this.Invoke(delay, callback);
     }
 
     public static string GetApplicationSystemLanguage()

@@ -449,7 +449,7 @@ public class MapUI : BaseUI
             // Shifts the cat right by twice its panel width, starting it off-screen for the
             // slide-in. The line before resets x to 0 first, so the shift never stacks.
             TutorialCat.transform.localPosition = new Vector3(TutorialCat.transform.localPosition.x + TutorialCat.transform.GetComponent<UIPanel>().width * 2f, 0f, -1f);
-            TutorialCat.transform.GetChild(0).GetComponent<TutorialHelpWindowController>().Load(100500);
+            TutorialCat.transform.GetChild(0).GetComponent<TutorialHelpWindowController>().Load(100500, null);
         }
 
         // Unlocked level ids 2 to 8 allow the cat. Above 8, a pending scenario 100500 is marked
@@ -499,7 +499,7 @@ public class MapUI : BaseUI
             TutorialCat.transform.localScale = Vector3.one;
             TutorialCat.transform.localPosition = new Vector3(0f, 0f, -1f);
             TutorialCat.transform.localPosition = new Vector3(TutorialCat.transform.localPosition.x + TutorialCat.transform.GetComponent<UIPanel>().width * 2f, 0f, -1f);
-            TutorialCat.transform.GetChild(0).GetComponent<TutorialHelpWindowController>().Load(100500);
+            TutorialCat.transform.GetChild(0).GetComponent<TutorialHelpWindowController>().Load(100500, null);
         }
         // Runs even when TutorialCat is null, because the slide-up is outside the null check.
         // TryShowCatTutorial always creates the cat first.

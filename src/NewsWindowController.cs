@@ -37,13 +37,13 @@ public class NewsWindowController : WindowController
 	//Events
 	void OnCloseClick(GameObject btn)
 	{
-		Close(bResumePlay:false, bDispose:true);
+		Close(false, true);
 	}
 
 	void OnDoClick(GameObject btn)
 	{
         Application.OpenURL(data.link);
-		Close(bResumePlay:false, bDispose:true);
+		Close(false, true);
 	}
 
 	protected override void OnClosed ()

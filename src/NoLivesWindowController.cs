@@ -212,7 +212,7 @@ public class NoLivesWindowController : OrientableWindowController
     void ShowFriends()
     {
         GlobalSceneManager.instance.ShowFriends(false);
-        this.Close(forceHide: false);
+        this.Close(false);
     }
     
     void OnNotificationDone(string response)

@@ -71,7 +71,7 @@ public class PlatformCurrent
         switch (SettingsManager.GetPlatform())
         {
             case "vk":
-                current = PlatformVK.Instance;
+                current = Assets.Game.Scripts.SocialNetworking.VK.PlatformVK.Instance;
                 break;
             case "ok":
                 current = PlatformOK.Instance;
@@ -86,7 +86,7 @@ public class PlatformCurrent
         GetCurrentPlatform().Invite(message, friendsId, notificationLabel, callback);
     }
 
-    public static void WallPost(string[] param, Action callback)
+    public static void WallPost(string[] param, Action callback = null)
     {
         GetCurrentPlatform().WallPost(param, callback);
     }

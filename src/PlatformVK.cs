@@ -91,7 +91,7 @@ public class PlatformVK:PlatformBase
 		VKSDK.onLoginDone -= OnVKLogin;
 		Debug.Log ("OnVKLogin: " + status);
 		DebugLogger.StepTracking("Authorization", "OnVKLogin status " + string.Format("{0}", status));
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			// The platform name and user id are stored before the success callback runs, so the
 			// callback sees the new profile.
 			this.ChangeProfile ();
@@ -160,7 +160,7 @@ public class PlatformVK:PlatformBase
 	private void OnVKLoginGetMe (VKSDK.ResponseStatus status)
 	{
 		VKSDK.onLoginDone -= OnVKLoginGetMe;
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			VKSDK.onGetMeDone += OnGetMe;
 			VKSDK.GetMe ();
 		} else {
@@ -252,7 +252,7 @@ public class PlatformVK:PlatformBase
 	void OnVKLoginGetFriends (VKSDK.ResponseStatus status)
 	{
 		VKSDK.onLoginDone -= OnVKLoginGetFriends;
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			VKSDK.onGetFriendsListDone += VKGetAppFriendsDone;
 			VKSDK.GetFriendsList ("request", true, 1000, 0, 1, "name, photo_50, sex, has_mobile");
 		} else {
@@ -294,7 +294,7 @@ public class PlatformVK:PlatformBase
 	private void OnVKLoginGetFriendsWithCallback (VKSDK.ResponseStatus status)
 	{
 		VKSDK.onLoginDone -= OnVKLoginGetFriendsWithCallback;
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			VKSDK.onGetFriendsListDone += VKGetAppFriendsDoneWithCallback;
 			VKSDK.GetFriendsList ("request", true, 1000, 0, 1, "name, photo_50, sex, has_mobile");
 		} else {
@@ -391,7 +391,7 @@ public class PlatformVK:PlatformBase
 	private void OnVkLoginNotification (VKSDK.ResponseStatus status)
 	{
 		VKSDK.onLoginDone -= OnVkLoginNotification;
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			VKSDK.onNotificationDone += OnNotificationDone;
 			// The indices follow the order built in SendNotification: message, friend id, type,
 			// label.
@@ -488,7 +488,7 @@ public class PlatformVK:PlatformBase
 	private void OnVKLoginWallpost (VKSDK.ResponseStatus status)
 	{
 		VKSDK.onLoginDone -= OnVKLoginWallpost;
-		if (status == VKSDK.ResponseStatus.success) {
+		if (status == VKSDK.ResponseStatus.READY) {
 			VKSDK.onWallPostDone += WallPostDone;
 			VKSDK.WallPost (wallpostParams [0], wallpostParams [1], wallpostParams [2], wallpostParams [3]);
 		} else {

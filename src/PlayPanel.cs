@@ -381,7 +381,7 @@ public class PlayPanel : MonoBehaviour {
   /// </summary>
   public void Load (LevelScene scene, LevelData level, System.Action playDoneCallback, System.Action<MovieClip, MovieClip, System.Action> ShowParts) {
     isLoaded = false;
-    LogTable.AddTransactionLevel(level.levelLib.id, LevelScene.startBoosts.Count > 0, false, 0, LogTable.TransactionType.LEVEL_START);
+    LogTable.AddTransactionLevel(level.levelLib.id, LevelScene.startBoosts.Count > 0, false, 0, LogTable.TransactionType.LEVEL_START, 0, 0, 0, null, null);
     Main.instance.pfevents.LogSend();
     if (HungryCatManager.Instance != null)
     {
@@ -4368,8 +4368,9 @@ public class PlayPanel : MonoBehaviour {
 
     // The division is done in integers before CeilToInt. Example: 7 turns left at a rate of 3
     // gives 2 cells.
-    int cellsToTransformCount = Mathf.CeilToInt(reminingSpace / convertingRate);
-    // No cell to transform: the counter is zeroed and the special win is dropped.
+    int cellsToTransformCount = convertingRate > 0 ? Mathf.CeilToInt(reminingSpace / convertingRate) : 0;
+    // No cell to transform (a zero rate when the winning action is not "line"): the counter is
+    // zeroed and the special win is dropped.
     if (cellsToTransformCount == 0)
     {
       this.level.SetCounterToZero();

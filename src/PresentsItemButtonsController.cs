@@ -224,7 +224,7 @@ public class PresentsItemButtonsController : MonoBehaviour
     /// <summary>
     /// Keeps viralityCount from going below zero.
     /// </summary>
-    public void DecreaseVirality()
+    public static void DecreaseVirality()
     {
         if (UserData.instance.viralityCount > 0)
         {

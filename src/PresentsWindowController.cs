@@ -71,7 +71,7 @@ public class PresentsWindowController : WindowController {
 			exceptionLabel.enabled = true;
 			yield break;
 		}
-		if (SettingsManager.GetSettingValue("platform") != "vk") {
+		if (SettingsManager.GetPlatform() != "vk") {
 			exceptionLabel.text = LocaleManager.instance.GetItem("authorization-required");
 			scrollBar.SetActive(false);
 			exceptionLabel.enabled = true;
@@ -165,9 +165,9 @@ public class PresentsWindowController : WindowController {
 				presentController.SetPresentIcon(libItem.drops.GetIcon(), string.Empty);
 				presentController.SetPresentLabel(action);
 
-				BaseFriendData friendData = FriendsManager.GetBySocialID(from_user_id);
-				if (from_user_id != SYSTEM_USER && friendData != null && !string.IsNullOrEmpty(friendData.avatarUrl)) {
-					string url = friendData.avatarUrl;
+				BaseFriendData friendData = FriendsManager.GetBySocialId(from_user_id);
+				if (from_user_id != SYSTEM_USER && friendData != null && !string.IsNullOrEmpty(friendData.AvatarUrl)) {
+					string url = friendData.AvatarUrl;
 					presentController.SetAvatar(url);
 				}
 
@@ -193,7 +193,7 @@ public class PresentsWindowController : WindowController {
 			return;
 		}
 
-		if (SettingsManager.GetSettingValue("platform") != "vk") {
+		if (SettingsManager.GetPlatform() != "vk") {
 			return;
 		}
 
@@ -215,7 +215,7 @@ public class PresentsWindowController : WindowController {
 	/// </summary>
 	public static void GetPresentsCount()
 	{
-		if (SettingsManager.GetSettingValue("platform") != "vk") {
+		if (SettingsManager.GetPlatform() != "vk") {
 			return;
 		}
 

@@ -85,7 +85,7 @@ public class RateAppController : WindowController
                 Close();
                 UserData.instance.showRateApp = false;
                 UserData.instance.appRateDone = true;
-                LogTable.AddTransactionBulbulatorStepClick(Utils.BulbulatorStep.RATE_APP_LOW);
+                LogTable.AddTransactionBulbulatorStepClick((int)LogTable.BulbulatorStepType.RATE_APP_LOW);
                 Main.instance.pfevents.LogSend();
                 UserData.instance.Save();
                 Garmerel.Native.Android.RateApp.Instance.OpenMarket(LocaleManager.instance.GetItem("rate-market-hint"));

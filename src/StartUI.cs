@@ -7,7 +7,6 @@ using Cloud;
 using Garmerel.Windows;
 using DG.Tweening;
 using System;
-using WindowType = WindowsManager.WindowType;
 
 public class StartUI : BaseUI
 {

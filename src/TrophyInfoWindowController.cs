@@ -61,7 +61,7 @@ public class TrophyInfoWindowController : WindowController {
 	{
 		if (bundleURLs.Count > 0) {
 			foreach (string url in bundleURLs) {
-				DLCManager.UnloadAssetBundle(url, 0);
+				DLCManager.UnloadAssetBundle(url, 0, true);
 			}
 		}
 	}

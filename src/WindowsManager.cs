@@ -352,6 +352,12 @@ public class WindowsManager : MonoBehaviour
 		gameObject.GetComponent<SelectLevelController>().stars_full.text = "/" + questLevel.needs.GetStarTotalCountNeedItem().starCount;
 	}
 
+	public void ShowTrophyInfo(int statueID)
+	{
+		GameObject gameObject = ShowWindow("Windows/WindowTrophyInfo");
+		gameObject.GetComponent<TrophyInfoWindowController>().Load(statueID);
+	}
+
 	public void ShowStartLevel(LevelLibItem level)
 	{
 		GameObject gameObject = ShowWindow("Windows/WindowStartLevel");

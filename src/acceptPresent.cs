@@ -68,7 +68,7 @@ public class acceptPresent : MonoBehaviour {
 		// The id is only queued. The server hears of it when the window closes.
 		presentWinController.GetComponent<PresentsWindowController>().acceptIds.Add(presentController.notificationID);
 
-		mapUIScript.DecreaseVirality();
+		PresentsItemButtonsController.DecreaseVirality();
 
 		TweenPosition.Begin(presentController.gameObject, fadeTime, new Vector3(-560, presentController.gameObject.transform.localPosition.y, 0));
 		// The row is destroyed only after the slide-out tween, fadeTime 0.15 s, has finished.

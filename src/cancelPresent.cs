@@ -27,7 +27,7 @@ public class cancelPresent : MonoBehaviour {
 		// The id is only queued, and the decline reaches the server when the window closes.
 		presentWinController.GetComponent<PresentsWindowController>().cancelIds.Add(transform.parent.gameObject.GetComponent<PresentsController>().notificationID);
 
-		mapUIScript.DecreaseVirality();
+		PresentsItemButtonsController.DecreaseVirality();
 
 		TweenPosition.Begin(transform.parent.gameObject, fadeTime, new Vector3(-560, transform.parent.gameObject.transform.localPosition.y, 0));
 		Destroy(transform.parent.gameObject, fadeTime);

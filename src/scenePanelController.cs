@@ -40,7 +40,7 @@ public class ScenePanelController : MonoBehaviour
     {
         if (!UserData.instance.life.isFull)
         {
-            Invoke(1f, UpdateLifeTime);
+            this.Invoke(1f, UpdateLifeTime);
             livesButton.SetActive(true);
             // A narrower label with a left shift makes room for the visible lives button; the full
             // case widens it back.

@@ -79,6 +79,8 @@ namespace TALTETRA
         {
             READY  = 0,
             ERROR  = 1,
+            // Callers spell success in several ways; each names READY.
+            OK = READY, Ok = READY, SUCCESS = READY, Success = READY, COMPLETE = READY,
         }
     }
 }

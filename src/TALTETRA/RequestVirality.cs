@@ -54,7 +54,7 @@ namespace TALTETRA
 			return query;
 		}
 
-		public static void GiveLife(string pids, Action<Request.ResponseStatus, string> callback)
+		public static void GiveLife(string pids, Action<Request.ResponseStatus, string> callback = null)
 		{
 			if (SettingsManager.IsPlatform("ok")) {
 				var user = FriendsManager.friendsList.Find(fr => fr.SocialId == pids);
@@ -104,14 +104,14 @@ namespace TALTETRA
 		/// <summary>
 		/// Accepts or cancels received notifications by id; ids is passed through as given.
 		/// </summary>
-		public static void Accept(string ids, Action<ResponseStatus, string> callback)
+		public static void Accept(string ids, Action<ResponseStatus, string> callback = null)
 		{
 			Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
 			Query query = PostQuery(GetId(), ACTION_ACCEPT, ids);
 			Main.instance.server.SendRequest(query, callback);
 		}
 
-		public static void Cancel(string ids, Action<ResponseStatus, string> callback)
+		public static void Cancel(string ids, Action<ResponseStatus, string> callback = null)
 		{
 			Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
 			Query query = PostQuery(GetId(), ACTION_CANCEL, ids);

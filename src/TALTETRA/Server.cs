@@ -53,7 +53,9 @@ namespace TALTETRA
         {
             if (!DeviceInfo.IsNetworkAvailable())
             {
-                callback(Request.ResponseStatus.ERROR, "Ping failed, internet is not available");
+                if (callback != null)
+                    callback(Request.ResponseStatus.ERROR, "Ping failed, internet is not available");
+                return;
             }
 
             requestCounter++;

@@ -13,7 +13,7 @@ namespace Garmerel.Native.Crossplatform.Cloud
 #elif PLATFORM_ANDROID
 			behaviour = new AndroidCloud();
 #elif PLATFORM_IOS
-			behaviour = new IOSCloud();
+			behaviour = new iOSCloud();
 #endif
 
 			return behaviour;

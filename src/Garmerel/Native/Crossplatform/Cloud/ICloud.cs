@@ -3,7 +3,7 @@ namespace Garmerel.Native.Crossplatform.Cloud
 	/// <summary>
 	/// ICloud provides interface for send and load data to and from cloud.
 	/// </summary>
-	interface ICloud
+	public interface ICloud
 	{
 		/// <summary>
 		/// Save to cloud with the specified gameName.
@@ -28,5 +28,16 @@ namespace Garmerel.Native.Crossplatform.Cloud
 		/// Displays the saved games.
 		/// </summary>
 		void DisplaySavedGames();
+
+		/// <summary>
+		/// Takes a save that arrived from the cloud and compares it with the local data.
+		/// </summary>
+		/// <param name="byteString">The save as received.</param>
+		void HandleReceivedSave(string byteString);
+
+		/// <summary>
+		/// Applies the save kept by HandleReceivedSave to the local data.
+		/// </summary>
+		void SetLocalData();
 	}
 }

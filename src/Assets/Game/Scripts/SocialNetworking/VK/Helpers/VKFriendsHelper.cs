@@ -30,7 +30,8 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
         }
 
         /// <summary>
-        /// Used when login fails. The callback gets an empty list instead of waiting forever.
+        /// Used when login fails. The callback (or, at sign-in, the platform) gets an empty list
+        /// instead of waiting forever.
         /// </summary>
         public void CancelGetFriends()
         {
@@ -38,6 +39,8 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
             removeListeners();
             if (_callback != null)
                 _callback(resultListEmpty);
+            else
+                _platform.OnGetAppFriendsDone(resultListEmpty);
         }
 
         public void GetAppFriends()
@@ -112,8 +115,8 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
         }
 
         /// <summary>
-        /// On error an empty list goes to the caller. With no callback, sync is never continued
-        /// from here.
+        /// On error an empty list goes to the caller; with no callback (sign-in) it goes to the
+        /// platform, so sync still runs.
         /// </summary>
         private void OnGetFriendsError()
         {
@@ -122,6 +125,8 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
 
             if (_callback != null)
                 _callback(new List<JToken>());
+            else
+                _platform.OnGetAppFriendsDone(new List<JToken>());
         }
 
         /// <summary>

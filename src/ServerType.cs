@@ -1,0 +1,5 @@
+public enum ServerType
+{
+    SERVER_TYPE_SOCIAL,
+    SERVER_TYPE_MOBILE
+}

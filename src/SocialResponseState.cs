@@ -1,0 +1,6 @@
+public enum SocialResponseState
+{
+    Success,
+    Fail,
+    Cancel
+}

@@ -1,0 +1,5 @@
+public enum SocialType
+{
+    VK,
+    OK
+}
