@@ -175,7 +175,7 @@ public class AppodealController : MonoBehaviour, IAdv {
 		int totalReward = 0;
 		if (_currentDropList != null && _currentDropList.Length > 0) {
 			AdvDropListItem item = _currentDropList.GetRandomElementByWeight();
-			AdvReward reward = null;
+			Drops reward = null;
 			if(item != null) {
 				reward = item.drops;
 			} else {
@@ -183,7 +183,7 @@ public class AppodealController : MonoBehaviour, IAdv {
 			}
 			
 			if (reward != null) {
-				totalReward += reward.currency2;
+				totalReward += reward.GetCurrency2Count();
 			} else {
 				Debug.LogWarning("appodeal: no reward!");
 			}
@@ -193,6 +193,10 @@ public class AppodealController : MonoBehaviour, IAdv {
 		return totalReward;
 	}
 
+
+	// IAdv is served by the static methods, which work before any controller exists.
+	void IAdv.Init(AdvDropListItem[] drops) { Init(drops); }
+	void IAdv.ShowInterstitial() { ShowInterstitial(); }
 
 	public static void ShowInterstitial() {
 		_adsShowCallback = true;

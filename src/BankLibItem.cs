@@ -70,3 +70,16 @@ public class BankLibItem : BaseLibItem
     /// </summary>
     [SerializeField] public bool bestOffer;
 }
+
+/// <summary>
+/// One offer as the bank window shows it: store product, localized price and the catalogue's amounts and banners
+/// </summary>
+public struct WindowBankItem
+{
+    public string identifier;
+    public string price;
+    public int amount;
+    public int fakeAmount;
+    public bool bestOffer;
+    public bool bestSale;
+}

@@ -17,6 +17,9 @@ public class BankLibrary : BaseLibrary
     [SerializeField]
     public List<BankLibItem> items = new List<BankLibItem>();
     
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+    
     public override void Init()
     {
         Init(items);

@@ -21,6 +21,9 @@ public abstract class BaseLibItem
 
     private static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new JTokenConstructorConverter() } });
 
+    // Value types an entry may leave out; they are then empty, not null, as the serialized data had them.
+    private static readonly Type[] emptyByDefault = { typeof(Needs), typeof(Drops), typeof(Price) };
+
     /// <summary>
     /// Sets the public fields named like the keys of a catalogue entry (names match case-insensitively);
     /// an entry that is not an object (e.g. a fragment's [id, num]) is left to the subclass.
@@ -31,6 +34,11 @@ public abstract class BaseLibItem
         {
             using (JsonReader reader = source.CreateReader())
                 serializer.Populate(reader, this);
+        }
+        foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            if (!field.IsNotSerialized && field.GetValue(this) == null && Array.IndexOf(emptyByDefault, field.FieldType) >= 0)
+                field.SetValue(this, Activator.CreateInstance(field.FieldType, new JObject()));
         }
     }
 

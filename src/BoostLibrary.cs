@@ -65,6 +65,25 @@ public class BoostLibrary : BaseLibrary
     public const int ID_BROOM = 31;
 
     /// <summary>
+    /// Boost ids by their short names in the windows; the values are the ID_* constants above
+    /// (K whip, C line transformer, P coin, TNT clew, LC prestart time, S colour bomb, LN paw).
+    /// </summary>
+    public enum BoostLibItemID
+    {
+        K = ID_WHIP,
+        C = ID_LINE_TRANSFORMER,
+        P = ID_GENERATE_COIN,
+        TNT = ID_GENERATE_CLEW,
+        LC = ID_PRESTART_ADD_TIME_BOOST,
+        S = ID_GENERATE_COLOR_BOMB,
+        LN = ID_PAW,
+        LINE_4 = ID_GENERATE_COIN,
+        AREA_3_3 = ID_GENERATE_CLEW,
+        QUANTITY_COLOR = ID_PRESTART_ADD_TIME_BOOST,
+        TIMER = ID_GENERATE_COLOR_BOMB
+    }
+
+    /// <summary>
     /// Singleton instance of library item
     /// </summary>
     public static BoostLibrary instance { get; private set; }
@@ -74,6 +93,9 @@ public class BoostLibrary : BaseLibrary
     /// </summary>
     [SerializeField]
     public List<BoostLibItem> items = new List<BoostLibItem>();
+    
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
     
     public override void Init()
     {

@@ -2,10 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Method;
-using MementoTween;
 using System.Linq;
-using LevelCondition;
 
 /// <summary>
 /// Boost bar for the level. It builds one item per boost id, sizes the items to fit the bar, and

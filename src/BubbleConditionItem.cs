@@ -1,11 +1,5 @@
 using UnityEngine;
-using Method;
-using Holders;
 using PFExtensions;
-using LevelCondition;
-using PickMatch;
-using MementoTween;
-using PickMatchAndroid;
 
 
 /// <summary>

@@ -29,6 +29,9 @@ public class BuffLibrary : BaseLibrary
     [SerializeField]
     public List<BuffLibItem> items = new List<BuffLibItem>();
     
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+    
     public override void Init()
     {
         Init(items);

@@ -21,4 +21,11 @@ public class BundleLibItem : BaseLibItem
     /// Id level ob global map (there is linking for save loaded items)
     /// </summary>
     [SerializeField] public int globalMapID;
+
+    /// <summary>
+    /// Map id of the update this bundle brings, its order in the trophy list and the statue it holds
+    /// </summary>
+    [SerializeField] public int map;
+    [SerializeField] public int order;
+    [SerializeField] public int statue;
 }

@@ -9,6 +9,9 @@ public class BundleLibrary : BaseLibrary
     [SerializeField]
     public List<BundleLibItem> items = new List<BundleLibItem>();
 
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+
     public override void Init()
     {
         Init(items);
@@ -61,5 +64,21 @@ public class BundleLibrary : BaseLibrary
                 return biter;
         }
         return null;
+    }
+
+    /// <summary>
+    /// Get bundle item by its order in the trophy list or null if not found.
+    /// </summary>
+    public BundleLibItem GetItemByOrder(int order)
+    {
+        return items.Find(item => item.order == order);
+    }
+
+    /// <summary>
+    /// Get bundle item holding the statue or null if not found.
+    /// </summary>
+    public BundleLibItem GetItemByStatue(int statueID)
+    {
+        return items.Find(item => item.statue == statueID);
     }
 }

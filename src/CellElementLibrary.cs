@@ -82,6 +82,9 @@ public class CellElementLibrary : BaseLibrary
     /// </summary>
     [SerializeField] public List<CellElementLibItem> items = new List<CellElementLibItem>();
     
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+    
     public override void Init()
     {
         Init(items);

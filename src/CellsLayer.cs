@@ -57,6 +57,13 @@ public class CellsLayer : MonoBehaviour
 		if (cell.hasHungryCatPosition) {
 			AddHungryCat (cell);
 		}
+		// A mouse placed by the level and a sand generator start their mechanics with the board.
+		if (cell.isMouse) {
+			PlayPanel.instance.gameObject.AddComponent<MouseMechanics> ().Load (cell);
+		}
+		if (cell.hasSandGenerator) {
+			PlayPanel.instance.gameObject.AddComponent<SandGenerator> ().Load (cell);
+		}
 	}
 	
 	public void AddHungryCat (CellData cell)

@@ -252,7 +252,7 @@ public class ChampionsPanelController : MonoBehaviour, IAnimatedSocialPanel
             foreach (var item in response)
             {
                 Debug.Log("SendNotification response: "+response);
-                if (item.state == SocialResponseState.OK)
+                if (item.state == SocialResponseState.Success)
                 {
                     UserData.instance.AddFriendsRequestLife(item.friendId);
                 }else
@@ -301,7 +301,7 @@ public class ChampionsPanelController : MonoBehaviour, IAnimatedSocialPanel
             {
                 foreach (var item in response)
                 {
-                    if (item.state == SocialResponseState.OK)
+                    if (item.state == SocialResponseState.Success)
                     {
                         UserData.instance.AddFriendsRequestLife(item.friendId);
                     }else

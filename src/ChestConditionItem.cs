@@ -1,11 +1,5 @@
 using UnityEngine;
-using Method;
-using Holders;
 using PFExtensions;
-using LevelCondition;
-using PickMatch;
-using MementoTween;
-using PickMatchAndroid;
 
 /// <summary>
 /// Goal counter for chest treasures: it shows current out of total and updates on each count

@@ -20,6 +20,9 @@ public class ColorLibrary : BaseLibrary
         private set;
     }
 
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+
     public override void Init()
     {
         base.Init<ColorLibItem>(items);

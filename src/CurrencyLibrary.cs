@@ -20,6 +20,9 @@ public class CurrencyLibrary : BaseLibrary
         private set;
     }
 
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+
     public override void Init()
     {
         base.Init<CurrencyLibItem>(items);
@@ -40,4 +43,20 @@ public class CurrencyLibItem : BaseLibItem
 {
     [SerializeField]
     public string name;
+}
+
+/// <summary>
+/// Currency ids in the catalogue
+/// </summary>
+public enum CurrencyID
+{
+    gold = 2
+}
+
+/// <summary>
+/// Currency ids by kind of money, passed where a currency id is expected
+/// </summary>
+public static class MoneyType
+{
+    public const int Soft = (int)CurrencyID.gold;
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using BoostLibItemID = BoostLibrary.BoostLibItemID;
 
 public class DailyBonusItemController : MonoBehaviour {
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PF;
 using PFExtensions;
 using Garmerel.Notifications;
 using Newtonsoft.Json.Linq;

@@ -24,8 +24,8 @@ public class DiaryWindowController : WindowController {
 
 	private void LoadItems()
 	{
-		// Order follows the dictionary's enumeration, not zone order.
-		foreach (ZoneLibItem zoneLibItem in LibraryList.instance.zones.items.Values)
+		// Zones come in id order.
+		foreach (ZoneLibItem zoneLibItem in LibraryList.instance.zones.items)
 		{			
 			DiaryWindowItemController item = NGUITools.AddChild(grid.gameObject, itemPrefab).GetComponent<DiaryWindowItemController> ();
 			

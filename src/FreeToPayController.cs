@@ -9,10 +9,30 @@ public class FreeToPayController : MonoBehaviour, IAdv
         FreeToPay.Instance.ShowAd();
     }
 
-    public int CheckReadyFlag()
+    /// <summary>
+    /// The SDK answers later, through ReadyFlagListener, so this always returns false.
+    /// </summary>
+    public bool CheckReadyFlag()
     {
         StartCoroutine(CheckReadyEnumerator());
-        return 0;
+        return false;
+    }
+
+    /// <summary>
+    /// Passes the player's data to the SDK and asks whether an ad is available; the reward for a
+    /// watched video is paid by AdvertisementManager.GiveReward.
+    /// </summary>
+    public void Init(AdvDropListItem[] drops = null)
+    {
+        CheckReadyFlag();
+    }
+
+    /// <summary>
+    /// The SDK has no interstitials, so its video is shown instead.
+    /// </summary>
+    public void ShowInterstitial()
+    {
+        ShowAd();
     }
 
     IEnumerator CheckReadyEnumerator()

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using PFExtensions;
 using Garmerel;
-using Garmerel.Crossplatform;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -27,6 +27,18 @@ public class GemLibrary : BaseLibrary
     public static int ID_FISH = 23;
     public static int ID_MOUSE = 24;
     
+    /// <summary>
+    /// Rune (guidable gem) ids by the name of their art
+    /// </summary>
+    public enum GEM_TYPES
+    {
+        rune_1 = 10,
+        rune_2 = 6,
+        rune_3 = 11,
+        rune_18 = 18,
+        rune_19 = 19
+    }
+
     [SerializeField]
     public List<GemLibItem> items = new List<GemLibItem>();
 
@@ -35,6 +47,9 @@ public class GemLibrary : BaseLibrary
         get;
         private set;
     }
+
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
 
     public override void Init()
     {

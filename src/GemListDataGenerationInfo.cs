@@ -29,6 +29,9 @@ public class GemListDataGenerationInfo
     /// </summary>
     public void PrepareCells(List<CellData> sourceCellList)
     {
+        // Snitch generators work under quicksand too, so they are collected before the skip below.
+        snitchGeneratorCells = sourceCellList.FindAll(cell => cell.enabled && cell.hasSnitchStartPosition);
+
         foreach (var cell in sourceCellList)
         {
             if (cell.enabled == false || cell.block != null || cell.hasQuicksand || cell.chest != null || (cell.hasSnitch && cell.hasTimerBombStartPosition))
@@ -159,8 +162,7 @@ public class GemListDataGenerationInfo
         }
         if (level.HasSnitchGenerator)
         {
-            // Reads the static list, which is shared across instances and never filled or cleared
-            // here.
+            // Reads the static list that PrepareCells filled; it is shared across instances.
             foreach (var cell in snitchGeneratorCells)
             {
                 SnitchMechanics.Create(cell);

@@ -58,8 +58,8 @@ public class IAPManager : IStoreListener
 
         if (!IsInitialized())
         {
+            // The store answers later; OnInitializeFailed allows a new attempt.
             Debug.LogWarning("Неудача при инициализации");
-            _initializationActivated = false;
         }
         else
         {
@@ -161,6 +161,7 @@ public class IAPManager : IStoreListener
     public void OnInitializeFailed(InitializationFailureReason error)
     {
         Debug.Log("IAPManager: OnInitializeFailed InitializationFailureReason:" + error);
+        _initializationActivated = false;
     }
 
     public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs args)
@@ -171,6 +172,13 @@ public class IAPManager : IStoreListener
             Debug.Log(string.Format("IAPManager: ProcessPurchase: PASS. Product storeSpecificId: '{0}'", args.purchasedProduct.definition.storeSpecificId));
             Debug.Log(string.Format("IAPManager: ProcessPurchase: PASS. Product transactionID: '{0}'", args.purchasedProduct.transactionID));
             Debug.Log(string.Format("IAPManager: ProcessPurchase: PASS. Product receipt: '{0}'", args.purchasedProduct.receipt));
+
+            // The receipt is checked first; a receipt that fails throws into the catch, which
+            // reports a failure, so nothing is credited for it.
+            if (OnPurchaseProcessCompleted != null)
+            {
+                OnPurchaseProcessCompleted.Invoke(args);
+            }
 
             if (OnPurchaseProcessed != null)
             {
@@ -188,11 +196,6 @@ public class IAPManager : IStoreListener
                     OnPurchaseProcessed.Invoke(null, PurchaseResult.success);
                 }
             }
-
-            if (OnPurchaseProcessCompleted != null)
-            {
-                OnPurchaseProcessCompleted.Invoke(args);
-            }
         }
         catch (Exception ex)
         {
@@ -201,18 +204,13 @@ public class IAPManager : IStoreListener
             {
                 if (_usualBuy)
                 {
-                    OnPurchaseProcessed.Invoke(_storeSpecificId, PurchaseResult.success);
+                    OnPurchaseProcessed.Invoke(_storeSpecificId, PurchaseResult.failure);
                 }
                 else
                 {
                     Debug.LogError("Cannot verify purchases for promotion, not have _storeSpecificId");
-                    OnPurchaseProcessed.Invoke(null, PurchaseResult.success);
+                    OnPurchaseProcessed.Invoke(null, PurchaseResult.failure);
                 }
-            }
-            
-            if (OnPurchaseProcessCompleted != null)
-            {
-                OnPurchaseProcessCompleted.Invoke(args);
             }
         }
         
@@ -232,7 +230,7 @@ public class IAPManager : IStoreListener
         WindowsManager.instance.ShowInfo(LocaleManager.instance.GetItem("window-error-title"), LocaleManager.instance.GetItem("purchase-failed-alert"));
         if (OnPurchaseProcessed != null)
         {
-            var result = failureReason == PurchaseFailureReason.UserCancelled ? PurchaseResult.cancelled : PurchaseResult.error;
+            var result = failureReason == PurchaseFailureReason.UserCancelled ? PurchaseResult.cancel : PurchaseResult.failure;
             OnPurchaseProcessed.Invoke(product.definition.storeSpecificId, result);
         }
 

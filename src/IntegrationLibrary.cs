@@ -15,6 +15,9 @@ public class IntegrationLibrary : BaseLibrary
         private set;
     }
 
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
+
     public override void Init()
     {
         base.Init(items);

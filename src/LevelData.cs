@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorbeVans;
+using DorbeVan = PFExtensions.PFExtension;
 using UnityEngine;
 
 /// <summary>

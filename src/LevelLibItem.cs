@@ -180,6 +180,37 @@ public class LevelLibItem : BaseLibItem
     }
 
     /// <summary>
+    /// Reads a level entry: the fields by name, the goals from "condition_list" and the cells from
+    /// "field" (one FieldMap entry a cell). Lists and needs left out of the entry are empty.
+    /// </summary>
+    public override void Load(JToken source)
+    {
+        base.Load(source);
+        if (restriction == null)
+            restriction = new LevelRestriction(null);
+        conditions = new LevelConditions(source);
+        cells = new List<FieldCellStruct>();
+        if (source["field"] != null)
+        {
+            foreach (JToken cell in source["field"])
+            {
+                // A cell without portal or colour shell gets empty ones (id 0, colour 0), as the serialized data had.
+                var cellStruct = new FieldCellStruct(new FieldMap(cell));
+                cellStruct.portal = cellStruct.portal ?? new CellPortalStruct(new JObject { { "id", 0 }, { "type", "" } });
+                cellStruct.colorShell = cellStruct.colorShell ?? new CellColorShellStruct(new JObject { { "id", 0 }, { "color_id", 0 } });
+                cells.Add(cellStruct);
+            }
+        }
+        gradingPoints = gradingPoints ?? new List<int>();
+        colors = colors ?? new List<int>();
+        boostBeforeStarts = boostBeforeStarts ?? new List<int>();
+        boostAfterStarts = boostAfterStarts ?? new List<int>();
+        boostAfterLosing = boostAfterLosing ?? new List<int>();
+        customFillColors = customFillColors ?? new List<CustomFillColorStruct>();
+        specialGeneratorIDs = specialGeneratorIDs ?? new List<int>();
+    }
+
+    /// <summary>
     /// Returns the first condition whose type matches, in allConditions order, or null when the
     /// level has none of that type. Each call rebuilds the combined list.
     /// </summary>
@@ -228,8 +259,6 @@ public class LevelLibItem : BaseLibItem
     // HasSpecialGeneratorID
     public bool HasGeneratorID(int id)
     {
-        // Throws if specialGeneratorIDs was never filled, because the list has no default
-        // instance.
         return this.specialGeneratorIDs.IndexOf(id) >= 0;
     }
 

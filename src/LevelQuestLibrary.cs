@@ -18,6 +18,8 @@ public class LevelQuestLibrary : BaseLibrary
     /// The shared instance is set only after the items are registered, so lookups through it see
     /// the full set.
     /// </summary>
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
     public override void Init()
     {
         this.Init<LevelQuestLibItem>(this.items);

@@ -1,5 +1,3 @@
-using Managers;
-using Stores.Sources;
 using System;
 using System.Collections;
 using System.Collections.Generic;

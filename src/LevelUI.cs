@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Windows;
 
 /// <summary>
 /// Level HUD. It has landscape and portrait variants, and switching between them is covered by a

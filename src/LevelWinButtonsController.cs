@@ -1,4 +1,4 @@
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 

@@ -10,7 +10,7 @@ public class LibraryList
 {
 	public GemLibrary gems { get; private set; }
 	public LevelLibrary levels { get; private set; }
-	public QuestLevelLibrary questLevels { get; private set; }
+	public LevelQuestLibrary questLevels { get; private set; }
 	public ColorLibrary colors { get; private set; }
 	public CellElementLibrary cellElements { get; private set; }
 	public ZoneLibrary zones { get; private set; }
@@ -25,6 +25,12 @@ public class LibraryList
 	public GoalLibrary goals { get; private set; }
 	public ViralityLibrary virality { get; private set; }
 	public DailyBonusLibrary dailyBonus { get; private set; }
+	public VideoAdsLibrary videoAds { get; private set; }
+	public TargetLibrary targets { get; private set; }
+	public CatchMeLibrary catchMe { get; private set; }
+	public SmartBoostLibrary smartBoosts { get; private set; }
+	public IntegrationLibrary integrations { get; private set; }
+	public BuffLibrary buffs { get; private set; }
 
 	private List<BaseLibrary> list = new List<BaseLibrary>();
 	private Dictionary<string, BaseLibrary> dict = new Dictionary<string, BaseLibrary>();
@@ -62,12 +68,11 @@ public class LibraryList
 		dict["cellElement"] = cellElements;
 		list.Add(cellElements);
 
-		// levels goes into dict but not list, so PostLoad and Clear skip it and Load never fills
-		// it.
 		levels = new LevelLibrary();
 		dict["level"] = levels;
+		list.Add(levels);
 
-		questLevels = new QuestLevelLibrary();
+		questLevels = new LevelQuestLibrary();
 		dict["questLevel"] = questLevels;
 		list.Add(questLevels);
 
@@ -114,12 +119,38 @@ public class LibraryList
 		dailyBonus = new DailyBonusLibrary();
 		dict["daily_bonus"] = dailyBonus;
 		list.Add(dailyBonus);
+
+		videoAds = new VideoAdsLibrary();
+		dict["video_ads"] = videoAds;
+		list.Add(videoAds);
+
+		targets = new TargetLibrary();
+		dict["target"] = targets;
+		list.Add(targets);
+
+		catchMe = new CatchMeLibrary();
+		dict["catch_me"] = catchMe;
+		list.Add(catchMe);
+
+		smartBoosts = new SmartBoostLibrary();
+		dict["smart_boost"] = smartBoosts;
+		list.Add(smartBoosts);
+
+		integrations = new IntegrationLibrary();
+		dict["integration"] = integrations;
+		list.Add(integrations);
+
+		buffs = new BuffLibrary();
+		dict["buff"] = buffs;
+		list.Add(buffs);
 	}
 
 	public void Load (JToken source)
 	{
 		// Reset so a second Load counts post-load completions from zero again.
 		postLoadCountComplete = 0;
+		// Controls (the tuning values) come first: the cell element and gem checks read them.
+		source["controls"].ToObject<Controls>().Init();
 		currency.Load(source["currency"]);
 		colors.Load(source["color"]);
 		gems.Load(source["gem"]);
@@ -137,14 +168,20 @@ public class LibraryList
 		virality.Load(source["virality"]);
 		questLevels.Load(source["level_quest"]);
 		dailyBonus.Load(source["daily_bonus"]);
+		levels.Load(source["level"]);
+		videoAds.Load(source["video_ads"]);
+		targets.Load(source["target"]);
+		catchMe.Load(source["catch_me"]);
+		smartBoosts.Load(source["smart_boost"]);
+		integrations.Load(source["integration"]);
+		buffs.Load(source["buff"]);
 
 		PostLoad();
 	}
 
 	/// <summary>
-	/// Recurses until every library in list has reported PostLoad success, then sets isLoaded. Each
-	/// pass counts successes again, so the total only equals list.Count when every library finishes
-	/// in the same pass; otherwise the recursion has no other exit.
+	/// Recurses until every library in list has reported PostLoad success, then sets isLoaded. A
+	/// library reports success once: it then no longer needs post-load and later passes skip it.
 	/// </summary>
 	public void PostLoad()
 	{
@@ -182,7 +219,7 @@ public class LibraryList
 
 
 	/// <summary>
-	/// Only libraries in list are cleared; levels keeps its items.
+	/// Clears every library; Load fills them again.
 	/// </summary>
 	public void Clear ()
 	{

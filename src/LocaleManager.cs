@@ -51,16 +51,17 @@ public class LocaleManager
 
     /// <summary>
     /// A key without a text comes back as the key itself, so a missing text shows up on screen.
+    /// macros, if given, are replaced as in ReplaceMacrosItem.
     /// </summary>
-    public string GetItem(string key)
+    public string GetItem(string key, params string[] macros)
     {
         string value = library.dict.GetValue(key);
         if (value == null)
         {
             Debug.LogWarning("No text for key " + key);
-            return key;
+            value = key;
         }
-        return value;
+        return macros == null ? value : ReplaceMacrosItem(value, macros);
     }
 
     /// <summary>

@@ -83,7 +83,7 @@ public class Main : MonoBehaviour
 
     void SocialInit()
     {
-        PlatformVK.Instance.Init(null);
+        Assets.Game.Scripts.SocialNetworking.VK.PlatformVK.Instance.Init(null);
         PlatformOK.Instance.Init(null);
     }
 

@@ -25,6 +25,8 @@ public class MapLibrary : BaseLibrary
     /// mapByOrder indexes only non-advertising maps of world 1. A later map with the same order
     /// overwrites an earlier one.
     /// </summary>
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
     public override void Init()
     {
         this.Init<MapLibItem>(this.items);

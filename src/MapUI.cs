@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using TALTETRA;
 using System.Collections;
 using Timer = PFExtensions.Timer;

@@ -18,6 +18,8 @@ public class MarketLibrary : BaseLibrary
     /// The exclusion list is appended on every Init, so calling Init twice adds duplicate IDs. The
     /// filter result stays the same.
     /// </summary>
+    public override void Load(Newtonsoft.Json.Linq.JToken source) { Load(items, source); }
+
     public override void Init()
     {
         this.Init<MarketLibItem>(items);

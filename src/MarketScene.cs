@@ -21,7 +21,7 @@ public class MarketScene : BaseScene
     void GoToMap()
     {
         // Forces a save before leaving so market purchases are stored.
-        UserData.instance.Save(force: true);
+        UserData.instance.Save(true);
 
         GlobalSceneManager.instance.ShowMapAccordingToContext();
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
-using Appodeal;
 using UnityEngine;
-using Garmerel.Appodeal;
 using PFExtensions;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 
 /// <summary>
 /// Out-of-lives window offering three ways to get lives: buy them with currency, watch a rewarded
@@ -199,7 +197,7 @@ public class NoLivesWindowController : OrientableWindowController
     {
         if (SettingsManager.IsSynchronized())
         {
-            PFExtensions.NetworkChecker.CheckConnection(ShowFriends);
+            NetworkChecker.CheckConnection(ShowFriends);
         }
         else
         {
@@ -260,7 +258,7 @@ public class NoLivesWindowController : OrientableWindowController
         {
             // Server time is fetched before the ad is shown; the ad only starts if that request
             // succeeds.
-            PFExtensions.NetworkChecker.CheckConnection(() => {
+            NetworkChecker.CheckConnection(() => {
                 ServerTimestampHandler.Get(SetWatchVideo);
             });
         }
@@ -332,7 +330,7 @@ public class NoLivesWindowController : OrientableWindowController
         Debug.Log("appodeal: AdResult = "+result.ToString());
         // On error or skip the window is closed and an info dialog is shown; closing that dialog
         // reopens the no-lives window.
-        if (result == AdResult.Error) {
+        if (result == AdResult.Failed) {
             view.watchBtn.GetComponent<UIButton>().isEnabled = CanShowAdv();
 
             Close(false);

@@ -107,7 +107,7 @@ public class NoLivesWindowView : MonoBehaviour {
     Boolean CanShowAdv()
     {
         // Unlike the controller's check, this one also requires the mediator to be ready.
-        bool hasMediator = Appodeal.AdvertisementManager.Instance.CheckReadyFlag();
+        bool hasMediator = AdvertisementManager.Instance.CheckReadyFlag();
         return (UserData.instance.lastTimeLife + Controls.instance.advShowDeltaTimeForLifes) <= PFExtensions.PFExtension.GetTimestamp() && hasMediator;
     }
 }

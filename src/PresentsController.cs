@@ -143,7 +143,7 @@ public class PresentsController : MonoBehaviour {
 	/// </summary>
 	public void SetTimeToExpire(int creationTime, int serverTime, int viralityPeriod)
 	{
-		int t =creationTime + SettingsData.instance.viralityLifetime;
+		int t =creationTime + Controls.instance.viralityLifetime;
 		expireTime = t;
 	}
 }

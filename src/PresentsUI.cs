@@ -388,7 +388,7 @@ public class PresentsUI : ScrollableUI
 
 	public void ResortGrid(float boundCondition)
 	{
-		List<Transform> children = itemsGrid.GetChildList();
+		List<Transform> children = new List<Transform>(itemsGrid.GetChildList());
 		if(children.Count == 0) 
 		{
 			Debug.LogWarning("ARRAY SIZE IS NULL");
@@ -415,7 +415,7 @@ public class PresentsUI : ScrollableUI
 
 	private void CheckIsGridNull()
 	{
-		List<Transform> children = itemsGrid.GetChildList();
+		List<Transform> children = new List<Transform>(itemsGrid.GetChildList());
 		if(children.Count == 0) 
 		{
 			exceptionLabel.enabled = true;

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using TALTETRA;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 
 /// <summary>
 /// Gift inbox window: lists pending gifts, collects accepted and declined notification ids, and

@@ -6,6 +6,13 @@ using Newtonsoft.Json.Linq;
 public class QuestLevelLibrary : BaseLibrary
 {
 	public QuestLevelLibrary() {}
+
+	public static QuestLevelLibrary instance { get; private set; }
+
+	public override void Init()
+	{
+		instance = this;
+	}
 	
 	public override BaseLibItem CreateItem()
 	{

@@ -65,7 +65,7 @@ public class ReturnFriendWindowController : WindowController
         // The reward is granted once for each OK response, and each OK response also calls Close.
         foreach (var item in response)
         {
-            if (item.state == SocialResponse.State.OK)
+            if (item.state == SocialResponseState.Success)
             {
                 // Currency item 2 is credited by the configured reward count, and the request time
                 // and request count are recorded, all before the save.

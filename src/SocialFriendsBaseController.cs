@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TALTETRA;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 

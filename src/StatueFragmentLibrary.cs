@@ -7,6 +7,13 @@ public class StatueFragmentLibrary : BaseLibrary
 {
 	public StatueFragmentLibrary() {}
 
+	public static StatueFragmentLibrary instance { get; private set; }
+
+	public override void Init()
+	{
+		instance = this;
+	}
+
 	public override BaseLibItem CreateItem()
 	{
 		return new StatueFragmentLibItem();

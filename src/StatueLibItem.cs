@@ -26,3 +26,12 @@ public class StatueLibItem : BaseLibItem
 		}
 	}
 }
+
+/// <summary>
+/// A statue the player collects: its id and the fragments gathered so far (fragment id, count)
+/// </summary>
+public class StatueItemStruct
+{
+    public int id;
+    public Dictionary<int, int> fragments = new Dictionary<int, int>();
+}

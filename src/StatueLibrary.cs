@@ -7,6 +7,13 @@ public class StatueLibrary : BaseLibrary
 {
 	public StatueLibrary() {}
 
+	public static StatueLibrary instance { get; private set; }
+
+	public override void Init()
+	{
+		instance = this;
+	}
+
 	public override BaseLibItem CreateItem()
 	{
 		return new StatueLibItem();

@@ -108,7 +108,7 @@ public class TabFriendsItemInGameFriendsControllerCanvas : TabFriendsItemBaseCon
         WindowsManager.instance.HideLoading();
         foreach (var item in response)
         {
-            if (item.state == SocialResponseState.Done)
+            if (item.state == SocialResponseState.Success)
             {
                 SetButtonEnable(askLifeBtn, false);
                 sendedSocialId.Add(item.friendId);

@@ -56,6 +56,8 @@ public class UserData
 
     public PlayerTutorialData tutorial { get; private set; }
 
+    public UserStatuesData statues { get; private set; }
+
     #endregion
 
     #region FIELDS
@@ -522,6 +524,7 @@ public class UserData
         tutorial = new PlayerTutorialData();
         catchMe = new UserCatchMeData();
         userVideoAds = new UserVideoAdsData();
+        statues = new UserStatuesData();
 
         name = "GarmeRel";
         bulbulyatorActive = true;
@@ -924,6 +927,7 @@ public class UserData
         ParseViralityFriends(data);
         ParseCatchMe(data);
         ParseVideoAds(data);
+        statues.LoadFromSave(data["statues"]);
 
         if (data.GetValue("uid") != null) uid = (string) data.GetValue("uid");
 
@@ -1258,10 +1262,9 @@ public class UserData
         Debug.Log("=== Saving game, save to cloud: " + saveToCloud);
         // An empty level table means the profile has not been loaded yet. Saving now would
         // overwrite real progress with an empty profile, so the save is skipped.
-        // CurrentUnlockedLevel may be null here, which would throw inside the log call.
         if (levelStatistics.dict.Count == 0)
         {            
-            Debug.LogWarning(string.Format("=== UserData.Save: UnlockedLevel {0} levelStatistics {1} isLoad {2}", CurrentUnlockedLevel.dotID, levelStatistics.dict.Count, GlobalSceneManager.instance.isLoad));
+            Debug.LogWarning(string.Format("=== UserData.Save: UnlockedLevel {0} levelStatistics {1} isLoad {2}", CurrentUnlockedLevel?.dotID, levelStatistics.dict.Count, GlobalSceneManager.instance.isLoad));
             return;
         }
         string JSON = MakeJsonData();
@@ -1291,7 +1294,7 @@ public class UserData
             // currency is not below the amount seen in the cloud save. This keeps a fresh, poorer
             // profile from overwriting a richer cloud copy.
             if (isCloudAuthSynced || money.GetCount("currency2") >= cloudMoneyTmp)
-                cloudDelegate.SaveToCloud("indikot_vk" + SettingsManager.GetId());
+                cloudDelegate.SaveToCloud("indikot_vk" + socialID);
         }
     }
 
@@ -1302,8 +1305,6 @@ public class UserData
             UnityEngine.Object.FindObjectOfType<Garmerel.Native.Crossplatform.Cloud.CloudDelegate>();
         if (cloudDelegate == null) return;
         string fileName = "indikot_vk";
-        // The file name here uses socialID, while SaveInCloud uses SettingsManager.GetId(); both
-        // must name the same account for the delete to hit the saved file.
         if (!SettingsManager.IsPlatform(PlatformLocal.name)) fileName = fileName + instance.socialID;
         if (string.IsNullOrEmpty(fileName)) return;
         cloudDelegate.DeleteSave(fileName);
@@ -1313,12 +1314,13 @@ public class UserData
     {
         var data = new JObject
         {
-            {"session", session},
+            {"session_count", session},
             {"boosts", SerializeBoosts()},
             {"buffs", SerializeBuffs()},
             {"life", SerializeLife()},
             {"catchMe", SerializeCatchMe()},
             {"userVideoAds", SerializeVideoAds()},
+            {"statues", statues.ToJson()},
             {"money", SerializeMoney()},
             {"levelStatistics", SerializeLevelStatistics()},
             {"virality", SerializeViralityCount()},

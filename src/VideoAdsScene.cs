@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 
 /// <summary>
 /// Video ads screen: holds both orientation panels, runs the ad flow, and locks input and rotation

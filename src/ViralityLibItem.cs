@@ -35,7 +35,7 @@ public class ViralityLibItem : BaseLibItem {
 
 	// Other variables
 	[UnityEngine.SerializeField] public int count_limitation;
-	[UnityEngine.SerializeField] public string give_virality_id;
+	[UnityEngine.SerializeField] public int giveVirality;
 	[UnityEngine.SerializeField] public string wall_picture;
 	[UnityEngine.SerializeField] public string mobile_wall_picture_id;
 
@@ -46,6 +46,15 @@ public class ViralityLibItem : BaseLibItem {
 	public string wallMessage {
 		get {
 			return LocaleManager.instance.GetItem(wall_text_array.GetRandomElement(), null);
+		}
+	}
+
+	/// <summary>
+	/// Localized virality text, a random entry like wallMessage.
+	/// </summary>
+	public string viralityMessage {
+		get {
+			return LocaleManager.instance.GetItem(virality_text_array.GetRandomElement(), null);
 		}
 	}
 

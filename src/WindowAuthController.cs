@@ -51,7 +51,7 @@ public class WindowAuthController : WindowController
   void SocialVkLogin()
   {
     WindowsManager.instance.ShowLoading();
-    PlatformVK.Instance.SignIn(OnSignSuccess, OnSignFail);
+    Assets.Game.Scripts.SocialNetworking.VK.PlatformVK.Instance.SignIn(OnSignSuccess, OnSignFail);
   }
 
   private void OkAuthClick(GameObject btn)

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using UnityEngine.Purchasing;
 using Garmerel.Native.Crossplatform;
 

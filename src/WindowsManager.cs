@@ -1,4 +1,3 @@
-using DorbeVans;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 

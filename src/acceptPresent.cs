@@ -50,7 +50,7 @@ public class acceptPresent : MonoBehaviour {
 	void ClickProcess(bool needDrop = true)
 	{
 		// At the limit, every accept button is disabled, but this accept still goes through.
-		if (UserData.instance.sendRequestCount >= SettingsData.instance.sendRequestLimit)
+		if (UserData.instance.sendRequestCount >= Controls.instance.sendRequestLimit)
 		{
 			GameObject[] buttons = GameObject.FindGameObjectsWithTag("AcceptButtonsPR");
 			foreach(GameObject button in buttons) {

@@ -1,5 +1,4 @@
 using System;
-using Codeplay.Json;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 

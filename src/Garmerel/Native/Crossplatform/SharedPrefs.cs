@@ -4,9 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Garmerel.Native;
 using Garmerel.Native.Crossplatform;
-using Garmerel.Native.Crossplatform.AppsFlyer;
 using TALTETRA;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using SimpleJSON;
 using Newtonsoft.Json.Linq;
 
