@@ -1,4 +1,3 @@
-using MovieClipHelpers;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Security.Encoders;
 using UnityEngine;
 
 public class AskBoostTutorialWindowView : MonoBehaviour

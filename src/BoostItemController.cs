@@ -1,12 +1,6 @@
 using UnityEngine;
 using System;
 using PFExtensions;
-using MementoTween;
-using PickMatch;
-using Manager;
-using Holders;
-using LevelCondition;
-using Method;
 
 /// <summary>
 /// One boost button: it shows the owned count or an invite plus, and forwards clicks to the panel.

@@ -1,5 +1,4 @@
 using PFExtensions;
-using Garmerel.Notifications;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

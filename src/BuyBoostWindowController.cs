@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using MovieClipHelpers;
 
 /// <summary>
 /// Buys a boost or buff with in-game money; both orientation views stay in sync so switching

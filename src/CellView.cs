@@ -1,7 +1,4 @@
-using Storage;
 using System;
-using CielaSpike;
-using Garmerel.Donuts;
 
 /// <summary>
 /// Draws one board cell and its special tiles. Pooled movie clips are taken in the Add methods and

@@ -1,4 +1,3 @@
-using OfflineExtensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using PFExtensions;
-using Garmerel.Notifications;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using MovieClipHelpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MovieClipHelpers;
 
 /// <summary>
 /// Asks the player to allow notifications; "not now" changes nothing, so the question can come back

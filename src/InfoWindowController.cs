@@ -1,4 +1,3 @@
-using MovieClipHelpers;
 using System;
 using UnityEngine;
 

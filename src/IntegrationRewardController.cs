@@ -1,4 +1,3 @@
-using OfflineExtensions;
 using UnityEngine;
 
 

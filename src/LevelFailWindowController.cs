@@ -1,4 +1,3 @@
-using MovieClipHelpers;
 using UnityEngine;
 using PFExtensions;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MovieClipHelpers;
 
 /// <summary>
 /// Adds the loader animation as a child of this object, with its position and scale reset to the

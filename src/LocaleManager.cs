@@ -53,7 +53,7 @@ public class LocaleManager
     /// A key without a text comes back as the key itself, so a missing text shows up on screen.
     /// macros, if given, are replaced as in ReplaceMacrosItem.
     /// </summary>
-    public string GetItem(string key, params string[] macros)
+    public string GetItem(string key, params object[] macros)
     {
         string value = library.dict.GetValue(key);
         if (value == null)
@@ -67,12 +67,12 @@ public class LocaleManager
     /// <summary>
     /// macros holds pairs: the macro as it stands in the text, then its value.
     /// </summary>
-    public string ReplaceMacrosItem(string text, string[] macros)
+    public string ReplaceMacrosItem(string text, params object[] macros)
     {
         if (text == null)
             return string.Empty;
         for (int i = 0; i + 1 < macros.Length; i += 2)
-            text = text.Replace(macros[i], macros[i + 1] ?? string.Empty);
+            text = text.Replace(System.Convert.ToString(macros[i]), System.Convert.ToString(macros[i + 1]) ?? string.Empty);
         return text;
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using PF;
 
 public class PanelWindowController : OrientableWindowController {
 

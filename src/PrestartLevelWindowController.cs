@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Garmerel.NGUI;
 
 /// <summary>
 /// Pre-level goals popup: shows the first grading score and each level condition, then closes

@@ -1,15 +1,6 @@
-using Designer;
-using Engine;
-using Holders;
-using LevelCondition;
-using Mail;
-using Manager;
-using Method;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PFExtensions;
-using PickMatch;
-using Source;
 using UnityEngine;
 
 /// <summary>

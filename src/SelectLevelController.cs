@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SmartLib;
 using System;
-using Garmerel.NGUI;
 
 /// <summary>
 /// Replay picker listing up to 15 levels that are partly starred (1 or 2 stars), with one-star

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Garmerel.NGUI;
-using Media;
 
 /// <summary>
 /// Settings popup. Which buttons are visible depends on the scene and on the sync state.

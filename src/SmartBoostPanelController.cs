@@ -1,5 +1,4 @@
 using System.Linq;
-using Garmerel.Donuts;
 
 /// <summary>
 /// Panel that offers a paid booster mid-level. It hides itself, flashes an owned booster, or shows

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AssemblyCSharp;
 using LibUniSWF;
 using System;
 using Garmerel.Native.Crossplatform;

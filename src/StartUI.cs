@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
-using AssemblyCSharp;
 using Garmerel.Native.Crossplatform;
 using Garmerel.Native.Crossplatform.Cloud;
-using Cloud;
-using Garmerel.Windows;
 using DG.Tweening;
 using System;
 

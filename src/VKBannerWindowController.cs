@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garmerel.NGUI;
 using Assets.Game.Scripts.SocialNetworking.VK;
 
 /// <summary>

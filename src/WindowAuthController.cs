@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Assets.Game.Scripts.SocialNetworking.VK;
 using Assets.Game.Scripts.SocialNetworking.OK;
-using Garmerel.NGUI;
 using Garmerel.Native.Crossplatform;
 using Garmerel.Native.Crossplatform.Cloud;
 

@@ -194,7 +194,9 @@ namespace Garmerel.Native.Crossplatform
 			string str = string.Empty;
 			// A blocking request with a 2.5 s timeout per host, so a failed check can take up to
 			// about 5 s.
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			Uri target = WebHosts.Resolve(url, out string offline); // game hosts go to the local server; others are unreachable
+			if (target == null) { Debug.Log(offline); return false; }
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(target);
 			request.Timeout = 2500;
 			try
 			{

@@ -6,7 +6,6 @@ using Garmerel.Native;
 using Garmerel.Native.Crossplatform;
 using TALTETRA;
 using static TALTETRA.Request;
-using SimpleJSON;
 using Newtonsoft.Json.Linq;
 
 namespace Garmerel.Native.Crossplatform

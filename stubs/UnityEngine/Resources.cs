@@ -1,0 +1,183 @@
+// Stand-in for UnityEngine.Resources and the asset types (TextAsset read from Resources/; view files as prefabs; blank art).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        internal static void Reset()
+        {
+            foreach (Object o in cache.Values) if (o is GameObject g) FrameLoop.DestroyNow(g);
+            cache.Clear();
+        }
+
+        static string FindFile(string path, bool view)
+        {
+            string full = Path.Combine(Root, path.Replace('\\', '/'));
+            string dir = Path.GetDirectoryName(full), stem = Path.GetFileName(full);
+            if (!Directory.Exists(dir)) return null;
+            return Directory.GetFiles(dir, stem + ".*").OrderBy(f => f)
+                .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == stem && (Path.GetExtension(f) == ".prefab") == view && Path.GetExtension(f) != ".meta");
+        }
+
+        public static Object Load(string path)
+        {
+            if (FindFile(path, true) != null) return Load(path, typeof(GameObject));
+            if (FindFile(path, false) != null) return Load(path, typeof(TextAsset));
+            return null;
+        }
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+
+        public static Object Load(string path, Type type)
+        {
+            string key = type.FullName + ":" + path;
+            if (cache.TryGetValue(key, out Object hit) && hit != null) return hit;
+            Object result;
+            string name = Path.GetFileName(path);
+            if (type == typeof(Object)) return Load(path);
+            if (type == typeof(GameObject))
+            {
+                string view = FindFile(path, true);
+                result = BuildView(name, view == null ? "" : File.ReadAllText(view));
+            }
+            else if (typeof(Component).IsAssignableFrom(type))
+            {
+                GameObject g = (GameObject)Load(path, typeof(GameObject));
+                result = g.GetComponent(type) ?? g.AddComponent(type);
+            }
+            else if (type == typeof(TextAsset))
+            {
+                string file = FindFile(path, false);
+                if (file == null) return null;
+                result = new TextAsset(File.ReadAllBytes(file)) { name = name };
+            }
+            else
+            {
+                if (type.IsAbstract) type = type == typeof(Texture) ? typeof(Texture2D) : null;
+                if (type == null) return null;
+                result = (Object)Activator.CreateInstance(type, true);
+                result.name = name;
+            }
+            return cache[key] = result;
+        }
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path, Type type)
+        {
+            string dir = Path.Combine(Root, path);
+            if (!Directory.Exists(dir)) return (Object[])Array.CreateInstance(type, 0);
+            var found = new List<Object>();
+            foreach (string f in Directory.GetFiles(dir).Where(f => Path.GetExtension(f) != ".meta").OrderBy(f => f))
+            {
+                bool view = Path.GetExtension(f) == ".prefab";
+                if (view ? type.IsAssignableFrom(typeof(GameObject)) : type.IsAssignableFrom(typeof(TextAsset)))
+                    found.Add(Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), view ? typeof(GameObject) : typeof(TextAsset)));
+            }
+            Array result = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++) result.SetValue(found[i], i);
+            return (Object[])result;
+        }
+
+        /// <summary>Builds a prefab template (kept out of the scene) from a view file's text:
+        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child.</summary>
+        internal static GameObject BuildView(string name, string text)
+        {
+            var root = new GameObject(name, false);
+            var added = new List<(GameObject, Type)>();
+            foreach (string raw in text.Split('\n'))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#") || line.StartsWith("//")) continue;
+                GameObject target = root;
+                int colon = line.IndexOf(':');
+                if (colon >= 0)
+                {
+                    foreach (string part in line.Substring(0, colon).Trim().Split('/'))
+                        target = target.transform.Find(part)?.gameObject ?? FrameLoop.NewChild(target, part);
+                    line = line.Substring(colon + 1);
+                }
+                foreach (string typeName in line.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
+                {
+                    Type t = FindType(typeName);
+                    if (t == null) { Debug.LogError($"View {name}: unknown component type {typeName}"); continue; }
+                    added.Add((target, t));
+                }
+            }
+            // Components are added once the whole tree stands, so placeholders reuse the children the view names.
+            foreach (var (g, t) in added) if (g.GetComponent(t) == null || t == typeof(RectTransform)) g.AddComponent(t);
+            return root;
+        }
+
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+        internal static Type FindType(string name)
+        {
+            if (types.TryGetValue(name, out Type t)) return t;
+            var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
+            {
+                try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); }
+            }).Where(x => typeof(Component).IsAssignableFrom(x)).ToList();
+            t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name);
+            if (t != null) types[name] = t;
+            return t;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(byte[] bytes) { data = bytes; }
+        public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
+        public byte[] bytes => data;
+        public override string ToString() => text;
+    }
+
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; } = 2;
+        public virtual int height { get; set; } = 2;
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
+        internal Texture2D() { }
+        public bool Resize(int width, int height) { this.width = width; this.height = height; return true; }
+    }
+
+    public class Sprite : Object
+    {
+        public Rect rect { get; private set; }
+        internal float pixelsPerUnit = 100f;
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            new Sprite { rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+    }
+
+    public class AudioClip : Object { }
+    public class Font : Object { }
+    public class Material : Object
+    {
+        public Texture mainTexture { get; set; }
+    }
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+    }
+}
