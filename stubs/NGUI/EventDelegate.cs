@@ -17,8 +17,6 @@ public class EventDelegate
     public EventDelegate(Callback call) { callback = call; }
     public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
-    public bool isValid => callback != null || (target != null && !string.IsNullOrEmpty(methodName));
-
     public bool Execute()
     {
         if (callback != null) { callback(); return true; }
@@ -68,14 +66,4 @@ public class EventDelegate
         list.Add(del);
         return del;
     }
-    public static void Set(List<EventDelegate> list, EventDelegate del) { list.Clear(); list.Add(del); }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        int i = list.FindIndex(d => d.Matches(callback));
-        if (i < 0) return false;
-        list.RemoveAt(i);
-        return true;
-    }
-    public static bool Remove(List<EventDelegate> list, EventDelegate ev) => list.Remove(ev);
 }

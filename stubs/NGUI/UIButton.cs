@@ -12,12 +12,9 @@ public class UIButtonColor : UIWidgetContainer
     public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
     public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
     public Color disabledColor = Color.grey;
-    protected State mState = State.Normal;
     protected Color mDefaultColor;
     bool mInitDone;
 
-    public State state { get => mState; set => SetState(value, false); }
-    public Color defaultColor { get { Init(); return mDefaultColor; } set { Init(); mDefaultColor = value; } }
     public virtual bool isEnabled { get => enabled; set => enabled = value; }
 
     UIWidget Target => (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UIWidget>();
@@ -35,7 +32,6 @@ public class UIButtonColor : UIWidgetContainer
     public virtual void SetState(State state, bool instant)
     {
         Init();
-        mState = state;
         UIWidget w = Target;
         if (w == null) return;
         switch (state)

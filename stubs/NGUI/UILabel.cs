@@ -70,7 +70,4 @@ public static class NGUIText
     }
 }
 
-public class UIFont : MonoBehaviour
-{
-    public int defaultSize = 16;
-}
+public class UIFont : MonoBehaviour { }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class UIPanel : UIRect
 {
-    public enum Clipping { None, TextureMask, SoftClip, ConstrainButDontClip }
+    public enum Clipping { None, SoftClip }
 
     public Clipping clipping = Clipping.None;
     [SerializeField] float mAlpha = 1f;
@@ -28,7 +28,6 @@ public class UIPanel : UIRect
         }
     }
     public float width => finalClipRegion.z;
-    public float height => finalClipRegion.w;
 
     public bool IsVisible(Vector3 worldPos)
     {
@@ -58,7 +57,7 @@ public class UIPanel : UIRect
 
 public class UIRoot : MonoBehaviour
 {
-    public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
+    public enum Scaling { Flexible, Constrained }
 
     public Scaling scalingStyle = Scaling.Flexible;
     public int manualHeight = 720;

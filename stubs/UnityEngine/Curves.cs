@@ -15,6 +15,7 @@ namespace UnityEngine
     {
         readonly List<Keyframe> list = new List<Keyframe>();
         public AnimationCurve(params Keyframe[] keys) { foreach (Keyframe k in keys) AddKey(k); }
+        public int length => list.Count;
 
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
         {

@@ -18,13 +18,26 @@ namespace UnityEngine
             cache.Clear();
         }
 
+        // Resource paths ignore case, as in Unity.
+        static string FindDir(string path)
+        {
+            string dir = Root;
+            foreach (string part in path.Replace('\\', '/').Split('/', StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (!Directory.Exists(dir)) return null;
+                dir = Directory.GetDirectories(dir).OrderBy(d => d).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            return Directory.Exists(dir) ? dir : null;
+        }
+
         static string FindFile(string path, bool view)
         {
-            string full = Path.Combine(Root, path.Replace('\\', '/'));
-            string dir = Path.GetDirectoryName(full), stem = Path.GetFileName(full);
-            if (!Directory.Exists(dir)) return null;
-            return Directory.GetFiles(dir, stem + ".*").OrderBy(f => f)
-                .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == stem && (Path.GetExtension(f) == ".prefab") == view && Path.GetExtension(f) != ".meta");
+            int slash = path.LastIndexOf('/');
+            string dir = FindDir(slash < 0 ? "" : path.Substring(0, slash)), stem = path.Substring(slash + 1);
+            if (dir == null) return null;
+            return Directory.GetFiles(dir).OrderBy(f => f).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), stem, StringComparison.OrdinalIgnoreCase)
+                && (Path.GetExtension(f) == ".prefab") == view && Path.GetExtension(f) != ".meta");
         }
 
         public static Object Load(string path)
@@ -37,7 +50,7 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
-            string key = type.FullName + ":" + path;
+            string key = type.FullName + ":" + path.ToLowerInvariant();
             if (cache.TryGetValue(key, out Object hit) && hit != null) return hit;
             Object result;
             string name = Path.GetFileName(path);
@@ -72,8 +85,8 @@ namespace UnityEngine
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type type)
         {
-            string dir = Path.Combine(Root, path);
-            if (!Directory.Exists(dir)) return (Object[])Array.CreateInstance(type, 0);
+            string dir = FindDir(path);
+            if (dir == null) return (Object[])Array.CreateInstance(type, 0);
             var found = new List<Object>();
             foreach (string f in Directory.GetFiles(dir).Where(f => Path.GetExtension(f) != ".meta").OrderBy(f => f))
             {
