@@ -46,11 +46,11 @@ public class AdvertisementManager
 
     public void UpdateAds(string syncResult)
     {
-        JToken advertising = null;
+        JObject advertising = null;
         try
         {
             JToken data = JToken.Parse(syncResult)["response"]["data"];
-            advertising = data.Type == JTokenType.Object ? data["advertising"] : null;
+            advertising = data.Type == JTokenType.Object ? data["advertising"] as JObject : null;
         }
         catch (Exception e)
         {

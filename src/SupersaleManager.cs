@@ -109,6 +109,8 @@ public class SupersaleManager {
 			var isRussian = Application.systemLanguage == SystemLanguage.Russian;
 			OnCheckDone(isRussian);
 		};
+		// No country lookup answers here, so the unknown code goes on to the language check.
+		GetCountryCodeAsyncDelegate(countryCode ?? string.Empty);
 	}
 
 	public bool RewardGiven {

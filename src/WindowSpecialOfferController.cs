@@ -87,7 +87,11 @@ public class WindowSpecialOfferController : WindowController
         else
         {
             Debug.LogWarning("Product is null!");
+            if (_callback != null)
+                _callback(false);
             Close(false, true);
+            if (_callbackTwo != null)
+                _callbackTwo();
         }
     }
 

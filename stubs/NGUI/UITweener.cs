@@ -57,7 +57,7 @@ public abstract class UITweener : MonoBehaviour
             if (mFactor > 1f) { mFactor = 1f - (mFactor - Mathf.Floor(mFactor)); mAmountPerDelta = -mAmountPerDelta; }
             else if (mFactor < 0f) { mFactor = -mFactor; mFactor -= Mathf.Floor(mFactor); mAmountPerDelta = -mAmountPerDelta; }
         }
-        if (style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f))
+        if (style == Style.Once && (duration == 0f || (apd > 0f ? mFactor >= 1f : mFactor <= 0f)))
         {
             mFactor = Mathf.Clamp01(mFactor);
             Sample(mFactor, true);

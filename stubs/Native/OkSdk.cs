@@ -2,6 +2,7 @@
 // social.json, and answers use the OK API's JSON shapes.
 using System;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -13,7 +14,7 @@ namespace AndroidNative
         const string Listener = "OkSdkListiner";
         static bool initialized;
 
-        static JObject User(JObject p) => new JObject
+        static JObject User(JObject p) => SocialAccount.Compact(new JObject
         {
             ["uid"] = p["id"],
             ["first_name"] = p["first_name"],
@@ -22,9 +23,9 @@ namespace AndroidNative
             ["birthday"] = p["birthday"],
             ["pic_1"] = p["photo"],
             ["location"] = p["city"] == null ? null : new JObject { ["city"] = p["city"], ["countryCode"] = p["country_code"], ["country"] = p["country"] },
-        };
+        });
 
-        static string Error(string message) => new JObject { ["error_code"] = 100, ["error_msg"] = message }.ToString();
+        static string Error(string message) => new JObject { ["error_code"] = 100, ["error_msg"] = message }.ToString(Formatting.None);
 
         public static void Initialize(string appId, string appKey, string redirectUri, string authType)
         {
@@ -45,13 +46,13 @@ namespace AndroidNative
         public static void GetFriendsList()
         {
             if (!IsLoggedIn()) { SocialAccount.Answer(Listener, "OnError_GetFriendsList", "not logged in"); return; }
-            SocialAccount.Answer(Listener, "OnSuccess_GetFriendsList", new JArray(SocialAccount.Friends.Select(f => f["id"])).ToString());
+            SocialAccount.Answer(Listener, "OnSuccess_GetFriendsList", new JArray(SocialAccount.Friends.Select(f => f["id"])).ToString(Formatting.None));
         }
 
         public static void GetAppFriendsList()
         {
             if (!IsLoggedIn()) { SocialAccount.Answer(Listener, "OnError_GetAppFriendsList", "not logged in"); return; }
-            SocialAccount.Answer(Listener, "OnSuccess_GetAppFriendsList", new JObject { ["uids"] = new JArray(SocialAccount.AppFriends.Select(f => f["id"])) }.ToString());
+            SocialAccount.Answer(Listener, "OnSuccess_GetAppFriendsList", new JObject { ["uids"] = new JArray(SocialAccount.AppFriends.Select(f => f["id"])) }.ToString(Formatting.None));
         }
 
         // The friend picker selects every friend among the ids given.
@@ -60,7 +61,7 @@ namespace AndroidNative
             if (!IsLoggedIn()) { SocialAccount.Answer(Listener, "OnError_" + kind, "not logged in"); return; }
             string[] selected = (friendIds ?? "").Split(',').Where(SocialAccount.IsFriend).ToArray();
             foreach (string id in selected) SocialAccount.Notifications.Add(new[] { "ok", id, message });
-            SocialAccount.Answer(Listener, "OnSuccess_" + kind, new JObject { ["code"] = "OK", ["selected"] = new JArray(selected) }.ToString());
+            SocialAccount.Answer(Listener, "OnSuccess_" + kind, new JObject { ["code"] = "OK", ["selected"] = new JArray(selected) }.ToString(Formatting.None));
         }
         public static void SendAppInvite(string message, string friendIds) => Send("SendInvite", message, friendIds);
         public static void SendAppNotification(string message, string friendIds) => Send("SendNotification", message, friendIds);
@@ -85,7 +86,7 @@ namespace AndroidNative
                             .Select(u => new JObject { ["groupId"] = group, ["userId"] = u, ["status"] = "ACTIVE" }));
                         break;
                 }
-            if (response != null) SocialAccount.Answer(Listener, "OnSuccess_SendRequest", response.ToString());
+            if (response != null) SocialAccount.Answer(Listener, "OnSuccess_SendRequest", response.ToString(Formatting.None));
             else SocialAccount.Answer(Listener, "OnError_SendRequest", Error(IsLoggedIn() ? "Unknown method " + methodName : "not logged in"));
         }
 

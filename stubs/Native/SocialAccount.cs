@@ -43,6 +43,13 @@ namespace AndroidNative
             Store(s);
         }
 
+        // Drops properties with no value, as the networks leave out fields a profile lacks.
+        public static JObject Compact(JObject o)
+        {
+            foreach (JProperty p in o.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList()) p.Remove();
+            return o;
+        }
+
         // The Java side answers on the main thread, a frame later, by message to a named object.
         public static void Answer(string gameObject, string method, string message) => UnityPlayer.UnitySendMessage(gameObject, method, message);
     }

@@ -1,7 +1,9 @@
 // Stand-in for the VK plugins: com.vksdk.garmerel.vkandroid.VkApi (answers the "VkSdkListiner" object) and the older
 // com.vk.unity.VK (answers the "VKSDK" object). Sign-in is the player from social.json; answers use VK API JSON shapes.
 using System;
+using System.Globalization;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -12,18 +14,18 @@ namespace AndroidNative
         static int nextId = 1;
         public static int NextId() => nextId++;
 
-        public static JObject User(JObject p) => new JObject
+        public static JObject User(JObject p) => SocialAccount.Compact(new JObject
         {
             ["id"] = long.Parse((string)p["id"]),
             ["first_name"] = p["first_name"],
             ["last_name"] = p["last_name"],
             ["sex"] = p["sex"],
-            ["bdate"] = DateTime.TryParse((string)p["birthday"], out DateTime b) ? $"{b.Day}.{b.Month}.{b.Year}" : null,
+            ["bdate"] = DateTime.TryParseExact((string)p["birthday"], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime b) ? $"{b.Day}.{b.Month}.{b.Year}" : null,
             ["photo_50"] = p["photo"],
             ["country"] = p["country"] == null ? null : new JObject { ["id"] = 1, ["title"] = p["country"] },
-        };
+        });
 
-        public static JObject Friend(JObject p) => new JObject
+        public static JObject Friend(JObject p) => SocialAccount.Compact(new JObject
         {
             ["id"] = long.Parse((string)p["id"]),
             ["first_name"] = p["first_name"],
@@ -31,7 +33,7 @@ namespace AndroidNative
             ["photo_50"] = p["photo"],
             ["sex"] = p["sex"],
             ["has_mobile"] = p["has_mobile"],
-        };
+        });
 
         // "request" lists the friends who play the game, "invite" the others.
         public static string FriendsList(int count, int offset, string type)
@@ -40,11 +42,11 @@ namespace AndroidNative
             return new JObject
             {
                 ["response"] = new JObject { ["count"] = all.Length, ["items"] = new JArray(all.Skip(offset).Take(count).Select(Friend)) }
-            }.ToString();
+            }.ToString(Formatting.None);
         }
 
         public static string Error(int code, string message) =>
-            new JObject { ["ERROR"] = new JObject { ["ErrorCode"] = code, ["ErrorMsg"] = message } }.ToString();
+            new JObject { ["ERROR"] = new JObject { ["ErrorCode"] = code, ["ErrorMsg"] = message } }.ToString(Formatting.None);
 
         // A VK API method call; null when the method is not one of the API's known here.
         public static string Request(string method, string[] args)
@@ -56,15 +58,15 @@ namespace AndroidNative
                 case "users.get":
                     string ids = Arg("user_ids");
                     var people = (ids == null ? new[] { me } : ids.Split(',')).Select(SocialAccount.Person).Where(p => p != null);
-                    return new JObject { ["response"] = new JArray(people.Select(User)) }.ToString();
+                    return new JObject { ["response"] = new JArray(people.Select(User)) }.ToString(Formatting.None);
                 case "groups.isMember":
                     bool member = (Arg("user_id") ?? me) == me && SocialAccount.InGroup(Arg("group_id"));
                     return Arg("extended") == "1"
-                        ? new JObject { ["response"] = new JObject { ["member"] = member ? 1 : 0 } }.ToString()
-                        : new JObject { ["response"] = member ? 1 : 0 }.ToString();
+                        ? new JObject { ["response"] = new JObject { ["member"] = member ? 1 : 0 } }.ToString(Formatting.None)
+                        : new JObject { ["response"] = member ? 1 : 0 }.ToString(Formatting.None);
                 case "groups.join":
                     SocialAccount.JoinGroup(Arg("group_id"));
-                    return new JObject { ["response"] = 1 }.ToString();
+                    return new JObject { ["response"] = 1 }.ToString(Formatting.None);
                 default:
                     return null;
             }
@@ -153,7 +155,7 @@ namespace AndroidNative
         {
             if (IsLoggedIn()) SocialAccount.Posts.Add(new[] { "vk", userId, message });
             SocialAccount.Answer(Listener, "WallPostDone",
-                IsLoggedIn() ? new JObject { ["response"] = new JObject { ["post_id"] = Vk.NextId() } }.ToString() : "ERROR");
+                IsLoggedIn() ? new JObject { ["response"] = new JObject { ["post_id"] = Vk.NextId() } }.ToString(Formatting.None) : "ERROR");
         }
 
         public static void CallVKRequest(string requestName, string callbackMethod, string[] param) =>

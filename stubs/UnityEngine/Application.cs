@@ -95,12 +95,9 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Prefs[key] != null;
         public static void DeleteKey(string key) => Prefs.Remove(key);
-        public static void DeleteAll() => Prefs.RemoveAll();
         public static int GetInt(string key, int defaultValue = 0) => Prefs[key] is JValue v && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs[key] is JValue v && v.Type == JTokenType.Float ? (float)v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs[key] is JValue v && v.Type == JTokenType.String ? (string)v : defaultValue;
         public static void SetInt(string key, int value) => Prefs[key] = value;
-        public static void SetFloat(string key, float value) => Prefs[key] = (double)value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
         public static void Save() { if (prefs != null) File.WriteAllText(FilePath, prefs.ToString()); }
         internal static void Unload() => prefs = null;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject, Component and Behaviour: components, activation, tags, layers, lookups and messages.
+// Stand-in for UnityEngine.GameObject, Component and Behaviour: components, activation, tags, layers, lookups and SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +31,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool live => inScene && !destroyed && activeInHierarchy;
@@ -98,18 +97,6 @@ namespace UnityEngine
             if (!FrameLoop.Message(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (GameObject g in Tree(false).ToList()) any |= FrameLoop.Message(g, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            for (Transform t = transform; t != null; t = t.parent) any |= FrameLoop.Message(t.gameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessageUpwards {methodName} has no receiver!");
-        }
     }
 
     public class Component : Object
@@ -118,7 +105,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.tag == t;
 
         /// <summary>What this component shows, for the hierarchy dump (null = nothing).</summary>
         public virtual string DescribeForDump() => null;

@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Input and Screen: the start sets the pointer and keys a frame at a time; the screen has a fixed size.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, LeftShift = 304, RightControl = 305, LeftControl = 306, LeftAlt = 308 }
+    public enum KeyCode { None = 0, Escape = 27, LeftShift = 304, RightControl = 305, LeftControl = 306, LeftAlt = 308 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
@@ -50,12 +49,10 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => button == 0 && down;
         public static bool GetMouseButtonDown(int button) => button == 0 && down && !wasDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && !down && wasDown;
-        public static bool GetKey(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
         public static int touchCount => current.Length;
         public static Touch GetTouch(int index) => current[index];
-        public static Touch[] touches => current.ToArray();
     }
 
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }

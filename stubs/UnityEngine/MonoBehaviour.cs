@@ -12,24 +12,13 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new ArgumentNullException(nameof(routine));
-            var c = new Coroutine(this, routine, null);
+            var c = new Coroutine(this, routine);
             if (!gameObject.live) { Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!"); c.done = true; return c; }
             FrameLoop.coroutines.Add(c);
             c.Advance();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = FrameLoop.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var c = StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
-            c.methodName = methodName;
-            return c;
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in FrameLoop.coroutines) if (c.owner == this && c.first == routine) c.done = true; }
-        public void StopCoroutine(string methodName) { foreach (Coroutine c in FrameLoop.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true; }
         public void StopAllCoroutines() => FrameLoop.StopRoutines(this);
 
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
@@ -37,9 +26,7 @@ namespace UnityEngine
         {
             FrameLoop.invokes.Add(new FrameLoop.Invocation { owner = this, method = methodName, at = Time.time + Math.Max(0f, time), repeat = repeatRate });
         }
-        public void CancelInvoke() => FrameLoop.invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => FrameLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking() => FrameLoop.invokes.Exists(i => i.owner == this);
         public bool IsInvoking(string methodName) => FrameLoop.invokes.Exists(i => i.owner == this && i.method == methodName);
     }
 
@@ -51,19 +38,13 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator first;
-        internal string methodName;
         internal bool done;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float waitUntil;
         internal int lastFrame = Time.frameCount;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
-        {
-            this.owner = owner; first = routine; this.methodName = methodName;
-            stack.Push(routine);
-        }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
         internal bool Ready => wait switch
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get => objName; set => objName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
         internal Object CloneAsset() { var o = (Object)MemberwiseClone(); o.id = ++nextId; return o; }
         public override string ToString() => $"{name} ({GetType().Name})";
 
