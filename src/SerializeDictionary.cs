@@ -10,7 +10,7 @@ using UnityEngine;
 public abstract class SerializeDictionary<TKey, TValue, TPair> where TPair : SerializeKeyAndValue<TKey,TValue>
 {
 	[SerializeField]
-	private List<TPair> list;
+	private List<TPair> list = new List<TPair>();
 
 	private Dictionary<TKey, TValue> dict;
 

@@ -146,10 +146,7 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args) => Invoke(type, null, methodName, args);
         public T CallStatic<T>(string methodName, params object[] args) => Result<T>(Invoke(type, null, methodName, args));
 
-        public T Get<T>(string fieldName) => Result<T>(Member(fieldName, Instance).GetValue(Self(fieldName)));
-        public void Set<T>(string fieldName, T val) => Member(fieldName, Instance).SetValue(Self(fieldName), val);
         public T GetStatic<T>(string fieldName) => Result<T>(Member(fieldName, Static).GetValue(null));
-        public void SetStatic<T>(string fieldName, T val) => Member(fieldName, Static).SetValue(null, val);
 
         FieldInfo Member(string name, BindingFlags flags) =>
             type.GetField(name, flags) ?? throw new AndroidJavaException("java.lang.NoSuchFieldError: " + type.Name + "." + name);

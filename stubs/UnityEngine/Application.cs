@@ -30,7 +30,6 @@ namespace UnityEngine
         public static string unityVersion => "5.6.7f1";
         public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
-        public static bool isPlaying => true;
 
         /// <summary>The data folder: GAME_DATA_DIR, else .data/ in the working directory.</summary>
         public static string persistentDataPath
@@ -62,11 +61,8 @@ namespace UnityEngine
             Application.Log(text, type == LogType.Log ? "" : Environment.StackTrace, type);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception)

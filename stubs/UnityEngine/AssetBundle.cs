@@ -30,15 +30,13 @@ namespace UnityEngine
 
         public bool Contains(string name) => !unloaded && name != null && entries.ContainsKey(name);
 
-        public Object LoadAsset(string name, Type type)
+        Object LoadAsset(string name, Type type)
         {
             if (!Contains(name)) return null;
             if (!loaded.TryGetValue(name, out Object asset) || asset == null)
                 loaded[name] = asset = Make(entries[name]);
             return asset != null && type.IsInstanceOfType(asset) ? asset : null;
         }
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
@@ -46,7 +44,6 @@ namespace UnityEngine
             r.Finish();
             return r;
         }
-        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
 
         static Object Make(JObject a)
         {
@@ -93,7 +90,6 @@ namespace UnityEngine
             return Path.Combine(Folder, Convert.ToHexString(h).ToLowerInvariant(), version);
         }
 
-        public static bool IsVersionCached(string url, int version) => File.Exists(PathOf(url, VersionKey(version)));
         public static bool IsVersionCached(string url, Hash128 hash) => File.Exists(PathOf(url, hash.ToString()));
 
         public static bool ClearCache()

@@ -87,7 +87,6 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public float alpha { get; set; } = 1f;
     }
 
     public class CanvasRenderer : Component

@@ -12,23 +12,21 @@ namespace UnityEngine
     {
         public GUIStyleState normal = new GUIStyleState();
         public TextAnchor alignment;
-        public int fontSize;
-        public string name = "";
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
             normal = new GUIStyleState { textColor = other.normal.textColor };
-            alignment = other.alignment; fontSize = other.fontSize; name = other.name;
+            alignment = other.alignment;
         }
     }
 
     public class GUISkin : ScriptableObject
     {
-        public GUIStyle label = new GUIStyle { name = "label" };
-        public GUIStyle button = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter };
-        public GUIStyle textField = new GUIStyle { name = "textfield" };
-        public GUIStyle toggle = new GUIStyle { name = "toggle" };
-        public GUIStyle window = new GUIStyle { name = "window", alignment = TextAnchor.UpperCenter };
+        public GUIStyle label = new GUIStyle();
+        public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+        public GUIStyle textField = new GUIStyle();
+        public GUIStyle toggle = new GUIStyle();
+        public GUIStyle window = new GUIStyle { alignment = TextAnchor.UpperCenter };
     }
 
     public static class GUI

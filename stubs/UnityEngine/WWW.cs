@@ -14,7 +14,6 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
         public Dictionary<string, string> headers =>
             new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
@@ -52,8 +51,7 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, new Dictionary<string, string>()) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
             Uri target = WebHosts.Resolve(url, out failure);
@@ -155,7 +153,6 @@ namespace UnityEngine
 
         // Bundles are kept in the cache folder by url and version; a cached version is read from disk.
         public static WWW LoadFromCacheOrDownload(string url, int version) => LoadFromCacheOrDownload(url, version, 0u);
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) => FromCache(url, hash.ToString(), 0u);
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => FromCache(url, Caching.VersionKey(version), crc);
 
         static WWW FromCache(string url, string version, uint crc)
@@ -177,7 +174,7 @@ namespace UnityEngine
             return www;
         }
 
-        // Width and height from a PNG, JPEG or GIF header.
+        // Width and height from a PNG or JPEG header.
         static bool ImageSize(byte[] b, out int w, out int h)
         {
             w = h = 0;
@@ -185,11 +182,6 @@ namespace UnityEngine
             {
                 w = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
                 h = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
-                return true;
-            }
-            if (b.Length > 10 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F')
-            {
-                w = b[6] | b[7] << 8; h = b[8] | b[9] << 8;
                 return true;
             }
             if (b.Length > 4 && b[0] == 0xFF && b[1] == 0xD8)

@@ -9,10 +9,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : UIBehaviour
-    {
-        public virtual Color color { get; set; } = Color.white;
-    }
+    public abstract class Graphic : UIBehaviour { }
 
     public abstract class MaskableGraphic : Graphic { }
 
@@ -28,7 +25,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
         public override string DescribeForDump() => enabled ? "text \"" + text + "\"" : null;
     }
 
@@ -37,11 +33,7 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
     }
 
-    public class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-    }
+    public class Button : Selectable { }
 
     public class Toggle : Selectable
     {
