@@ -71,6 +71,7 @@ public class MapScene : BaseScene
 
         TryStartCatchMe();
         MapUI.instance.TryShowCatTutorial();
+        GlobalSceneManager.instance.HideSplash();
     }
 
     protected override void OnDestroy()

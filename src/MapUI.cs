@@ -73,6 +73,7 @@ public class MapUI : BaseUI
     /// </summary>
     private bool alreadyLoad = false;    // немного костыль, так как OrientationChanger вызывает событие в Awake а не в Start
     private GameObject rightGO;
+    [NonSerialized]
     public GameObject TutorialCat;
     private bool isNextMapAvailable = false;
     private bool isPreviousMapAvailable = false;

@@ -196,7 +196,8 @@ namespace DG.Tweening
                 waypoint = u >= 1f ? sampleWaypoint[i] : sampleWaypoint[i - 1];
             }
             transform.position = p;
-            if (waypoint != lastWaypoint) { lastWaypoint = waypoint; onWaypointChange?.Invoke(waypoint); }
+            // Reported as an index into the waypoints given (the start position is none of them).
+            if (waypoint > 0 && waypoint - 1 != lastWaypoint) { lastWaypoint = waypoint - 1; onWaypointChange?.Invoke(lastWaypoint); }
         }
     }
 

@@ -9,7 +9,7 @@ public abstract class UITweener : MonoBehaviour
     public static UITweener current;
 
     public Style style = Style.Once;
-    public AnimationCurve animationCurve;
+    public AnimationCurve animationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
     public bool ignoreTimeScale = true;
     public float delay;
     public float duration = 1f;

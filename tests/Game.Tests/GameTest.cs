@@ -1,0 +1,147 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test runs the game as the start does, in its own copy of the game and the engine (a new
+/// load context, as a new process of the app would be), with its own data folder. A test body
+/// begins with `if (Isolate()) return;`: outside, that runs the same test in a fresh copy.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    private static bool isolated;
+
+    protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+    protected readonly StringWriter Output = new StringWriter();
+    protected readonly List<string> Errors = new List<string>();
+    private Process server;
+
+    protected GameTest()
+    {
+        if (!isolated)
+            return;
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+        Environment.SetEnvironmentVariable("GAME_SERVER", null);
+        Application.logMessageReceived += OnLog;
+    }
+
+    public virtual void Dispose()
+    {
+        if (!isolated)
+            return;
+        Application.logMessageReceived -= OnLog;
+        FrameLoop.Reset();
+        if (server != null) { server.Kill(); server.WaitForExit(); }
+        try { Directory.Delete(DataDir, true); } catch (IOException) { }
+    }
+
+    protected bool Isolate([CallerMemberName] string test = null)
+    {
+        if (isolated)
+            return false;
+        TestContext context = new TestContext();
+        try
+        {
+            Assembly tests = context.LoadFromAssemblyPath(GetType().Assembly.Location);
+            tests.GetType(nameof(GameTest)).GetField(nameof(isolated), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+            Type type = tests.GetType(GetType().FullName);
+            object instance = Activator.CreateInstance(type);
+            try { type.GetMethod(test).Invoke(instance, null); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            finally { ((IDisposable)instance).Dispose(); }
+        }
+        finally { context.Unload(); }
+        return true;
+    }
+
+    private sealed class TestContext : AssemblyLoadContext
+    {
+        private static readonly string[] Fresh = { "Game", "Stubs", "Start", "Game.Tests" };
+
+        public TestContext() : base(isCollectible: true) { }
+
+        protected override Assembly Load(AssemblyName name) =>
+            Fresh.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+
+    private void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception)
+            Errors.Add(condition + "\n" + stackTrace);
+    }
+
+    /// <summary>Starts the server stand-in on a free port of this machine and points the game at it.</summary>
+    protected void StartServer()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        ProcessStartInfo info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Server.dll")}\" {port} \"{Path.Combine(DataDir, "server")}\"")
+        {
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        };
+        server = Process.Start(info);
+        string line;
+        while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("Server on")) { }
+        Task.Run(() => server.StandardOutput.ReadToEnd());
+        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + port);
+    }
+
+    protected void Start() => GameStart.CreateFirstScene();
+
+    /// <summary>A new run of the app on the same device: the objects go, the data folder stays.</summary>
+    protected void Restart()
+    {
+        FrameLoop.Quit();
+        FrameLoop.Reset();
+        GameStart.CreateFirstScene();
+    }
+
+    protected void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+            GameStart.Execute(command, Output);
+    }
+
+    protected static void Wait(float seconds) => FrameLoop.Run(seconds);
+
+    /// <summary>Runs frames until the condition holds, at most the given game time.</summary>
+    protected static bool WaitFor(Func<bool> condition, float seconds = 30f)
+    {
+        for (float t = 0; t < seconds; t += FrameLoop.FrameTime)
+        {
+            if (condition())
+                return true;
+            FrameLoop.Step();
+        }
+        return condition();
+    }
+
+    protected static GameObject Find(string name) => GameStart.FindActive(name);
+
+    /// <summary>Starts and plays the loading through to the start menu.</summary>
+    protected void StartToMenu()
+    {
+        Start();
+        Assert.True(WaitFor(() => GlobalSceneManager.instance != null && !GlobalSceneManager.instance.isLoad, 60f), "loading did not finish");
+    }
+
+    /// <summary>Starts, loads and opens the map with Play.</summary>
+    protected void StartToMap()
+    {
+        StartToMenu();
+        Do("click playBtn");
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
+        Wait(2);
+    }
+}
