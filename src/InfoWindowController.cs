@@ -44,11 +44,20 @@ public class InfoWindowController : WindowController
 
     private void OnOkClick(GameObject btn)
     {
-        // Close is started before the callback runs, the same order the alert window uses.
         this.Close(true, true);
-        if (this.callback != null)
+    }
+
+    /// <summary>
+    /// The callback runs once the window closes, by OK or by the back key, after Close has started
+    /// (the same order the alert window uses).
+    /// </summary>
+    protected override void OnClosed()
+    {
+        Action done = this.callback;
+        this.callback = null;
+        if (done != null)
         {
-            this.callback();
+            done();
         }
     }
 }

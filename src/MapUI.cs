@@ -154,6 +154,7 @@ public class MapUI : BaseUI
                 return;
             }
             _supersaleButton.SetActive(isAvailable);
+            UIEventListener.Get(_supersaleButton).onClick = btn => WindowsManager.instance.ShowSupersaleOffer(() => _supersaleButton.SetActive(!SupersaleManager.Instance.RewardGiven));
         });
         // Picks the cat tutorial's parent by child position, so the hierarchy must keep child 0
         // and then its child 5 in place. Reordering either breaks TryShowCatTutorial.
@@ -732,6 +733,8 @@ public class MapUI : BaseUI
         else
         {
             bulbulyatorBtn.SetActive(false);
+            // Without the bulbulyator the same button may offer to bring back an inactive friend.
+            ShowReturnFriendWindow();
         }
     }
 

@@ -34,7 +34,7 @@ public class MovieClipPoolHelper
 		if(item == null)
 		{
 			// No free clip was found, so a new one is made and kept in the pool for later reuse.
-			item = mcc.GetMovieClip(name, 0, "Default");
+			item = mcc != null ? mcc.GetMovieClip(name, 0, "Default") : Blank(name);
 			item.GotoAndStop(0);
 			list.Add(item);
 		}
@@ -59,7 +59,7 @@ public class MovieClipPoolHelper
 		MovieClip mc = null;
 		for(int i = 0; i < count; i++)
 		{
-			mc = mcc.GetMovieClip(name, 0, "Default");
+			mc = mcc != null ? mcc.GetMovieClip(name, 0, "Default") : Blank(name);
 			if(mc == null)
 			{
 				// Stops filling early if the controller cannot make a clip.
@@ -73,6 +73,24 @@ public class MovieClipPoolHelper
 		}
 	}
 	
+	/// <summary>
+	/// The art prefab is missing (no clip controller): a clip with no frames and one blank sprite,
+	/// where the art's clip would hold its sprites.
+	/// </summary>
+	private static MovieClipRoot Blank(string name)
+	{
+		GameObject go = new GameObject(name);
+		MovieClipRoot mc = go.AddComponent<MovieClipRoot>();
+		mc.data = new Library { name = name, type = Library.TYPE_CLIP };
+		mc.libraryDict = new Dictionary<string, Library>();
+		mc.scdDict = new Dictionary<string, tk2dSpriteCollectionData>();
+		mc.root = mc;
+		GameObject sprite = new GameObject("sprite");
+		sprite.transform.parent = go.transform;
+		sprite.AddComponent<tk2dSprite>();
+		return mc;
+	}
+
 	public void Clear()
 	{
 		foreach(MovieClip mc in list)

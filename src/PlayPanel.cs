@@ -5334,6 +5334,7 @@ public class PlayPanel : MonoBehaviour {
     }
 
     if (targetCell.gem != null) {
+      this.level.gems.RemoveGem (targetCell.gem);
       this.gemsLayer.SilentRemoveGem (targetCell.gem);
     }
     

@@ -93,7 +93,9 @@ public class ReturnFriendWindowController : WindowController
             {
                 // Only the first id is used, because the request asks for a limit of 1.
                 friendId = arr[0].ToString();
-                Debug.LogError("Здесь надо получить друзей");
+                // The friend's name and avatar come from the loaded friends, in the platform's fields.
+                BaseFriendData friend = FriendsManager.GetBySocialId(friendId);
+                OnGetFriendInfo(new Newtonsoft.Json.Linq.JObject { ["last_name"] = friend.LastName, [SettingsManager.IsPlatform("vk") ? "photo_50" : "pic_1"] = friend.AvatarUrl });
             }
             else
             {

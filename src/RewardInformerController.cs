@@ -57,4 +57,10 @@ public class RewardInformerController : WindowController
         }
     }
 
+    protected override void OnDestroy()
+    {
+        Main.instance.onEscapeClick -= OnEscClose;
+        base.OnDestroy();
+    }
+
 }

@@ -88,6 +88,8 @@ namespace AppodealAds.Unity.Android
             loaded &= ~type;
             IInterstitialAdListener interstitial = interstitialListener;
             IRewardedVideoAdListener rewarded = rewardedListener;
+            bool skipped = type == Api.Appodeal.REWARDED_VIDEO && Api.Appodeal.skipNextVideo;
+            Api.Appodeal.skipNextVideo = false;
             StandInTimer.After(0f, () =>
             {
                 if (type == Api.Appodeal.INTERSTITIAL)
@@ -101,8 +103,9 @@ namespace AppodealAds.Unity.Android
                     interstitial?.onInterstitialClosed();
                 else if (rewarded != null)
                 {
-                    rewarded.onRewardedVideoFinished(0, "");
-                    rewarded.onRewardedVideoClosed(true);
+                    if (!skipped)
+                        rewarded.onRewardedVideoFinished(0, "");
+                    rewarded.onRewardedVideoClosed(!skipped);
                 }
                 Load(type);
             });
@@ -133,11 +136,15 @@ namespace AppodealAds.Unity.Api
         public const int NON_SKIPPABLE_VIDEO = REWARDED_VIDEO;
 
         static IAppodealAdsClient client = new Android.AndroidAppodealClient();
+        internal static bool skipNextVideo;
 
         static Appodeal()
         {
-            UnityEngine.FrameLoop.Resetting += () => client = new Android.AndroidAppodealClient();
+            UnityEngine.FrameLoop.Resetting += () => { client = new Android.AndroidAppodealClient(); skipNextVideo = false; };
         }
+
+        // Test hook only (no game code calls it): the player closes the next rewarded video before its end.
+        public static void TestSkipNextVideo() { skipNextVideo = true; }
 
         public static void initialize(string appKey, int adTypes) { client.initialize(appKey, adTypes); }
 

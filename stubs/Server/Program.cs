@@ -70,7 +70,9 @@ static class GameServer
             for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 if (File.Exists(Path.Combine(dir.FullName, relative)))
                     return Path.Combine(dir.FullName, relative);
-        return null;
+        // Built outside the repo (e.g. beside the tests), the game's Resources copy is the one at hand.
+        string copied = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetFileName(relative));
+        return File.Exists(copied) ? copied : null;
     }
 
     static void Handle(HttpListenerContext context)
@@ -95,8 +97,28 @@ static class GameServer
         }
         else if (cataloguePath != null && path.StartsWith("/lib/") && Regex.IsMatch(path.Substring(5), "^lib_" + (int)settings["lib_version"] + "_[a-z]+_" + Regex.Escape(Path.GetFileName(cataloguePath)) + "$"))
             Reply(context, 200, "application/json", File.ReadAllBytes(cataloguePath));
+        else if (Bundle(path) is JObject bundle)
+            Reply(context, 200, "application/octet-stream", Encoding.UTF8.GetBytes(bundle.ToString(Formatting.None)));
         else
             Reply(context, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));
+    }
+
+    // A bundle the catalogue names by its url, in the engine stand-in's bundle format, holding what the game loads from one:
+    // the statue (its art is not here: a blank movie clip view), and blank textures for the backgrounds of the map's zones and its bonus levels' icons.
+    static JObject Bundle(string path)
+    {
+        if (cataloguePath == null) return null;
+        JObject catalogue = JObject.Parse(File.ReadAllText(cataloguePath));
+        JToken entry = (catalogue["bundle"] ?? new JArray()).FirstOrDefault(b => new Uri((string)b["url"]).AbsolutePath == path);
+        if (entry == null) return null;
+        JArray assets = new JArray(new JObject { ["name"] = "statue", ["type"] = "GameObject", ["view"] = "MovieClipController" });
+        JToken map = (catalogue["map"] ?? new JArray()).FirstOrDefault(m => (int)m["id"] == (int?)entry["map"]);
+        foreach (JToken zone in map?["zones"] ?? new JArray())
+            assets.Add(new JObject { ["name"] = "levelBG_" + zone, ["type"] = "Texture2D", ["width"] = 1024, ["height"] = 768 });
+        foreach (JToken level in (catalogue["level"] ?? new JArray()).Where(l => (int?)l["globalMapID"] == (int?)entry["globalMapID"] && (string)l["type"] == "bonus"))
+            foreach (string state in new[] { "_color", "_bw" })
+                assets.Add(new JObject { ["name"] = "ico_bonus_" + level["dotID"] + state, ["type"] = "Texture2D", ["width"] = 128, ["height"] = 128 });
+        return new JObject { ["assets"] = assets };
     }
 
     static Dictionary<string, string> ReadParams(HttpListenerRequest request)
@@ -408,7 +430,7 @@ static class GameServer
             {
                 ["id"] = int.Parse(l.Name), ["point"] = l.Value["point"], ["count"] = l.Value["count"], ["stamp"] = l.Value["stamp"]
             })),
-            ["news"] = settings["news"], ["lib_url"] = lib, ["try_lib_url"] = lib
+            ["news"] = settings["news"], ["lib_url"] = lib, ["try_lib_url"] = lib, ["advertising"] = settings["advertising"]
         });
     }
 

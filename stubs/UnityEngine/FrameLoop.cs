@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
-        static readonly List<Type> creating = new List<Type>();
+        static readonly List<Component> creating = new List<Component>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Assembly engine = typeof(Object).Assembly;
         internal static bool quitPending, inStep;
@@ -46,16 +46,24 @@ namespace UnityEngine
             Time.Advance();
             SceneManagement.SceneManager.RunPending();
             List<MonoBehaviour> live = LiveBehaviours();
-            foreach (MonoBehaviour b in live)
-                if (!b.started && Running(b)) { b.started = true; object r = Call(b, "Start"); if (r is IEnumerator e && Running(b)) b.StartCoroutine(e); }
+            StartNew(live);
             foreach (string message in new[] { "FixedUpdate", "Update" })
                 foreach (MonoBehaviour b in live) if (b.started && Running(b)) Call(b, message);
             RunInvokes();
             RunCoroutines(false);
+            // What Update and the coroutines created starts before LateUpdate and the end of this frame.
+            live = LiveBehaviours();
+            StartNew(live);
             foreach (MonoBehaviour b in live) if (b.started && Running(b)) Call(b, "LateUpdate");
             RunCoroutines(true);
             foreach (var d in destroyQueue.ToList())
                 if (d.at <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.obj); }
+        }
+
+        static void StartNew(List<MonoBehaviour> live)
+        {
+            foreach (MonoBehaviour b in live)
+                if (!b.started && Running(b)) { b.started = true; object r = Call(b, "Start"); if (r is IEnumerator e && Running(b)) b.StartCoroutine(e); }
         }
 
         /// <summary>Runs frames until the given amount of game time has passed.</summary>
@@ -218,7 +226,7 @@ namespace UnityEngine
         }
 
         // ---- components, destroy, instantiate ----
-        internal static Component AddComponent(GameObject go, Type type)
+        internal static Component AddComponent(GameObject go, Type type, bool fill = true)
         {
             if (type == typeof(Transform)) return go.transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -234,7 +242,7 @@ namespace UnityEngine
                 c = (Component)Activator.CreateInstance(type, true);
                 go.AttachComponent(c);
             }
-            FillPlaceholders(c);
+            if (fill) FillPlaceholders(c);
             if (c is MonoBehaviour b && go.live) Wake(b);
             return c;
         }
@@ -376,21 +384,31 @@ namespace UnityEngine
             return n;
         }
 
-        /// <summary>Each serialized reference that is still null gets a blank child named after the field, carrying that component.</summary>
-        static void FillPlaceholders(Component c)
+        /// <summary>Each serialized reference that is still null gets a blank child named after the field, carrying that component
+        /// (or the ancestor of that type whose placeholders are being made).</summary>
+        internal static void FillPlaceholders(Component c)
         {
             Type type = c.GetType();
             if (type.Assembly == engine) return;
-            creating.Add(type);
+            creating.Add(c);
             try
             {
                 foreach (FieldInfo f in Fields(type))
                 {
                     Type ft = f.FieldType;
                     if (f.DeclaringType.Assembly == engine || f.IsDefined(typeof(HideInInspector), false) || f.GetValue(c) != null) continue;
+                    // Serialized arrays and lists are never null in the engine: they stay empty.
+                    if (ft.IsArray) { f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0)); continue; }
+                    if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
                     bool isGo = ft == typeof(GameObject);
+                    // A reference to a type being created higher up the chain is the prefab's back reference to that ancestor.
+                    // In a view, so is a reference to a component on an ancestor object, and one to a component on the child the view names after the field.
+                    Component up = isGo ? null : creating.Take(creating.Count - 1).LastOrDefault(ft.IsInstanceOfType);
+                    for (Transform t = c.transform; up == null && !isGo && !c.gameObject.inScene && t != null; t = t.parent)
+                        up = t == c.transform ? t.Find(f.Name)?.GetComponent(ft) : t.GetComponent(ft);
+                    if (up != null) { f.SetValue(c, up); continue; }
                     if (!isGo && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters)) continue;
-                    if (!isGo && creating.Any(ft.IsAssignableFrom)) continue;
+                    if (!isGo && ft.IsInstanceOfType(c)) continue;
                     Transform existing = c.transform.Find(f.Name);
                     GameObject child = existing != null ? existing.gameObject : NewChild(c.gameObject, f.Name);
                     object value = isGo ? child : ft == typeof(Transform) ? child.transform : (object)(child.GetComponent(ft) ?? AddComponent(child, ft));

@@ -69,11 +69,17 @@ namespace UnityEngine
     {
         const int ShortSide = 720, LongSide = 1280;
         static bool Landscape => orientation == ScreenOrientation.LandscapeLeft || orientation == ScreenOrientation.LandscapeRight;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        static ScreenOrientation requested = ScreenOrientation.Portrait;
+        /// <summary>AutoRotation follows the device, which is held upright here.</summary>
+        public static ScreenOrientation orientation
+        {
+            get => requested == ScreenOrientation.AutoRotation ? ScreenOrientation.Portrait : requested;
+            set => requested = value;
+        }
         public static int width => Landscape ? LongSide : ShortSide;
         public static int height => Landscape ? ShortSide : LongSide;
         public static Resolution currentResolution => new Resolution { width = width, height = height };
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        internal static void Reset() { orientation = ScreenOrientation.Portrait; sleepTimeout = SleepTimeout.SystemSetting; }
+        internal static void Reset() { requested = ScreenOrientation.Portrait; sleepTimeout = SleepTimeout.SystemSetting; }
     }
 }

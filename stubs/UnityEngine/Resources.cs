@@ -100,15 +100,18 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a prefab template (kept out of the scene) from a view file's text:
-        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child.</summary>
+        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value.</summary>
         internal static GameObject BuildView(string name, string text)
         {
             var root = new GameObject(name, false);
             var added = new List<(GameObject, Type)>();
+            var links = new List<(string, string)>();
             foreach (string raw in text.Split('\n'))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#") || line.StartsWith("//")) continue;
+                int eq = line.IndexOf('=');
+                if (eq >= 0) { links.Add((line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim())); continue; }
                 GameObject target = root;
                 int colon = line.IndexOf(':');
                 if (colon >= 0)
@@ -124,8 +127,50 @@ namespace UnityEngine
                     added.Add((target, t));
                 }
             }
-            // Components are added once the whole tree stands, so placeholders reuse the children the view names.
-            foreach (var (g, t) in added) if (g.GetComponent(t) == null || t == typeof(RectTransform)) g.AddComponent(t);
+            // Components are added once the whole tree stands, and placeholders made once all stand, so they reuse the children and components the view names.
+            var components = new List<Component>();
+            foreach (var (g, t) in added) if (g.GetComponent(t) == null || t == typeof(RectTransform)) components.Add(FrameLoop.AddComponent(g, t, false));
+            // "Child/field = Other/View": the field links another prefab (kept out of the scene), as a prefab asset's reference does.
+            foreach (var (at, path) in links)
+            {
+                int slash = at.LastIndexOf('/');
+                GameObject g = slash < 0 ? root : root.transform.Find(at.Substring(0, slash)).gameObject;
+                string field = at.Substring(slash + 1);
+                foreach (Component c in g.GetComponents(typeof(Component)))
+                    for (Type t = c.GetType(); t != null; t = t.BaseType)
+                    {
+                        var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                        if (f == null) continue;
+                        // "field = [ChildA, ChildB]": a serialized array or list of the view's own children, in order.
+                        bool list = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+                        if (path.StartsWith("[") && (f.FieldType.IsArray || list))
+                        {
+                            Type et = list ? f.FieldType.GetGenericArguments()[0] : f.FieldType.GetElementType();
+                            string[] names = path.Trim('[', ']').Split(',').Select(n => n.Trim()).ToArray();
+                            Array items = Array.CreateInstance(et, names.Length);
+                            for (int i = 0; i < names.Length; i++)
+                            {
+                                GameObject child = g.transform.Find(names[i]).gameObject;
+                                items.SetValue(et == typeof(GameObject) ? child : (object)child.GetComponent(et), i);
+                            }
+                            f.SetValue(c, list ? Activator.CreateInstance(f.FieldType, items) : items);
+                            break;
+                        }
+                        // "field = [Child]" on a single reference: that child of the view (where the name differs from the field's).
+                        if (path.StartsWith("["))
+                        {
+                            GameObject one = g.transform.Find(path.Trim('[', ']').Trim()).gameObject;
+                            f.SetValue(c, f.FieldType == typeof(GameObject) ? one : (object)one.GetComponent(f.FieldType));
+                            break;
+                        }
+                        // "field = true" or "field = 3": a serialized value the prefab sets.
+                        if (f.FieldType.IsPrimitive) { f.SetValue(c, Convert.ChangeType(path, f.FieldType, System.Globalization.CultureInfo.InvariantCulture)); break; }
+                        GameObject linked = (GameObject)Load(path, typeof(GameObject));
+                        f.SetValue(c, f.FieldType == typeof(GameObject) ? linked : (object)linked.GetComponent(f.FieldType));
+                        break;
+                    }
+            }
+            foreach (Component c in components) FrameLoop.FillPlaceholders(c);
             return root;
         }
 

@@ -78,6 +78,13 @@ public class tk2dBaseSprite : MonoBehaviour
         _scale = new Vector3(Mathf.Sign(_scale.x), Mathf.Sign(_scale.y), Mathf.Sign(_scale.z));
     }
 
+    // A sprite builds its own mesh on the filter beside it (blank here: no art), as the combined field background reads it.
+    protected virtual void Awake()
+    {
+        MeshFilter filter = GetComponent<MeshFilter>();
+        if (filter != null && filter.sharedMesh == null) filter.mesh = new Mesh();
+    }
+
     public override string DescribeForDump() => "sprite " + (collection != null && _spriteId >= 0 && _spriteId < collection.spriteDefinitions.Count ? collection.spriteDefinitions[_spriteId].name : "(none)") + (_color.a < 1f ? $" alpha {_color.a:0.##}" : "");
 }
 
