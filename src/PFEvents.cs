@@ -307,7 +307,7 @@ public class PFEvents : MonoBehaviour {
         Query query = new Query();
         JArray session_jarr = LogTable.AddSessionData();
         query.Add("platform", DeviceInfo.Platform);
-        query.Add("data", session_jarr.ToString());
+        query.Add("data", new JArray(jarr.Concat(session_jarr)).ToString());
         query.Add("method", "mobile_log");
         query.Add("action", "clickhouse");
         query.Add("mobile", "1");

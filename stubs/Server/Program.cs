@@ -1,4 +1,4 @@
-// Stands in for the game's own server (game.php, billing_mobile.php, elastic.php, the catalogue at lib_url, the ping file): answers on 127.0.0.1 from a JSON store in its data folder.
+// Stands in for the game's own server (game.php, billing_mobile.php, elastic.php, the catalogue at lib_url and the bundles it names, the ping file): answers on 127.0.0.1 from a JSON store in its data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -407,6 +407,7 @@ namespace UnityEngine
                     for (Transform t = c.transform; up == null && !isGo && !c.gameObject.inScene && t != null; t = t.parent)
                         up = t == c.transform ? t.Find(f.Name)?.GetComponent(ft) : t.GetComponent(ft);
                     if (up != null) { f.SetValue(c, up); continue; }
+                    if (!isGo && IsPlainSerializable(ft)) { f.SetValue(c, NewSerializable(ft, c.transform.Find(f.Name) ?? NewChild(c.gameObject, f.Name).transform)); continue; }
                     if (!isGo && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters)) continue;
                     if (!isGo && ft.IsInstanceOfType(c)) continue;
                     Transform existing = c.transform.Find(f.Name);
@@ -416,6 +417,28 @@ namespace UnityEngine
                 }
             }
             finally { creating.RemoveAt(creating.Count - 1); }
+        }
+
+        static bool IsPlainSerializable(Type t) => t.IsClass && t.Assembly != engine && !typeof(Object).IsAssignableFrom(t) && Storable(t) && !t.IsArray && !t.IsGenericType && t != typeof(string);
+
+        /// <summary>A serialized plain class is never null in the engine: a new one, whose engine references are
+        /// placeholders on children of the holder (the child named after the field), named after their fields.</summary>
+        static object NewSerializable(Type t, Transform holder)
+        {
+            object o = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            foreach (FieldInfo f in Fields(t))
+            {
+                Type ft = f.FieldType;
+                if (f.GetValue(o) != null) continue;
+                if (ft.IsArray) { f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0)); continue; }
+                if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(o, Activator.CreateInstance(ft)); continue; }
+                bool isGo = ft == typeof(GameObject);
+                if (!isGo && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters)) continue;
+                GameObject child = holder.Find(f.Name)?.gameObject ?? NewChild(holder.gameObject, f.Name);
+                f.SetValue(o, isGo ? child : ft == typeof(Transform) ? child.transform : (object)(child.GetComponent(ft) ?? AddComponent(child, ft)));
+            }
+            return o;
         }
 
         internal static GameObject NewChild(GameObject parent, string name)

@@ -12,12 +12,12 @@ public class AdsTests : GameTest
         StartToMenu();
         PassLevels(9);
         OpenMap();
-        int money = Money();
+        int money = Money;
 
         OpenVideoScreen();
         WatchVideo();
         Assert.Equal(1, UserData.instance.userVideoAds.CountWatched);
-        Assert.Equal(money + 5, Money());
+        Assert.Equal(money + 5, Money);
         Assert.Equal("1/5", Find("countWatched").GetComponent<UILabel>().text);
 
         // The first tier's prize window follows its item's animation, whose end event is animation
@@ -26,11 +26,11 @@ public class AdsTests : GameTest
         Assert.True(WaitFor(() => MapScene.instance != null));
         OpenVideoScreen();
         WatchVideo();
-        Assert.Equal(money + 5, Money());
+        Assert.Equal(money + 5, Money);
         Assert.False(UserData.instance.boosts.ContainsKey(1));
         WatchVideo();
         Assert.Equal(3, UserData.instance.userVideoAds.CountWatched);
-        Assert.Equal(money + 5, Money());
+        Assert.Equal(money + 5, Money);
         Assert.Equal(1, UserData.instance.boosts[1]);
     }
 
@@ -42,14 +42,14 @@ public class AdsTests : GameTest
         StartToMenu();
         PassLevels(9);
         OpenMap();
-        int money = Money();
+        int money = Money;
         OpenVideoScreen();
 
         Appodeal.TestSkipNextVideo();
         WatchVideo();
 
         Assert.Equal(0, UserData.instance.userVideoAds.CountWatched);
-        Assert.Equal(money, Money());
+        Assert.Equal(money, Money);
         Assert.Contains("Window video ads not viewed", FrameLoop.Dump());
     }
 
@@ -79,7 +79,7 @@ public class AdsTests : GameTest
         StartToMenu();
         PassLevels(Controls.instance.LevelStartADS - 2);
         OpenMap();
-        int money = Money();
+        int money = Money;
 
         AdvertisementManager.Instance.ShowInterstitial();
         Assert.Equal(0, UserData.instance.lastHyperAdXShow);
@@ -93,7 +93,7 @@ public class AdsTests : GameTest
         AdvertisementManager.Instance.ShowInterstitial();
         Assert.NotEqual(0, UserData.instance.lastHyperAdXShow);
         Assert.True(WaitFor(() => Find("WindowThanksForAdWatching(Clone)") != null, 5f), "no thanks window");
-        Assert.Equal(money + 5, Money());
+        Assert.Equal(money + 5, Money);
         Assert.Contains("Ads watching thanks desc: 5", FrameLoop.Dump());
     }
 
@@ -104,17 +104,17 @@ public class AdsTests : GameTest
         StartServer();
         StartToMenu();
         OpenMap();
-        int money = Money();
+        int money = Money;
 
         Do("click moneyBtn");
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<WindowBankController>() != null), "the bank did not open");
         Do("click viewPortraitNormal/freeBtn");
         Wait(4);
-        Assert.Equal(money + Controls.instance.freeBows, Money());
+        Assert.Equal(money + Controls.instance.freeBows, Money);
 
         Do("click viewPortraitNormal/freeBtn");
         Wait(4);
-        Assert.Equal(money + Controls.instance.freeBows, Money());
+        Assert.Equal(money + Controls.instance.freeBows, Money);
         Assert.Matches(@"^\d+:\d\d", Find("viewPortraitNormal/label").GetComponent<UILabel>().text);
     }
 
@@ -186,7 +186,6 @@ public class AdsTests : GameTest
         Wait(4);
     }
 
-    private static int Money() => UserData.instance.money.GetCount("currency2");
 
     /// <summary>Passes the first levels of the map as the win records them, so the player stands at the next.</summary>
     private static void PassLevels(int count)

@@ -11,42 +11,6 @@ using Xunit;
 
 public class DataTests : GameTest
 {
-    private Process server;
-
-    public override void Dispose()
-    {
-        if (server != null) { server.Kill(); server.WaitForExit(); }
-        base.Dispose();
-    }
-
-    /// <summary>Starts the server stand-in with its settings and catalogue changed as given, and points the game at it.</summary>
-    private void StartServer(Action<JObject> settings, Action<JObject> catalogue = null)
-    {
-        string dir = Path.Combine(DataDir, "server");
-        Directory.CreateDirectory(dir);
-        string bin = AppContext.BaseDirectory;
-        JObject s = JObject.Parse(File.ReadAllText(Path.Combine(bin, "settings.json")));
-        JObject c = JObject.Parse(File.ReadAllText(Path.Combine(bin, "Resources", "catalogue.json")));
-        settings?.Invoke(s);
-        catalogue?.Invoke(c);
-        File.WriteAllText(Path.Combine(dir, "settings.json"), s.ToString());
-        File.WriteAllText(Path.Combine(dir, "catalogue.json"), c.ToString());
-
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "Server.dll")}\" {port} \"{dir}\" --settings \"{dir}/settings.json\" --catalogue \"{dir}/catalogue.json\"")
-        {
-            RedirectStandardOutput = true,
-            UseShellExecute = false,
-        });
-        string line;
-        while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("Server on")) { }
-        Task.Run(() => server.StandardOutput.ReadToEnd());
-        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + port);
-    }
-
     [Fact]
     public void ShippedCatalogueFillsEveryLibrary()
     {
@@ -396,13 +360,16 @@ public class DataTests : GameTest
         StartToMap();
         Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning));
         UserData.instance.life.ChangeCount(-1);
-        UserData.instance.money.AddCount("currency2", 100);
+        UserData.instance.money.AddCount("currency2", 1234);
         Do("click livesBtn");
         Assert.True(WaitFor(() => Find("WindowNoLives(Clone)") != null));
         Wait(1);
         Do("click buyBtn");
         string kept = Path.Combine(DataDir, "ActionLogsTable.bin");
         Assert.Contains("market_buy", File.ReadAllText(kept));
+        FrameLoop.Pause(true);
+        Assert.Contains("\"soft\": \"1224\"", File.ReadAllText(Path.Combine(DataDir, "LogTable.bin")));
+        FrameLoop.Pause(false);
 
         StartServer();
         NextRun(nameof(KeptEventsSent), DataDir);
@@ -415,6 +382,8 @@ public class DataTests : GameTest
 
         string log = Path.Combine(dataDir, "server", "log.jsonl");
         Assert.True(WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("market_buy") && File.ReadAllText(log).Contains("sessions"), 10));
+        IEnumerable<JToken> sent = File.ReadLines(log).Select(JObject.Parse).Where(l => (string)l["kind"] == "mobile_log").SelectMany(l => JArray.Parse((string)l["params"]["data"]));
+        Assert.Contains(sent, r => (string)r["table"] == "actions" && (string)r["soft"] == "1224" && r["shop_id"] == null);
         Assert.DoesNotContain("market_buy", File.ReadAllText(Path.Combine(dataDir, "ActionLogsTable.bin")));
     }
 
@@ -485,41 +454,4 @@ public class DataTests : GameTest
     /// device: in a new copy of the game and engine, as a new process has, with the same data folder
     /// and server.
     /// </summary>
-    private void NextRun(string method, params object[] args)
-    {
-        FrameLoop.Quit();
-        NextRunContext context = new NextRunContext();
-        try
-        {
-            Type type = context.LoadFromAssemblyPath(GetType().Assembly.Location).GetType(GetType().FullName);
-            try { type.GetMethod(nameof(Play), BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(type), new object[] { method, args }); }
-            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-        }
-        finally { context.Unload(); }
-    }
-
-    private void Play(string method, object[] args)
-    {
-        try { GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, args); }
-        catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-        finally { FrameLoop.Reset(); }
-    }
-
-    private sealed class NextRunContext : AssemblyLoadContext
-    {
-        private static readonly string[] Fresh = { "Game", "Stubs", "Start", "Game.Tests" };
-
-        public NextRunContext() : base(isCollectible: true) { }
-
-        protected override Assembly Load(AssemblyName name) =>
-            Fresh.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-    }
-
-    private void StopServer()
-    {
-        server.Kill();
-        server.WaitForExit();
-        server = null;
-        Environment.SetEnvironmentVariable("GAME_SERVER", null);
-    }
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -78,34 +79,97 @@ public abstract class GameTest : IDisposable
             Errors.Add(condition + "\n" + stackTrace);
     }
 
-    /// <summary>Starts the server stand-in on a free port of this machine and points the game at it.</summary>
-    protected void StartServer()
+    /// <summary>
+    /// Starts the server stand-in on a free port of this machine, with its settings and catalogue changed as
+    /// given, and points the game at it.
+    /// </summary>
+    protected void StartServer(Action<JObject> settings = null, Action<JObject> catalogue = null)
     {
+        string dir = Path.Combine(DataDir, "server");
+        Directory.CreateDirectory(dir);
+        string bin = AppContext.BaseDirectory;
+        JObject s = JObject.Parse(File.ReadAllText(Path.Combine(bin, "settings.json")));
+        JObject c = JObject.Parse(File.ReadAllText(Path.Combine(bin, "Resources", "catalogue.json")));
+        settings?.Invoke(s);
+        catalogue?.Invoke(c);
+        File.WriteAllText(Path.Combine(dir, "settings.json"), s.ToString());
+        File.WriteAllText(Path.Combine(dir, "catalogue.json"), c.ToString());
+
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        ProcessStartInfo info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Server.dll")}\" {port} \"{Path.Combine(DataDir, "server")}\"")
+        server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "Server.dll")}\" {port} \"{dir}\" --settings \"{dir}/settings.json\" --catalogue \"{dir}/catalogue.json\"")
         {
             RedirectStandardOutput = true,
             UseShellExecute = false,
-        };
-        server = Process.Start(info);
+        });
         string line;
         while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("Server on")) { }
         Task.Run(() => server.StandardOutput.ReadToEnd());
         Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + port);
     }
 
-    protected void Start() => GameStart.CreateFirstScene();
+    protected void StopServer()
+    {
+        server.Kill();
+        server.WaitForExit();
+        server = null;
+        Environment.SetEnvironmentVariable("GAME_SERVER", null);
+    }
 
-    /// <summary>A new run of the app on the same device: the objects go, the data folder stays.</summary>
-    protected void Restart()
+    protected JObject ServerStore() => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "store.json")));
+
+    /// <summary>
+    /// The app quits, and the named method of this test class plays the next run of the app on the same
+    /// device: a new copy of the game and engine, with the same data folder and server.
+    /// </summary>
+    protected void NextRun(string method, params object[] args)
     {
         FrameLoop.Quit();
-        FrameLoop.Reset();
-        GameStart.CreateFirstScene();
+        TestContext context = new TestContext();
+        try
+        {
+            Type type = context.LoadFromAssemblyPath(GetType().Assembly.Location).GetType(GetType().FullName);
+            try { type.GetMethod(nameof(Play), BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(type), new object[] { method, args }); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        }
+        finally { context.Unload(); }
     }
+
+    protected void Play(string method, object[] args)
+    {
+        try { GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, args); }
+        catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        finally { FrameLoop.Reset(); }
+    }
+
+    /// <summary>No exception was logged, but the one of the loading window's loader animation, which is missing art.</summary>
+    protected void NoErrors()
+    {
+        List<string> errors = Errors.Where(e => !e.Contains("LoadingWindowController.Start")).ToList();
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
+    /// <summary>Starts online and signs in from the start menu with the network's button; the map opens once that is done.</summary>
+    protected void SignIn(string button = "_vkAuthBtn", Action beforeSignIn = null)
+    {
+        StartServer();
+        StartToMenu();
+        beforeSignIn?.Invoke();
+        Do("click socialBtn");
+        Assert.True(WaitFor(() => Find(button) != null, 5f), "the sign-in window did not open");
+        Do("click " + button);
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open after sign-in");
+        Wait(1);
+        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
+    }
+
+    protected static int Money => UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2));
+
+    protected static int Boosts(int id) => UserData.instance.boosts.TryGetValue(id, out int count) ? count : 0;
+
+    protected void Start() => GameStart.CreateFirstScene();
 
     protected void Do(params string[] commands)
     {

@@ -53,7 +53,6 @@ public class MapTests : GameTest
         Assert.True(WaitFor(() => Find("Pillow_10") != null && Find("Pillow_11") == null, 10f), "the previous map did not open");
     }
 
-    private static int Money => UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2));
 
     [Fact]
     public void J16_BankPurchaseIsUnpaidAndTheVideoGivesFreeCurrency()
@@ -266,20 +265,6 @@ public class MapTests : GameTest
         System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "server", "store.json"), store.ToString());
     }
 
-    private JObject ServerStore() => JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(DataDir, "server", "store.json")));
-
-    /// <summary>Starts online and signs in with VK from the start menu; the map opens once that is done.</summary>
-    private void SignIn()
-    {
-        StartServer();
-        StartToMenu();
-        Do("click socialBtn");
-        Assert.True(WaitFor(() => Find("_vkAuthBtn") != null, 5f), "the sign-in window did not open");
-        Do("click _vkAuthBtn");
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open after sign-in");
-        Wait(1);
-        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
-    }
 
     private static GameObject MarketItem(string title) =>
         UnityEngine.Object.FindObjectsOfType<MarketWindowItemController>().First(i => i.transform.Find("titleLabel").GetComponent<UILabel>().text == title).gameObject;

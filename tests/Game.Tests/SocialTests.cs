@@ -32,21 +32,6 @@ public class SocialTests : GameTest
         System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "server", "store.json"), store.ToString());
     }
 
-    private JObject ServerStore() => JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(DataDir, "server", "store.json")));
-
-    /// <summary>Start online, then the start menu's sign-in with the network's button; the map opens once the sign-in is done.</summary>
-    private void SignIn(string button = "_vkAuthBtn", System.Action beforeSignIn = null)
-    {
-        StartServer();
-        StartToMenu();
-        beforeSignIn?.Invoke();
-        Do("click socialBtn");
-        Assert.True(WaitFor(() => Find(button) != null, 5f), "the sign-in window did not open");
-        Do("click " + button);
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open after sign-in");
-        Wait(1);
-        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
-    }
 
     [Fact]
     public void J43_SignInWithVkLoadsProfileAndFriendsAndStoresThePlayerOnTheServer()
@@ -64,12 +49,15 @@ public class SocialTests : GameTest
         Assert.Equal("Player", (string)player["last_name"]);
         Assert.Equal(player["uid"].ToString(), UserData.instance.uid);
 
-        string uid = UserData.instance.uid;
-        Restart();
+        NoErrors();
+        NextRun(nameof(SignedInAgain), UserData.instance.uid);
+    }
+
+    private void SignedInAgain(string uid)
+    {
         StartToMenu();
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene()), "a signed-in player goes straight to the map");
         Assert.Equal(uid, UserData.instance.uid);
-        NoErrors();
     }
 
     [Fact]
@@ -197,7 +185,12 @@ public class SocialTests : GameTest
             UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 4000);
         UserData.instance.Save(false);
 
-        Restart(); // zone 1 is closed: the start reports its achievement
+        NoErrors();
+        NextRun(nameof(ZoneAchievementOnTheNextStart)); // zone 1 is closed: the start reports its achievement
+    }
+
+    private void ZoneAchievementOnTheNextStart()
+    {
         var log = new System.Collections.Generic.List<string>();
         UnityEngine.Application.logMessageReceived += (c, st, t) => log.Add(c);
         StartToMenu();
@@ -207,7 +200,6 @@ public class SocialTests : GameTest
         Do("click googleAchievementsBtn", "click googleTopBtn");
         Assert.Contains("Play Games achievements: achievement achievement_zone_1 100%", log);
         Assert.Contains(log, l => l.StartsWith("Play Games leaderboards:"));
-        NoErrors();
     }
 
     /// <summary>Starts online with a cloud save that the player's other device left in Play Games' saved games (the auth save's
@@ -272,13 +264,6 @@ public class SocialTests : GameTest
         Assert.True(UserData.instance.FriendsRequestLife.ContainsKey("2001")); // not offered again today
         Assert.Null(Find("WindowLoading(Clone)"));
         NoErrors();
-    }
-
-    // The loading window's loader animation is missing art (Loading/loading), outside these jobs.
-    private void NoErrors()
-    {
-        var errors = Errors.Where(e => !e.Contains("LoadingWindowController.Start")).ToList();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
     }
 
     private static string Line(string name) => UnityEngine.FrameLoop.Dump().Split('\n').Last(l => l.Contains("/" + name + " "));

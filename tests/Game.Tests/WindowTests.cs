@@ -13,13 +13,6 @@ public class WindowTests : GameTest
         Wait(2);
     }
 
-    // The loading window's loader animation is missing art (Loading/loading), outside these jobs.
-    private void NoErrors()
-    {
-        var errors = Errors.Where(e => !e.Contains("LoadingWindowController.Start")).ToList();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
-    }
-
     private static WindowController Top => WindowsManager.instance.OpenedWindows.LastOrDefault();
 
     /// <summary>Records wins of levels 1..n with three stars, as the win window does.</summary>
@@ -29,9 +22,7 @@ public class WindowTests : GameTest
             UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 5000);
     }
 
-    private static int Boosts(int id) => UserData.instance.boosts.TryGetValue(id, out int count) ? count : 0;
 
-    private static int Money => UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2));
 
     [Fact]
     public void RateAppSendsFiveStarsToTheStoreAndFewerToSupport()
