@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -6,22 +7,44 @@ using Xunit;
 public class LevelTests : GameTest
 {
     /// <summary>Wins levels 1..id-1, opens the map and plays level id through its pillow and the start-level window.</summary>
-    private void EnterLevel(int id)
+    private void EnterLevel(int id, int startBoost = 0)
     {
         StartToMenu();
         UserData.instance.tutorial.PassScenario(100500);
+        Do("click playBtn");
+        OpenFromMap(id, startBoost);
+    }
+
+    /// <summary>Once the map opens: wins the levels before id, and opens level id from its pillow with Play.</summary>
+    private void OpenFromMap(int id, int startBoost = 0)
+    {
         UserData.instance.tutorial.PassScenario(id);
         for (int i = 1; i < id; i++)
             UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
-        Do("click playBtn");
+        if (startBoost > 0)
+            UserData.instance.AddBoost(startBoost, 1);
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
         Wait(1);
         Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
         Do("click Pillow_" + id);
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window\n" + string.Join("\n", Errors));
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
+        if (startBoost > 0)
+        {
+            Wait(0.5f);
+            Do("click StartLevelBoostItem(Clone)/toggle");
+        }
         Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene(), 10f), "the level did not open");
         Wait(3);
+    }
+
+    /// <summary>Quits the level (escape, then OK) back to the map.</summary>
+    private void QuitToMap()
+    {
+        Do("key escape");
+        Assert.True(WaitFor(() => Find("WindowAlert(Clone)") != null, 3f), "no quit confirm");
+        Do("click WindowAlert(Clone)/okBtn");
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene(), 10f), "the map did not open\n" + string.Join("\n", LevelErrors));
     }
 
     private static PlayPanel Panel => PlayPanel.instance;
@@ -121,22 +144,266 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Scratch()
+    public void J39_AWinShowsTheStarsRecordsTheScoreSyncsAndGoesOn()
     {
         if (Isolate()) return;
-        int id = int.Parse(System.Environment.GetEnvironmentVariable("JL_LEVEL") ?? "1");
-        EnterLevel(id);
+        StartServer();
+        EnterLevel(3);
         WaitForPlay();
-        var log = new System.Text.StringBuilder();
-        for (int i = 0; i < 30 && !LevelScene.playDone; i++)
-        {
-            PlayHints(1);
-            log.AppendLine($"move {i}: score {Level.score} left {Level.turnLeftCount} done {LevelScene.playDone} cond {Level.TestConditionComplete(0)} t {Time.time}");
-        }
-        Wait(3);
-        log.AppendLine("windows: " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)));
-        System.IO.File.WriteAllText("/tmp/jl/log.txt", log.ToString());
-        System.IO.File.WriteAllText("/tmp/jl/dump.txt", FrameLoop.Dump());
-        System.IO.File.WriteAllText("/tmp/jl/errors.txt", string.Join("\n-----\n", LevelErrors));
+
+        PlayHints(30);
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", LevelErrors));
+        CompletedLevelStatisticsStruct stats = UserData.instance.levelStatistics.GetStatistics(3);
+        Assert.Equal(Level.score, stats.bestScore);
+        Assert.Equal(3, UserData.instance.levelStatistics.lastPassedLevel);
+        Assert.True(WaitFor(() => UserData.instance.levelStatistics.levelsForSynchronize.Count == 0, 10f), "the win was not synced");
+        int stars = LevelScene.levelLib.GetCompleteStarsCount(Level.score);
+        Assert.InRange(stars, 1, 3);
+
+        Wait(4);
+        Do("click WindowLevelWin(Clone)/mainPartButtonsController/nextLevelBtn");
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 10f), "the next level was not offered\n" + string.Join("\n", LevelErrors));
+        Assert.Equal(4, Find("WindowStartLevel(Clone)").GetComponent<StartLevelWindowController>().levelLib.id);
+        Assert.Empty(LevelErrors);
     }
+
+    [Fact]
+    public void J40_ALossToTheSnitchesOffersTheGloveForCoins()
+    {
+        if (Isolate()) return;
+        EnterLevel(14);
+        UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
+        WaitForPlay();
+
+        // Level 14's snitches eat their way out while plain hint moves leave them be.
+        PlayHints(40);
+        Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") != null, 10f), "no extra-moves offer " + Level.turnLeftCount + " " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + string.Join("\n", LevelErrors));
+        Assert.False(Level.TestVictory(0));
+        Assert.True(Find("WindowAdditionalMoves(Clone)/view/glovePanel/panelObject") != null, "no glove offer");
+        int moves = Level.turnLeftCount;
+        Wait(1);
+        Do("click WindowAdditionalMoves(Clone)/view/glovePanel/buttonObject");
+        Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") == null && Panel.interactionAllowed, 10f), "the glove did not resume play\n" + string.Join("\n", LevelErrors));
+        Assert.True(UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2)) < 500);
+        Assert.False(LevelScene.playDone);
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J42_SettingsPauseTheBoardAndQuittingTheLevelCostsALife()
+    {
+        if (Isolate()) return;
+        EnterLevel(3);
+        int lives = UserData.instance.life.count;
+        WaitForPlay();
+        int moves = Level.turnLeftCount;
+
+        Do("click levelUI/settingsBtnLandscape");
+        Assert.True(WaitFor(() => Find("WindowSettings(Clone)") != null, 3f), "no settings\n" + string.Join("\n", LevelErrors));
+        List<GemData> hint = Level.gems.GetRandomTurnVariant();
+        Swap(hint[0].cell, hint[1].cell);
+        Assert.Equal(moves, Level.turnLeftCount);
+        bool sound = AudioManager.instance.GetSoundEnabled();
+        Do("click WindowSettings(Clone)/soundBtn");
+        Assert.NotEqual(sound, AudioManager.instance.GetSoundEnabled());
+        Do("click WindowSettings(Clone)/closeBtn");
+        Assert.True(WaitFor(() => Find("WindowSettings(Clone)") == null, 3f), "the settings stayed");
+        Swap(hint[0].cell, hint[1].cell);
+        Assert.Equal(moves - 1, Level.turnLeftCount);
+
+        QuitToMap();
+        Assert.Equal(lives - 1, UserData.instance.life.count);
+        Assert.Empty(LevelErrors);
+    }
+
+    private static int Boosts(int id) => UserData.instance.boosts.TryGetValue(id, out int count) ? count : 0;
+
+    [Fact]
+    public void J37_TheWhipFromTheBoostBarBreaksTheTappedGemForNoMove()
+    {
+        if (Isolate()) return;
+        EnterLevel(9);
+        UserData.instance.AddBoost(BoostLibrary.ID_WHIP, 1);
+        WaitForPlay();
+        int moves = Level.turnLeftCount;
+
+        BoostItemController whip = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && b.boostData.isWhip);
+        Assert.True(UICamera.SimulateClick(whip.transform.Find("buttonObject").gameObject));
+        Wait(0.1f);
+        Assert.True(Panel.activeBoost != null && Panel.activeBoost.isWhip, "the whip was not taken up\n" + string.Join("\n", LevelErrors));
+        CellData target = Level.cells.list.First(c => Plain(c) && c.row > 1);
+        GemData gem = target.gem;
+        Do("press " + Point(target), "release");
+        Assert.True(WaitFor(() => Panel.interactionAllowed && target.gem != gem, 10f), "the whip did not break the gem");
+        Assert.Equal(0, Boosts(BoostLibrary.ID_WHIP));
+        Assert.Equal(moves, Level.turnLeftCount);
+        Assert.Null(Panel.activeBoost);
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J38_AStartBoostTickedInTheStartWindowIsSpentAndPutsAColourBombOnTheBoard()
+    {
+        if (Isolate()) return;
+        EnterLevel(9, BoostLibrary.ID_GENERATE_COLOR_BOMB);
+        Assert.Contains(BoostLibrary.ID_GENERATE_COLOR_BOMB, LevelScene.startBoosts);
+        Assert.Equal(0, Boosts(BoostLibrary.ID_GENERATE_COLOR_BOMB));
+        WaitForPlay();
+        Assert.Contains(Level.gems.list, g => g.cell != null && GemLibrary.instance.IsColorBombItem(g.libItem));
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J41_ATimedLevelRunsOnTheClockAndMovesSpendNoTurns()
+    {
+        if (Isolate()) return;
+        EnterLevel(10);
+        WaitForPlay();
+        Assert.False(LevelScene.levelLib.restriction.isTurnType);
+        // The panel shows the seconds left as hh:mm:ss (90 at the start, less as the device clock runs).
+        string shown = Find("restrictionPanel/valueLabel").GetComponent<UILabel>().text;
+        Assert.True(TimeSpan.TryParse(shown, out TimeSpan span) && span.TotalSeconds > 80 && span.TotalSeconds <= 90, "panel " + shown);
+
+        PlayHints(2);
+        Assert.True(Level.score > 0);
+        Assert.False(LevelScene.playDone);
+        // The level's clock is the device clock: it runs down to zero from the start.
+        int now = PFExtensions.PFExtension.GetTimestamp();
+        // (Extra-time gems matched on the way add their seconds.)
+        Assert.True(Level.GetLeftTime(now) > 80, "left " + Level.GetLeftTime(now));
+        Assert.Equal(0, Level.GetLeftTime(now + 300));
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J35_TheConditionsPanelShowsEachGoalAndCountsItDown()
+    {
+        if (Isolate()) return;
+        EnterLevel(9);
+        WaitForPlay();
+
+        System.IO.File.WriteAllText("/tmp/jl/dump.txt", FrameLoop.Dump());
+        List<ConditionController> goals = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().ToList();
+        Assert.Equal(new[] { "1000", "0/12", "0/12", "0/2" }, goals.Select(g => g.label.text));
+        // A move that lines up red (colour 1) or blue (colour 3) gems, the two colour goals.
+        for (int i = 0; i < 6 && goals[1].currentValue + goals[2].currentValue == 0; i++)
+        {
+            List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant())
+                .OrderByDescending(v => v.Skip(2).Count(g => g.color != null && (g.color.id == 1 || g.color.id == 3))).First();
+            Swap(move[0].cell, move[1].cell);
+        }
+        Assert.Contains(goals.Skip(1).Take(2), g => g.currentValue > 0);
+        Assert.Contains(goals.Skip(1).Take(2), g => g.label.text == g.currentValue + "/12" || g.tick.gameObject.activeSelf);
+        Assert.Empty(LevelErrors);
+    }
+
+    private static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
+
+    [Fact]
+    public void AGoalMetWithMovesLeftEndsTheLevelAndSpendsTheMovesOnTheBonus()
+    {
+        if (Isolate()) return;
+        EnterLevel(6);
+        WaitForPlay();
+
+        // Moves on the shell rows (2 and 3) first, until the shell goal is met.
+        int left = 0;
+        for (int i = 0; i < 20 && !Level.TestConditionComplete(0); i++)
+        {
+            List<GemData> move = Enumerable.Range(0, 8).Select(_ => Level.gems.GetRandomTurnVariant())
+                .OrderByDescending(v => v.Count(g => g.cell != null && (g.cell.row == 2 || g.cell.row == 3))).First();
+            left = Level.turnLeftCount;
+            Swap(move[0].cell, move[1].cell);
+        }
+        Assert.True(Level.TestConditionComplete(0), "the shell goal was not met in 20 moves");
+        Assert.True(left > 1, "no move was left");
+        // The moves left were spent on the winning bonus.
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", LevelErrors));
+        Assert.Equal(0, Level.turnLeftCount);
+        Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(6).bestScore);
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J34_SwappingTheLineGemIntoTheBombFiresTheirCombo()
+    {
+        if (Isolate()) return;
+        EnterLevel(5);
+        WaitForPlay();
+        CellData line = Cell(6, 5), bomb = Cell(6, 6);
+        Assert.True(GemLibrary.instance.IsLineItem(line.gem.libItem) && GemLibrary.instance.IsBombItem(bomb.gem.libItem));
+
+        Swap(line, bomb);
+        Assert.True(WaitFor(() => Panel.interactionAllowed, 10f));
+        // The combo clears three rows and three columns through the bomb's cell.
+        Assert.True(Level.score >= 13 * 3 * GemLibrary.instance.simpleItem.points, "score " + Level.score);
+        Assert.DoesNotContain(Level.gems.list, g => g.cell != null && (GemLibrary.instance.IsLineItem(g.libItem) || GemLibrary.instance.IsBombItem(g.libItem)) && g.cell.row == 6);
+        Assert.Empty(LevelErrors);
+    }
+
+    /// <summary>The special gem a swap should make at its target: five in a line a colour bomb, a cross of two lines a bomb, four a line gem.</summary>
+    private static string ShapeAt(CellData from, CellData to)
+    {
+        ColorLibItem ColorAt(CellData c) => (c == from ? to : c == to ? from : c).gem?.color;
+        int Run(int dr, int dc)
+        {
+            int n = 1;
+            for (CellData x = to.GetAdjacentCell(dr, dc); x != null && ColorAt(x) == ColorAt(to); x = x.GetAdjacentCell(dr, dc)) n++;
+            for (CellData x = to.GetAdjacentCell(-dr, -dc); x != null && ColorAt(x) == ColorAt(to); x = x.GetAdjacentCell(-dr, -dc)) n++;
+            return n;
+        }
+        int h = Run(0, 1), v = Run(1, 0);
+        return Math.Max(h, v) >= 5 ? "colour bomb" : h >= 3 && v >= 3 ? "bomb" : Math.Max(h, v) == 4 ? "line" : "none";
+    }
+
+    /// <summary>Plays the level's set-up swap and checks the special gem it leaves on the board (none stands there before).</summary>
+    private void ShapeMakes(int level, int row, int col, int toRow, int toCol)
+    {
+        OpenFromMap(level);
+        WaitForPlay();
+        // The random fill around the set-up may lengthen its line: the shape on the board decides.
+        string kind = ShapeAt(Cell(row, col), Cell(toRow, toCol));
+        Assert.NotEqual("none", kind);
+        Swap(Cell(row, col), Cell(toRow, toCol));
+        GemLibrary lib = GemLibrary.instance;
+        string[] made = Level.gems.list.Where(g => g.cell != null && g.libItem != null)
+            .Select(g => lib.IsLineItem(g.libItem) ? "line" : lib.IsBombItem(g.libItem) ? "bomb" : lib.IsColorBombItem(g.libItem) ? "colour bomb" : null)
+            .Where(k => k != null).ToArray();
+        Assert.True(made.Contains(kind), $"level {level}: {kind} expected, made: {string.Join(", ", made)}\n" + string.Join("\n", LevelErrors));
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void MatchShapesMakeSpecialGems()
+    {
+        if (Isolate()) return;
+        // The catalogue's set-ups: four in a column (level 2), an L of five (level 3), five in a row (level 4).
+        StartToMenu();
+        UserData.instance.tutorial.PassScenario(100500);
+        for (int i = 1; i <= 3; i++)
+            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
+        Do("click playBtn");
+        ShapeMakes(2, 3, 5, 3, 4);
+        QuitToMap();
+        ShapeMakes(3, 2, 5, 3, 5);
+        QuitToMap();
+        ShapeMakes(4, 5, 4, 4, 4);
+    }
+
+    [Fact]
+    public void J36_AMatchOnShellsBreaksThemAndCountsTheShellGoalDown()
+    {
+        if (Isolate()) return;
+        EnterLevel(6);
+        WaitForPlay();
+        int shells = Level.GetShellRemainingCount();
+
+        // Level 6's set-up: the swap lines up three on the shell row.
+        Swap(Cell(2, 3), Cell(3, 3));
+        Assert.True(Level.GetShellRemainingCount() <= shells - 3, $"shells {shells} -> {Level.GetShellRemainingCount()}");
+        ConditionController goal = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>()[1];
+        Assert.Equal(Level.GetShellRemainingCount(), goal.totalValue - goal.currentValue);
+        Assert.Empty(LevelErrors);
+    }
+
 }
