@@ -72,8 +72,8 @@ public class LevelTests : GameTest
         Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 10f), "the board did not take input\n" + string.Join("\n", Errors));
     }
 
-    /// <summary>Errors of the level's own code (the start-level window and the loader lack art outside these jobs).</summary>
-    private List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController") && !e.Contains("ChampionsPanelController") && !e.Contains("SocialFriendsWindowController")).ToList();
+    /// <summary>Errors of the level's own code (the loader animation lacks art, outside these jobs).</summary>
+    private List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController")).ToList();
 
     /// <summary>Whether swapping the plain gems of two cells would line up three of a colour.</summary>
     private static bool LinesUp(CellData a, CellData b)
