@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class LevelTests : GameTest
+public class LevelTests : LevelTest
 {
     /// <summary>Wins levels 1..id-1, opens the map and plays level id through its pillow and the start-level window.</summary>
     private void EnterLevel(int id, int startBoost = 0)
@@ -47,24 +47,8 @@ public class LevelTests : GameTest
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene(), 10f), "the map did not open\n" + string.Join("\n", LevelErrors));
     }
 
-    private static PlayPanel Panel => PlayPanel.instance;
-    private static LevelData Level => LevelScene.levelData;
 
-    /// <summary>The screen point of a cell's centre (screen and world map one to one).</summary>
-    private static string Point(CellData cell)
-    {
-        Transform t = Panel.transform;
-        float x = t.localPosition.x + cell.col * PlayPanel.CELL_WIDTH * t.localScale.x;
-        float y = t.localPosition.y - cell.row * PlayPanel.CELL_HEIGHT * t.localScale.y;
-        return FormattableString.Invariant($"{x} {y}");
-    }
 
-    /// <summary>Drags the gem of one cell onto the next, as a finger does, and lets the move play out.</summary>
-    private void Swap(CellData from, CellData to)
-    {
-        Do("press " + Point(from), "move " + Point(to), "release");
-        WaitFor(() => Panel.interactionAllowed, 10f);
-    }
 
     /// <summary>Waits for the board to settle and the prestart goals window to close itself.</summary>
     private void WaitForPlay()
@@ -72,8 +56,6 @@ public class LevelTests : GameTest
         Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 10f), "the board did not take input\n" + string.Join("\n", Errors));
     }
 
-    /// <summary>Errors of the level's own code (the loader animation lacks art, outside these jobs).</summary>
-    private List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController")).ToList();
 
     /// <summary>Whether swapping the plain gems of two cells would line up three of a colour.</summary>
     private static bool LinesUp(CellData a, CellData b)
@@ -297,7 +279,6 @@ public class LevelTests : GameTest
         Assert.Empty(LevelErrors);
     }
 
-    private static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
 
     [Fact]
     public void AGoalMetWithMovesLeftEndsTheLevelAndSpendsTheMovesOnTheBonus()

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-public class LevelWindowTests : GameTest
+public class LevelWindowTests : LevelTest
 {
     /// <summary>Once the map is open: wins the levels before id, and plays level id from its pillow and the start-level window.</summary>
     private void OpenLevel(int id, bool tutorialPassed = true)
@@ -47,27 +47,10 @@ public class LevelWindowTests : GameTest
         OpenLevel(id, tutorialPassed);
     }
 
-    private static PlayPanel Panel => PlayPanel.instance;
-    private static LevelData Level => LevelScene.levelData;
 
-    /// <summary>Errors but the loading window's (its loader animation is missing art).</summary>
-    private List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController")).ToList();
 
-    private static string Point(CellData cell)
-    {
-        Transform t = Panel.transform;
-        float x = t.localPosition.x + cell.col * PlayPanel.CELL_WIDTH * t.localScale.x;
-        float y = t.localPosition.y - cell.row * PlayPanel.CELL_HEIGHT * t.localScale.y;
-        return FormattableString.Invariant($"{x} {y}");
-    }
 
-    private void Swap(CellData from, CellData to)
-    {
-        Do("press " + Point(from), "move " + Point(to), "release");
-        WaitFor(() => Panel.interactionAllowed, 10f);
-    }
 
-    private static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
 
     private static void ClickBoost(Func<BoostLibItem, bool> which)
     {
