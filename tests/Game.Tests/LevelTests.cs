@@ -264,7 +264,6 @@ public class LevelTests : LevelTest
         EnterLevel(9);
         WaitForPlay();
 
-        System.IO.File.WriteAllText("/tmp/jl/dump.txt", FrameLoop.Dump());
         List<ConditionController> goals = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().ToList();
         Assert.Equal(new[] { "1000", "0/12", "0/12", "0/2" }, goals.Select(g => g.label.text));
         // A move that lines up red (colour 1) or blue (colour 3) gems, the two colour goals.
