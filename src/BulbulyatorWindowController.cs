@@ -332,7 +332,7 @@ public class BulbulyatorWindowController : PanelWindowController
 
 		if (GlobalSceneManager.instance.IsMapScene())
 		{
-			MapUI mapUI = uiRootGameObject.GetComponent<MapUI>();
+			MapUI mapUI = MapUI.instance;
 			if (mapUI != null)
 			{
 				mapUI.CheckBulbylator();
@@ -375,7 +375,7 @@ public class BulbulyatorWindowController : PanelWindowController
 	{
 		if (GlobalSceneManager.instance.IsMapScene())
 		{
-			MapUI mapUI = uiRootGameObject.GetComponent<MapUI>();
+			MapUI mapUI = MapUI.instance;
 			if (mapUI != null)
 			{
 				mapUI.UpdateBulbulyatorCounter();

@@ -155,8 +155,8 @@ public class PresentsItemButtonsController : MonoBehaviour
 
         if (needDrop)
         {
-            // Uses the last life drop; if there is none, index 0 is used.
-            int lifeDropIndex = 0;
+            // Uses the last life drop; -1 when there is none.
+            int lifeDropIndex = -1;
             for (int i = 0; i < viralityItem.drops.items.Count; i++)
             {
                 LifeDropItem lifeItem = viralityItem.drops.items[i] as LifeDropItem;
@@ -172,7 +172,7 @@ public class PresentsItemButtonsController : MonoBehaviour
             // 2.
             if (presentsUI.CurrentAction == 0)
             {
-                if (needOnceToAll)
+                if (needOnceToAll && lifeDropIndex >= 0)
                 {
                     int maxLifeValue = UserData.instance.life.maxCount - UserData.instance.life.count;
 
@@ -191,7 +191,7 @@ public class PresentsItemButtonsController : MonoBehaviour
                     WindowsManager.instance.ShowRewardInformer(viralityItem.drops.items);
                 }
 
-                if (needOnceToAll)
+                if (needOnceToAll && lifeDropIndex >= 0)
                 {
                     // Reset to 1 after showing, because the library item is shared and ApplyDrop
                     // needs the per-row amount.
