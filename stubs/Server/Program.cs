@@ -168,7 +168,8 @@ static class GameServer
 
     static void Error(HttpListenerContext context, int status, int code, string message)
     {
-        Answer(context, status, new JObject { ["error"] = new JObject { ["error_code"] = code, ["error_msg"] = message } });
+        // The game reads response.data before it checks for an error (MapUI.ShowReturnFriendWindow), so failures carry an empty one.
+        Answer(context, status, new JObject { ["error"] = new JObject { ["error_code"] = code, ["error_msg"] = message }, ["data"] = new JArray() });
     }
 
     static void Log(string kind, Dictionary<string, string> p)

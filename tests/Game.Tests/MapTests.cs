@@ -189,8 +189,9 @@ public class MapTests : GameTest
     public void PresentsGetAllWithFullLivesAsksOnceThenAcceptsEveryGift()
     {
         if (Isolate()) return;
-        SeedPresents(2, 2);
+        SeedPresents(2, 14);
         SignIn();
+        int before = Money;
         Do("click mailBtn");
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectsOfType<PresentsItemController>().Length == 2, 10f), "no presents");
         Wait(1);
@@ -200,6 +201,7 @@ public class MapTests : GameTest
         Do("click WindowAlert(Clone)/okBtn");
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectsOfType<PresentsItemController>().Length == 0, 3f), "get all left presents");
         Assert.Equal(0, UserData.instance.viralityCount);
+        Assert.Equal(before + 10, Money);                           // the coin gift pays its coins, not a life count
         Do("key escape", "key escape");
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null, 10f), "back did not return to the map");
         Wait(1);

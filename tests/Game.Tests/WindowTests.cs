@@ -97,6 +97,7 @@ public class WindowTests : GameTest
 
         Assert.Equal(money + 50, Money);
         Assert.False(UserData.instance.bulbulyatorActive);
+        Assert.Null(Find("bulbulyatorBtn"));                        // the map hides the finished bulbulyator
         Assert.IsType<RewardInformerController>(Top);
         Do("click _continueBtn", "wait 1");
         Assert.Empty(WindowsManager.instance.OpenedWindows);
