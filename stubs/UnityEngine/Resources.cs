@@ -100,7 +100,7 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a prefab template (kept out of the scene) from a view file's text:
-        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value.</summary>
+        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value or a Vector2 "(x, y)".</summary>
         internal static GameObject BuildView(string name, string text)
         {
             var root = new GameObject(name, false);
@@ -165,6 +165,8 @@ namespace UnityEngine
                         }
                         // "field = true" or "field = 3": a serialized value the prefab sets.
                         if (f.FieldType.IsPrimitive) { f.SetValue(c, Convert.ChangeType(path, f.FieldType, System.Globalization.CultureInfo.InvariantCulture)); break; }
+                        // "field = (300, 200)": a serialized Vector2.
+                        if (f.FieldType == typeof(Vector2)) { float[] xy = path.Trim('(', ')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); f.SetValue(c, new Vector2(xy[0], xy[1])); break; }
                         GameObject linked = (GameObject)Load(path, typeof(GameObject));
                         f.SetValue(c, f.FieldType == typeof(GameObject) ? linked : (object)linked.GetComponent(f.FieldType));
                         break;

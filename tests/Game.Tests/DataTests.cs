@@ -321,17 +321,17 @@ public class DataTests : GameTest
         StartToMap();
         UserData.instance.life.ChangeCount(-2);
 
-        FrameLoop.Pause(true);
+        Do("pause");
         var scheduled = AndroidNative.LocalDelegate.All();
         Assert.Equal(new[] { 43355, 43360, 43361, 43362 }, scheduled.Select(n => n.id).OrderBy(id => id));
         TimeSpan full = scheduled.Single(n => n.id == 43355).fireTimeUtc - DateTime.UtcNow;
         Assert.InRange(full.TotalSeconds, 2 * 1800 - 10, 2 * 1800);
 
-        FrameLoop.Pause(false);
+        Do("resume");
         Assert.Empty(AndroidNative.LocalDelegate.All());
 
         UserData.instance.life.RestoreFully();
-        FrameLoop.Pause(true);
+        Do("pause");
         Assert.Equal(new[] { 43360, 43361, 43362 }, AndroidNative.LocalDelegate.All().Select(n => n.id).OrderBy(id => id));
     }
 

@@ -209,9 +209,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
         int moves = Level.turnLeftCount;
 
-        BoostItemController whip = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && b.boostData.isWhip);
-        Assert.True(UICamera.SimulateClick(whip.transform.Find("buttonObject").gameObject));
-        Wait(0.1f);
+        Do("click Boost(Clone)/buttonObject 1");                    // the whip, first on the bar
         Assert.True(Panel.activeBoost != null && Panel.activeBoost.isWhip, "the whip was not taken up\n" + string.Join("\n", LevelErrors));
         CellData target = Level.cells.list.First(c => Plain(c) && c.row > 1);
         GemData gem = target.gem;

@@ -194,7 +194,7 @@ public class LevelWindowTests : LevelTest
         if (Isolate()) return;
         EnterLevel(7, false);
         Assert.True(WaitFor(() => Find("Tutor_cat(Clone)") != null && Panel.interactionAllowed, 10f), "no tutorial cat");
-        ClickBoost(b => b.isWhip);
+        Do("click Boost(Clone)/buttonObject 1");                    // the whip, first on the bar
         Assert.True(WaitFor(() => Find("WindowTutorialBoostAsk(Clone)") != null, 3f), "no tutorial-boost window\n" + string.Join("\n", LevelErrors));
         Assert.Equal(LocaleManager.instance.GetItem("windows.askBostTutorial.getFreeLabel"), Text("WindowTutorialBoostAsk(Clone)/viewLandscape/buyPanelView/buttonLabel"));
         int money = Money;
@@ -203,7 +203,7 @@ public class LevelWindowTests : LevelTest
         Assert.Equal(4, Boosts(BoostLibrary.ID_WHIP));
         Assert.Equal(money, Money);
 
-        ClickBoost(b => b.isWhip);
+        Do("click Boost(Clone)/buttonObject 1");
         Wait(0.5f);
         CellData shown = Cell(6, 4);
         GemData gem = shown.gem;

@@ -79,19 +79,21 @@ public class MapTests : GameTest
         if (Isolate()) return;
         StartServer();
         StartToMapWith(8, 1);
-        UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 20);
+        UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 40);
 
         Do("click marketBtn");
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<MarketWindowItemController>() != null, 10f), "no market\n" + string.Join("\n", Errors));
-        GameObject buy = MarketItem("Market 21").transform.Find("buyBtn").gameObject;
 
-        Click(buy);
+        Do("click buyBtn 2");                                       // the second row, "Market 21": a whip for 20
+        Assert.Equal(20, Money);
+        Assert.Equal(1, Boosts(1));
+        Do("click buyBtn 3");                                       // "Market 26": a line transformer for 20
         Assert.Equal(0, Money);
-        Assert.Equal(1, UserData.instance.boosts[1]);
+        Assert.Equal(1, Boosts(6));
 
-        Click(buy);
+        Do("click buyBtn 2");
         Assert.True(WaitFor(() => Find("WindowBank(Clone)") != null, 3f), "short of money, the bank did not open");
-        Assert.Equal(1, UserData.instance.boosts[1]);
+        Assert.Equal(1, Boosts(1));
     }
 
     [Fact]
@@ -103,7 +105,7 @@ public class MapTests : GameTest
         Do("click marketBtn");
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<MarketWindowItemController>() != null, 10f), "no market");
 
-        Click(MarketItem("Market 21").transform.Find("infoBtn").gameObject);
+        Do("click infoBtn 2");                                      // "Market 21"
         Assert.True(WaitFor(() => Find("WindowBoostBuy(Clone)") != null, 3f), "no buy-boost window\n" + string.Join("\n", Errors));
         Wait(1);
         Do("click WindowBoostBuy(Clone)/portraitView/buyBtn");
@@ -172,11 +174,12 @@ public class MapTests : GameTest
         Assert.True(WaitFor(() => UnityEngine.Object.FindObjectsOfType<PresentsItemController>().Length == 3, 10f), "no presents\n" + string.Join("\n", Errors));
         Wait(1);
 
-        Click(Present("1").transform.Find("uiPortrait/buttons/acceptButton").gameObject);
+        Do("click acceptButton 2");                                 // the second gift of three
+        Assert.True(WaitFor(() => Present("2") == null, 2f), "the accepted present stayed");
         Assert.Equal(before + 10, Money);
         Do("key escape");                                           // the reward window
-        Click(Present("2").transform.Find("uiPortrait/buttons/cancelButton").gameObject);
-        Assert.True(WaitFor(() => Present("2") == null, 2f), "the declined present stayed");
+        Do("click cancelButton 1");
+        Assert.True(WaitFor(() => Present("1") == null, 2f), "the declined present stayed");
         Assert.Equal(before + 10, Money);
 
         Do("key escape");
@@ -230,20 +233,15 @@ public class MapTests : GameTest
         Do("click WindowFeedbackAsk(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Find("WindowFeedbackSend(Clone)") != null, 3f), "no feedback form");
         Wait(1);
-        Type(Find("WindowFeedbackSend(Clone)/viewPortrait/uiInput").GetComponent<UIInput>(), "Nice cats", Find("WindowFeedbackSend(Clone)").GetComponent<WindowFeedbackSendController>().OnChange);
+        // The field's changes go to the handler, as the form's prefab wires them.
+        Find("WindowFeedbackSend(Clone)/viewPortrait/uiInput").GetComponent<UIInput>().onChange.Add(new EventDelegate(Find("WindowFeedbackSend(Clone)").GetComponent<WindowFeedbackSendController>().OnChange));
+        Do("click WindowFeedbackSend(Clone)/viewPortrait/uiInput", "type Nice cats");
         Do("click WindowFeedbackSend(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Money == before + Controls.instance.feedbackPrizeCount, 5f), "no feedback reward\n" + string.Join("\n", Errors));
         Assert.True(WaitFor(() => Find("WindowRewardInformer(Clone)") != null, 3f), "the reward is not shown");
         Assert.Equal("Nice cats", (string)((JObject)ServerStore()["feedback"]).Properties().Single().Value["text"]);
         Wait(2);
         Assert.Equal(before + Controls.instance.feedbackPrizeCount, Money);
-    }
-
-    /// <summary>Text typed into a field whose changes go to the handler, as the form's prefab wires them.</summary>
-    private static void Type(UIInput input, string text, EventDelegate.Callback onChange)
-    {
-        input.onChange.Add(new EventDelegate(onChange));
-        input.value = text;
     }
 
     /// <summary>The server stand-in's store before it starts: the signed-in player's friend 1001 plays, and has sent them these gifts (virality ids).</summary>
@@ -263,16 +261,5 @@ public class MapTests : GameTest
         };
         System.IO.Directory.CreateDirectory(System.IO.Path.Combine(DataDir, "server"));
         System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "server", "store.json"), store.ToString());
-    }
-
-
-    private static GameObject MarketItem(string title) =>
-        UnityEngine.Object.FindObjectsOfType<MarketWindowItemController>().First(i => i.transform.Find("titleLabel").GetComponent<UILabel>().text == title).gameObject;
-
-    /// <summary>A click on this very object (the start's click command picks objects by name).</summary>
-    private static void Click(GameObject target)
-    {
-        Assert.True(UICamera.SimulateClick(target), target.name + " takes no input");
-        Wait(0.5f);
     }
 }
