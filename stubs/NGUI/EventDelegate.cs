@@ -1,9 +1,10 @@
-// Stand-in for NGUI's EventDelegate: a callback (a delegate, or a method named on a target) kept in lists and run in order.
+// Stand-in for NGUI's EventDelegate: a callback (a delegate, or a method named on a target, with the arguments a prefab stored) kept in lists and run in order.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
@@ -11,6 +12,7 @@ public class EventDelegate
     public MonoBehaviour target;
     public string methodName;
     public bool oneShot;
+    internal object[] arguments = new object[0];
     Callback callback;
 
     public EventDelegate() { }
@@ -21,11 +23,8 @@ public class EventDelegate
     {
         if (callback != null) { callback(); return true; }
         if (target == null || string.IsNullOrEmpty(methodName)) return false;
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            MethodInfo m = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-            if (m != null) { m.Invoke(target, null); return true; }
-        }
+        MethodInfo m = UnityEngine.Events.PersistentCall.FindMethod(target.GetType(), methodName, arguments.Length);
+        if (m != null) { m.Invoke(target, arguments); return true; }
         Debug.LogError("EventDelegate: no method " + methodName + " on " + target.GetType().Name);
         return false;
     }

@@ -74,7 +74,8 @@ public class UICamera : MonoBehaviour
         Collider c = go.GetComponent<Collider>();
         if (c != null && !c.enabled) return false;
         UIButton b = go.GetComponent<UIButton>();
-        return b == null || b.isEnabled;
+        UnityEngine.UI.Selectable s = go.GetComponent<UnityEngine.UI.Selectable>();
+        return (b == null || b.isEnabled) && (s == null || s.interactable);
     }
 
     /// <summary>Screen point to world point through the UI root.</summary>
@@ -105,7 +106,8 @@ public class UICamera : MonoBehaviour
     }
 
     static bool IsReceiver(GameObject go) =>
-        go.GetComponent<Collider>() != null || go.GetComponent<UIEventListener>() != null || go.GetComponent<UIWidgetContainer>() != null || go.GetComponent<UIDragScrollView>() != null;
+        go.GetComponent<Collider>() != null || go.GetComponent<UIEventListener>() != null || go.GetComponent<UIWidgetContainer>() != null || go.GetComponent<UIDragScrollView>() != null
+        || go.GetComponent<UnityEngine.UI.Selectable>() != null;
 
     static bool Hit(GameObject go, Vector3 world)
     {
@@ -117,7 +119,9 @@ public class UICamera : MonoBehaviour
             return p.x >= d.x && p.x <= d.z && p.y >= d.y && p.y <= d.w;
         }
         BoxCollider box = go.GetComponent<BoxCollider>();
-        if (box == null) return false;
+        // A uGUI control without a collider is hit within its rectangle.
+        if (box == null) return go.transform is RectTransform rt && p.x >= -rt.sizeDelta.x * rt.pivot.x && p.x <= rt.sizeDelta.x * (1 - rt.pivot.x)
+            && p.y >= -rt.sizeDelta.y * rt.pivot.y && p.y <= rt.sizeDelta.y * (1 - rt.pivot.y);
         return Mathf.Abs(p.x - box.center.x) <= box.size.x * 0.5f && Mathf.Abs(p.y - box.center.y) <= box.size.y * 0.5f;
     }
 

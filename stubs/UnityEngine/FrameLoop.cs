@@ -377,7 +377,7 @@ namespace UnityEngine
                     return nl;
             }
             Type t = v.GetType();
-            if (t.IsValueType || t.Assembly == engine || depth > 7 || !t.IsDefined(typeof(SerializableAttribute), false)) return v;
+            if (t.IsValueType || depth > 7 || !t.IsDefined(typeof(SerializableAttribute), false)) return v;
             object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
                 ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             foreach (FieldInfo f in Fields(t)) f.SetValue(n, Copy(f.GetValue(v), map, depth + 1));

@@ -100,16 +100,20 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a prefab template (kept out of the scene) from a view file's text:
-        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value.</summary>
+        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value;
+        /// "Child/event += Target/Component.Method" joins a persistent call.</summary>
         internal static GameObject BuildView(string name, string text)
         {
             var root = new GameObject(name, false);
             var added = new List<(GameObject, Type)>();
             var links = new List<(string, string)>();
+            var calls = new List<(string, string)>();
             foreach (string raw in text.Split('\n'))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#") || line.StartsWith("//")) continue;
+                int add = line.IndexOf("+=");
+                if (add >= 0) { calls.Add((line.Substring(0, add).Trim(), line.Substring(add + 2).Trim())); continue; }
                 int eq = line.IndexOf('=');
                 if (eq >= 0) { links.Add((line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim())); continue; }
                 GameObject target = root;
@@ -171,7 +175,36 @@ namespace UnityEngine
                     }
             }
             foreach (Component c in components) FrameLoop.FillPlaceholders(c);
+            foreach (var (at, call) in calls) AddPersistentCall(name, root, at, call);
             return root;
+        }
+
+        /// <summary>"Child/event += Target/Component.Method(arg, ...)": the call that the prefab stored on the child's event (a UnityEvent,
+        /// or an NGUI EventDelegate list), to a method of a component on the view's object at that path (none: the root). Each argument is the
+        /// view's object at that path (where the method takes an object or component) or a plain value; none on a UnityEvent: the event's own.</summary>
+        static void AddPersistentCall(string name, GameObject root, string at, string call)
+        {
+            GameObject At(string path) => path.Length == 0 ? root : root.transform.Find(path).gameObject;
+            int slash = at.LastIndexOf('/'), open = call.IndexOf('('), dot = call.LastIndexOf('.', open < 0 ? call.Length - 1 : open), cut = call.LastIndexOf('/', dot);
+            string method = call.Substring(dot + 1, (open < 0 ? call.Length : open) - dot - 1), field = at.Substring(slash + 1);
+            Component target = At(cut < 0 ? "" : call.Substring(0, cut)).GetComponent(FindType(call.Substring(cut + 1, dot - cut - 1)));
+            string[] texts = open < 0 ? new string[0] : call.Substring(open + 1).TrimEnd(')').Split(',').Select(a => a.Trim()).ToArray();
+            System.Reflection.MethodInfo m = Events.PersistentCall.FindMethod(target.GetType(), method, texts.Length);
+            if (m == null) { Debug.LogError($"View {name}: no method {method} with {texts.Length} arguments on {target.GetType().Name}"); return; }
+            var args = new object[texts.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                Type t = m.GetParameters()[i].ParameterType;
+                args[i] = t == typeof(GameObject) ? At(texts[i]) : typeof(Component).IsAssignableFrom(t) ? At(texts[i]).GetComponent(t)
+                    : Convert.ChangeType(texts[i], t, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            foreach (Component c in At(slash < 0 ? "" : at.Substring(0, slash)).GetComponents(typeof(Component)))
+            {
+                object ev = c.GetType().GetField(field)?.GetValue(c) ?? c.GetType().GetProperty(field)?.GetValue(c);
+                if (ev is List<EventDelegate> list) { list.Add(new EventDelegate((MonoBehaviour)target, method) { arguments = args }); return; }
+                if (ev is Events.UnityEventBase e) { e.AddPersistentListener(target, method, args); return; }
+            }
+            Debug.LogError($"View {name}: no event {at}");
         }
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();

@@ -22,7 +22,7 @@ public class AdsTests : GameTest
 
         // The first tier's prize window follows its item's animation, whose end event is animation
         // data not here: the screen stays locked, so it is left by its close button and opened again.
-        VideoAdsScene.instance.OnCloseClick();
+        Do("click VideoAdsScene(Clone)/closeBtn");
         Assert.True(WaitFor(() => MapScene.instance != null));
         OpenVideoScreen();
         WatchVideo();
@@ -165,13 +165,13 @@ public class AdsTests : GameTest
         Assert.True(WaitFor(() => VideoAdsScene.instance != null && MapScene.instance == null), "the video screen did not open");
     }
 
-    /// <summary>What the screen's watch button does; the ad plays and reports back.</summary>
-    private static void WatchVideo()
+    /// <summary>Clicks the screen's watch button; the ad plays and reports back.</summary>
+    private void WatchVideo()
     {
         bool ended = false;
         System.Action<AdResult> onEnd = result => ended = true;
         AdvertisementManager.Instance.OnAdShownEventReceived += onEnd;
-        VideoAdsScene.instance.OnPlayVideoClick();
+        Do("click watchBtn");
         Assert.True(WaitFor(() => ended, 10f), "the video did not end");
         AdvertisementManager.Instance.OnAdShownEventReceived -= onEnd;
     }

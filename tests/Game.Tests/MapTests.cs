@@ -230,20 +230,13 @@ public class MapTests : GameTest
         Do("click WindowFeedbackAsk(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Find("WindowFeedbackSend(Clone)") != null, 3f), "no feedback form");
         Wait(1);
-        Type(Find("WindowFeedbackSend(Clone)/viewPortrait/uiInput").GetComponent<UIInput>(), "Nice cats", Find("WindowFeedbackSend(Clone)").GetComponent<WindowFeedbackSendController>().OnChange);
+        Find("WindowFeedbackSend(Clone)/viewPortrait/uiInput").GetComponent<UIInput>().value = "Nice cats"; // as the keyboard sets it
         Do("click WindowFeedbackSend(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Money == before + Controls.instance.feedbackPrizeCount, 5f), "no feedback reward\n" + string.Join("\n", Errors));
         Assert.True(WaitFor(() => Find("WindowRewardInformer(Clone)") != null, 3f), "the reward is not shown");
         Assert.Equal("Nice cats", (string)((JObject)ServerStore()["feedback"]).Properties().Single().Value["text"]);
         Wait(2);
         Assert.Equal(before + Controls.instance.feedbackPrizeCount, Money);
-    }
-
-    /// <summary>Text typed into a field whose changes go to the handler, as the form's prefab wires them.</summary>
-    private static void Type(UIInput input, string text, EventDelegate.Callback onChange)
-    {
-        input.onChange.Add(new EventDelegate(onChange));
-        input.value = text;
     }
 
     /// <summary>The server stand-in's store before it starts: the signed-in player's friend 1001 plays, and has sent them these gifts (virality ids).</summary>

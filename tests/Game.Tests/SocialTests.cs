@@ -84,10 +84,15 @@ public class SocialTests : GameTest
         OpenFriendsScene();
         Assert.Equal(new[] { "Test Player Five", "Test Player Four" }, ItemNames("allFriendsScrollViewController"));
 
-        FriendsScene.instance.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.name == "InGameFriendsTabToggle").isOn = true;
+        Do("click InGameFriendsTabToggle");
         Wait(2);
         Assert.Equal(new[] { "Test Player One", "Test Player Three", "Test Player Two" }, ItemNames("inGameFriendsScrollViewController"));
         Assert.Null(Find("allFriendsScrollViewController"));
+
+        Do("click AllFriendsTabToggle");
+        Wait(2);
+        Assert.Equal(new[] { "Test Player Five", "Test Player Four" }, ItemNames("allFriendsScrollViewController"));
+        Assert.Null(Find("inGameFriendsScrollViewController"));
         NoErrors();
     }
 
@@ -99,11 +104,11 @@ public class SocialTests : GameTest
         SignIn();
         OpenFriendsScene();
 
-        Item<TabFriendsItemAllFriendsControllerCanvas>("Test Player Four").OnInvite();
+        Click(Item<TabFriendsItemAllFriendsControllerCanvas>("Test Player Four"), "inviteBtn");
         Assert.True(WaitFor(() => UserData.instance.FriendsRequestLife.ContainsKey("1004"), 5f), "the invite was not recorded");
         Assert.Contains(SocialAccount.Notifications, n => n[0] == "vk" && n[1] == "1004");
 
-        FriendsScene.instance.OnCloseClick();
+        Do("click FriendsScene(Clone)/closeBtn");
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "back to the map");
         OpenFriendsScene();
         Assert.Equal(new[] { "Test Player Five" }, ItemNames("allFriendsScrollViewController"));
@@ -126,13 +131,30 @@ public class SocialTests : GameTest
         Do("click WindowStartLevel(Clone)/buttonsController/closeBtn");
         Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") == null, 5f), "the start-level window stayed");
         OpenFriendsScene();
-        FriendsScene.instance.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.name == "InGameFriendsTabToggle").isOn = true;
+        Do("click InGameFriendsTabToggle");
         Assert.True(WaitFor(() => ItemNames("inGameFriendsScrollViewController").Length > 0, 5f), "no in-game tab");
         Assert.Equal(new[] { "Test Player Three" }, ItemNames("inGameFriendsScrollViewController")); // the others had a life today
 
-        Item<TabFriendsItemInGameFriendsControllerCanvas>("Test Player Three").OnAskLifeClick();
+        Click(Item<TabFriendsItemInGameFriendsControllerCanvas>("Test Player Three"), "askLifeBtn");
         Assert.True(WaitFor(() => UserData.instance.FriendsRequestLife.ContainsKey("1003"), 5f), "the ask was not recorded");
         Assert.Contains(Notes(), n => (string)n["to"] == "vk_1003" && (string)n["action"] == "ask");
+        NoErrors();
+    }
+
+    [Fact]
+    public void J45_ATopPlayersRowGivesThatFriendALife()
+    {
+        if (Isolate()) return;
+        SeedServerFriends();
+        SignIn();
+        Do("click Pillow_1");
+        Assert.True(WaitFor(() => Find("topPanel/item0/points")?.GetComponent<UILabel>().text == "3000", 5f), "no top players");
+
+        Do("click topPanel/item0/sendLifeBtn");
+        Assert.True(WaitFor(() => Notes().Any(n => (string)n["action"] == "give"), 5f), "no life given");
+        Assert.Equal(new[] { "vk_1001" }, Notes().Where(n => (string)n["action"] == "give").Select(n => (string)n["to"]));
+        Assert.True(WaitFor(() => SocialAccount.Notifications.Count > 0, 5f), "the friend was not notified");
+        Assert.Equal(new[] { "1001" }, SocialAccount.Notifications.Select(n => n[1]));
         NoErrors();
     }
 
@@ -254,10 +276,10 @@ public class SocialTests : GameTest
         SeedServerFriends(withStranger: true);
         SignIn();
         OpenFriendsScene();
-        FriendsScene.instance.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.name == "InGameFriendsTabToggle").isOn = true;
+        Do("click InGameFriendsTabToggle");
         Assert.True(WaitFor(() => ItemNames("inGameFriendsScrollViewController").Contains("Test Stranger"), 5f), "no server-only friend");
 
-        Item<TabFriendsItemInGameFriendsControllerCanvas>("Test Stranger").OnAskLifeClick();
+        Click(Item<TabFriendsItemInGameFriendsControllerCanvas>("Test Stranger"), "askLifeBtn");
         Assert.True(WaitFor(() => Find("WindowInfo(Clone)") != null, 5f), "no error shown");
         Assert.Contains("Friend disabled notifications description: Test", Line("descriptionLabel"));
         Assert.DoesNotContain(SocialAccount.Notifications, n => n[1] == "2001");
@@ -276,7 +298,11 @@ public class SocialTests : GameTest
         Assert.True(WaitFor(() => ItemNames("allFriendsScrollViewController").Length > 0 && Find("WindowLoading(Clone)") == null, 10f), "the friends scene did not load");
     }
 
-    /// <summary>The list item that shows this friend (its uGUI button calls the item's handler).</summary>
+    /// <summary>A click on this list item's button, as the start's click gives it (the items' buttons share their names).</summary>
+    private static void Click(UnityEngine.Component item, string button) =>
+        Assert.True(UICamera.SimulateClick(item.transform.Find(button).gameObject), button + " takes no input");
+
+    /// <summary>The list item that shows this friend.</summary>
     private static T Item<T>(string name) where T : UnityEngine.Component =>
         UnityEngine.Object.FindObjectsOfType<T>().First(i => i.gameObject.activeInHierarchy && i.transform.Find("nameLabel").GetComponent<UnityEngine.UI.Text>().text == name);
 

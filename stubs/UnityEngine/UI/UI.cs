@@ -33,11 +33,17 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
     }
 
-    public class Button : Selectable { }
+    public class Button : Selectable
+    {
+        [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        // The click that UICamera sends, from the start's click or the pointer.
+        void OnClick() { if (interactable) onClick.Invoke(); }
+    }
 
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         bool on;
         // Setting a new value tells the listeners, as a click would.
@@ -46,6 +52,7 @@ namespace UnityEngine.UI
             get => on;
             set { if (on == value) return; on = value; onValueChanged.Invoke(on); }
         }
+        void OnClick() { if (interactable) isOn = !isOn; }
         public override string DescribeForDump() => "toggle " + (on ? "on" : "off") + (interactable ? "" : " (disabled)");
     }
 
