@@ -235,8 +235,6 @@ public class MapTests : GameTest
         Do("click WindowFeedbackAsk(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Find("WindowFeedbackSend(Clone)") != null, 3f), "no feedback form");
         Wait(1);
-        // The field's changes go to the handler, as the form's prefab wires them.
-        Find("WindowFeedbackSend(Clone)/viewPortrait/uiInput").GetComponent<UIInput>().onChange.Add(new EventDelegate(Find("WindowFeedbackSend(Clone)").GetComponent<WindowFeedbackSendController>().OnChange));
         Do("click WindowFeedbackSend(Clone)/viewPortrait/uiInput", "type Nice cats");
         Do("click WindowFeedbackSend(Clone)/viewPortrait/OKBtn");
         Assert.True(WaitFor(() => Money == before + Controls.instance.feedbackPrizeCount, 5f), "no feedback reward\n" + string.Join("\n", Errors));
