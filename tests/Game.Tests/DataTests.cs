@@ -120,6 +120,7 @@ public class DataTests : GameTest
         Assert.NotNull(Find("WindowInfo(Clone)"));
         Assert.True(GlobalSceneManager.instance.isLoad);
         Assert.True(AppVersionChecker.IsAppNeedUpdate);
+        Assert.Null(Find("playBtn"));
 
         StopServer();
         NextRun(nameof(HeldAtTheUpdateWindowOffline));
@@ -142,6 +143,7 @@ public class DataTests : GameTest
         Start();
         Assert.True(WaitFor(() => Find("WindowAlert(Clone)") != null, 60));
         Wait(1);
+        Assert.Null(Find("playBtn"));
 
         Do("click okBtn");
         Assert.True(WaitFor(() => FrameLoop.HasQuit, 5));
@@ -175,6 +177,7 @@ public class DataTests : GameTest
     {
         if (Isolate()) return;
         StartToMap();
+        Assert.Null(Find("lifeTimeLabel"));
         PlayerLifeData life = UserData.instance.life;
         life.ChangeCount(-3);
 
@@ -198,27 +201,17 @@ public class DataTests : GameTest
     public void NoLivesVideoShortensTheRefillOnceAndThenCoolsDown()
     {
         if (Isolate()) return;
-        // A longer map from the server: the player stands on a level past 50, where the video is offered.
-        StartServer(null, c =>
-        {
-            JToken last = c["level"].Last;
-            for (int id = (int)last["id"] + 1; id <= 60; id++)
-            {
-                JToken level = last.DeepClone();
-                level["id"] = level["dotID"] = id;
-                level["needs"]["levels_completed"][0]["id"] = id - 1;
-                ((JArray)c["level"]).Add(level);
-                ((JArray)c["zone"].Last["levels"]).Add(id);
-            }
-        });
+        // The player stands on level 51, past 50, where the video is offered (the window's view enables it only past 50).
+        StartServer();
         StartToMenu();
-        UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(60), 1000);
+        for (int id = 1; id <= 50; id++)
+            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1000);
         Do("click playBtn");
         Assert.True(WaitFor(() => MapScene.instance != null && !CatchMeManager.Instance.IsRunning));
-        UserData.instance.life.ChangeCount(-1);
+        UserData.instance.life.ChangeCount(-5);
         int before = UserData.instance.life.GetTimeToNextAutoIncrement();
 
-        Do("click livesBtn");
+        Do("click Pillow_51");
         Assert.True(WaitFor(() => Find("WindowNoLives(Clone)") != null));
         Wait(1);
         Do("click watchBtn");

@@ -193,11 +193,13 @@ public abstract class GameTest : IDisposable
 
     protected static GameObject Find(string name) => GameStart.FindActive(name);
 
-    /// <summary>Starts and plays the loading through to the start menu.</summary>
+    /// <summary>Starts and plays the loading through to the start menu (a signed-in player goes on to the map).</summary>
     protected void StartToMenu()
     {
         Start();
         Assert.True(WaitFor(() => GlobalSceneManager.instance != null && !GlobalSceneManager.instance.isLoad, 60f), "loading did not finish");
+        // The menu's buttons show once the progress bar has slid away.
+        Assert.True(WaitFor(() => Find("playBtn") != null || SettingsManager.IsSynchronized(), 10f), "the menu did not show");
     }
 
     /// <summary>Starts, loads and opens the map with Play.</summary>

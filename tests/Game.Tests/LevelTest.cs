@@ -1,4 +1,5 @@
 using UnityEngine;
+using Xunit;
 
 /// <summary>What the tests that play inside a level share: the board, its cells and a finger's swap.</summary>
 public abstract class LevelTest : GameTest
@@ -25,5 +26,16 @@ public abstract class LevelTest : GameTest
     {
         Do("press " + Point(from), "move " + Point(to), "release");
         WaitFor(() => Panel.interactionAllowed, 10f);
+    }
+
+    /// <summary>Plays the hint's move until the win window opens.</summary>
+    protected void PlayToWin()
+    {
+        for (int i = 0; i < 30 && !LevelScene.playDone; i++)
+        {
+            List<GemData> hint = Level.gems.GetRandomTurnVariant();
+            Swap(hint[0].cell, hint[1].cell);
+        }
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", LevelErrors));
     }
 }

@@ -230,17 +230,6 @@ public class LevelWindowTests : LevelTest
         System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "server", "store.json"), store.ToString());
     }
 
-    /// <summary>Plays the hint's move until the win window opens.</summary>
-    private void PlayToWin()
-    {
-        for (int i = 0; i < 30 && !LevelScene.playDone; i++)
-        {
-            List<GemData> hint = Level.gems.GetRandomTurnVariant();
-            Swap(hint[0].cell, hint[1].cell);
-        }
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", LevelErrors));
-    }
-
     private string Win(string path) => Text("WindowLevelWin(Clone)/socialController/" + path);
 
     [Fact]

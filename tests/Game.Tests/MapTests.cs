@@ -22,11 +22,15 @@ public class MapTests : GameTest
     public void J14_PillowOpensTheStartLevelWindowAndPlayStartsTheLevel()
     {
         if (Isolate()) return;
-        StartToMapWith(0, 0);
+        StartToMapWith(8, 1);
 
-        Do("click Pillow_1");
+        Do("click Pillow_9");
         Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window\n" + string.Join("\n", Errors));
-        Assert.Equal(1, Find("WindowStartLevel(Clone)").GetComponent<StartLevelWindowController>().levelLib.id);
+        Assert.Equal(9, Find("WindowStartLevel(Clone)").GetComponent<StartLevelWindowController>().levelLib.id);
+        // The goals: the score to reach, then each of the level's conditions.
+        StartLevelConditionItemController[] goals = Find("goalsContent").GetComponentsInChildren<StartLevelConditionItemController>();
+        Assert.Equal(new BaseLevelCondition[] { null }.Concat(LevelLibrary.instance.GetItem(9).conditions.allConditions), goals.Select(g => g.condition));
+        Assert.Equal("1000", goals[0].transform.Find("starsLabel").GetComponent<UILabel>().text);
 
         Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene(), 10f), "the level did not open");
@@ -65,6 +69,7 @@ public class MapTests : GameTest
         Do("click moneyBtn");
         Assert.True(WaitFor(() => Find("WindowBank(Clone)") != null, 3f), "no bank\n" + string.Join("\n", Errors));
         Wait(1);
+        Assert.Contains("[label \"0.99 USD\"]", FrameLoop.Dump());
         Do("click WindowBankItem(Clone)/buyButton");
         Wait(1);
         Assert.Equal(before, Money);

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class WindowTests : GameTest
+public class WindowTests : LevelTest
 {
     /// <summary>Past the map tutorial, the map runs its entry popups: reopen it (home button) after the setup.</summary>
     private void ReopenMap()
@@ -176,6 +176,9 @@ public class WindowTests : GameTest
     {
         if (Isolate()) return;
         StartToMap();
+        // Each event's timer shows the days left to its end.
+        int daysLeft = (int)((IntegrationLibrary.instance.GetIntegrationByTextId("event_book").dateFinish - PFExtensions.PFExtension.GetNonPluginLocalTimestamp()) / 86400);
+        Assert.StartsWith(daysLeft + "d ", Find("Button event_book/timerlabel").GetComponent<UILabel>().text);
         Do("click Button event_book", "wait 1");
         Assert.IsType<BookViewController>(Top);
         Assert.Equal("[1af94b]1[-]/3", Find("uiPortrait/_pagerCounter").GetComponent<UILabel>().text);
@@ -183,7 +186,7 @@ public class WindowTests : GameTest
         Assert.IsType<IntegrationNewsViewController>(Top);
         Assert.Equal("event_map", IntegrationsManager.Instance.currentIntegration.integrationId);
         Do("click uiPortrait/_enterWorldBtn");
-        Assert.True(WaitFor(() => MapScene.instance != null && MapScene.instance.currentZone.id == 2), "the event's world did not open");
+        Assert.True(WaitFor(() => MapScene.instance != null && MapScene.instance.currentZone.isAdvertasing), "the event's world did not open");
         NoErrors();
     }
 
@@ -203,22 +206,35 @@ public class WindowTests : GameTest
     }
 
     [Fact]
-    public void EventRewardShowsOnTheMapOnceTheEventZoneIsDone()
+    public void WinningTheEventZonesLastLevelPaysTheEventReward()
     {
         if (Isolate()) return;
         StartToMap();
-        Do("click Button event_book", "wait 1", "click uiPortrait/_closeBtn", "wait 1");
-        Assert.False(IntegrationsManager.Instance.CanGiveReward());
-        WinLevels(10);
-        int boosts = Boosts(1);
-        IntegrationsManager.Instance.TryGiveRewardForCurrentIntegration();
+        ZoneLibItem zone = ZoneLibrary.instance.GetItem(IntegrationLibrary.instance.GetIntegrationByTextId("event_map").zoneId);
+        int last = zone.levels[zone.levels.Count - 1];
+        foreach (int id in zone.levels.Take(zone.levels.Count - 1))
+            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 5000);
+        UserData.instance.tutorial.PassScenario(100500);
         Main.integrationNewsShown = Main.dailyBonusShown = true;
-        ReopenMap();
+        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
 
-        Assert.IsType<IntegrationRewardController>(Top);
-        Assert.Equal(boosts + 1, Boosts(1));
-        Assert.Contains("event_book", UserData.instance.integrations);
-        Assert.Null(Find("Button event_book"));
+        Do("click Button event_map", "wait 1", "click uiPortrait/_enterWorldBtn");
+        Assert.True(WaitFor(() => MapScene.instance != null && Find("Pillow_" + last) != null), "the event's world did not open");
+        Wait(1);
+        Do("click Pillow_" + last);
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window");
+        Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene() && Panel != null && Panel.isLoaded, 10f), "the level did not open");
+        Wait(3);
+        PlayToWin();
+        Wait(4);
+        int money = Money;
+        Do("click WindowLevelWin(Clone)/mainPartButtonsController/nextLevelBtn");
+
+        Assert.True(WaitFor(() => MapScene.instance != null && Top is IntegrationRewardController, 10f), "no event reward on the map\n" + string.Join("\n", LevelErrors));
+        Assert.Equal(money + 100, Money);
+        Assert.Contains("event_map", UserData.instance.integrations);
+        Assert.Null(Find("Button event_map"));
         Do("click _takeBtn", "wait 1");
         Assert.Empty(WindowsManager.instance.OpenedWindows);
         NoErrors();
@@ -251,7 +267,7 @@ public class WindowTests : GameTest
         Wait(1);
         Assert.IsType<DiaryWindowController>(Top);
         var items = UnityEngine.Object.FindObjectsOfType<DiaryWindowItemController>();
-        Assert.Equal(new[] { "zone-1", "zone-2" }, items.Select(i => i.transform.Find("titleLabel").GetComponent<UILabel>().text).OrderBy(t => t));
+        Assert.Equal(new[] { "zone-1", "zone-2", "zone-3", "zone-4" }, items.Select(i => i.transform.Find("titleLabel").GetComponent<UILabel>().text).OrderBy(t => t));
         Do("click DiaryItem(Clone)/playBtn");
         Assert.True(WaitFor(() => Find("ComicsScene(Clone)") != null), "the comics did not open");
         Wait(1);

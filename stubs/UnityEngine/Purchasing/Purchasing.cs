@@ -1,6 +1,7 @@
-// Stands in for Unity IAP (UnityEngine.Purchasing): a store that knows the products the game registers and answers every purchase unpaid.
+// Stands in for Unity IAP (UnityEngine.Purchasing): a store that knows the products the game registers, priced as the catalogue's bank lists them, and answers every purchase unpaid.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Purchasing.Extension;
 
@@ -35,11 +36,16 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    // No store listing exists on this machine, so price and currency stay blank.
     public class ProductMetadata
     {
         public decimal localizedPrice { get; }
-        public string isoCurrencyCode { get; } = "";
+        public string isoCurrencyCode { get; }
+
+        internal ProductMetadata(decimal localizedPrice, string isoCurrencyCode)
+        {
+            this.localizedPrice = localizedPrice;
+            this.isoCurrencyCode = isoCurrencyCode;
+        }
     }
 
     public class Product
@@ -50,10 +56,10 @@ namespace UnityEngine.Purchasing
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
 
-        internal Product(ProductDefinition definition)
+        internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
-            metadata = new ProductMetadata();
+            this.metadata = metadata;
         }
     }
 
@@ -151,9 +157,14 @@ namespace UnityEngine.Purchasing
                     listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
                     return;
                 }
+                // The store's listing prices each product as the catalogue's bank does, in US dollars.
+                JToken bank = JObject.Parse(Resources.Load<TextAsset>("catalogue").text)["bank"];
                 StoreController controller = new StoreController(listener);
                 foreach (ProductDefinition definition in definitions)
-                    controller.products.Add(new Product(definition) { availableToPurchase = true });
+                {
+                    JToken listed = bank.First(item => (string)item["identifier"] == definition.storeSpecificId);
+                    controller.products.Add(new Product(definition, new ProductMetadata((decimal)listed["price"], "USD")) { availableToPurchase = true });
+                }
                 listener.OnInitialized(controller, controller);
             });
         }
