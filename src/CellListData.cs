@@ -187,11 +187,13 @@ public class CellListData
 	}
 
 	/// <summary>
-	/// True when nothing can fall straight into the cell: no generator is reachable above it
-	/// through cells that let gems fall out.
+	/// True when the cell lets a gem fall in and nothing can fall straight into it: no generator
+	/// is reachable above it through cells that let gems fall out.
 	/// </summary>
 	public bool IsAllowsFallInDiagonal(CellData cell)
 	{
+		if (!cell.IsAllowsVerticalFallIn())
+			return false;
 		CellData candidate = cell;
 		while (candidate != null)
 		{

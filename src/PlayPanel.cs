@@ -5358,6 +5358,9 @@ public class PlayPanel : MonoBehaviour {
     this._activeBoost = null;
     this.needSave = true;
 
+    if (this.glove == null) {
+      glove = (GameObject.Instantiate(Resources.Load("Glove")) as GameObject);
+    }
     this.AnimateRestoreSnitches (new List<GemData> (this.level.snitches));
 
   }

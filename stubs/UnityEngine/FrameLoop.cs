@@ -385,8 +385,8 @@ namespace UnityEngine
         }
 
         /// <summary>Each serialized reference that is still null gets a blank child named after the field, carrying that component
-        /// (or the ancestor of that type whose placeholders are being made).</summary>
-        internal static void FillPlaceholders(Component c)
+        /// (or the ancestor of that type whose placeholders are being made); but those a view keeps empty (object, field).</summary>
+        internal static void FillPlaceholders(Component c, ICollection<(GameObject, string)> empty = null)
         {
             Type type = c.GetType();
             if (type.Assembly == engine) return;
@@ -396,7 +396,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in Fields(type))
                 {
                     Type ft = f.FieldType;
-                    if (f.DeclaringType.Assembly == engine || f.IsDefined(typeof(HideInInspector), false) || f.GetValue(c) != null) continue;
+                    if (f.DeclaringType.Assembly == engine || f.IsDefined(typeof(HideInInspector), false) || f.GetValue(c) != null || empty?.Contains((c.gameObject, f.Name)) == true) continue;
                     // Serialized arrays and lists are never null in the engine: they stay empty.
                     if (ft.IsArray) { f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0)); continue; }
                     if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }

@@ -106,6 +106,7 @@ namespace UnityEngine
             var root = new GameObject(name, false);
             var added = new List<(GameObject, Type)>();
             var links = new List<(string, string)>();
+            var empty = new HashSet<(GameObject, string)>();
             foreach (string raw in text.Split('\n'))
             {
                 string line = raw.Trim();
@@ -136,6 +137,9 @@ namespace UnityEngine
                 int slash = at.LastIndexOf('/');
                 GameObject g = slash < 0 ? root : root.transform.Find(at.Substring(0, slash)).gameObject;
                 string field = at.Substring(slash + 1);
+                // "Child/active = false": the object saved inactive; "Child/field = null": a slot the prefab left empty (the code loads or creates the object).
+                if (field == "active") { g.SetActive(path == "true"); continue; }
+                if (path == "null") { empty.Add((g, field)); continue; }
                 foreach (Component c in g.GetComponents(typeof(Component)))
                     for (Type t = c.GetType(); t != null; t = t.BaseType)
                     {
@@ -156,10 +160,10 @@ namespace UnityEngine
                             f.SetValue(c, list ? Activator.CreateInstance(f.FieldType, items) : items);
                             break;
                         }
-                        // "field = [Child]" on a single reference: that child of the view (where the name differs from the field's).
+                        // "field = [Child]" on a single reference: that child of the view (where the name differs from the field's); "[.]": the object itself.
                         if (path.StartsWith("["))
                         {
-                            GameObject one = g.transform.Find(path.Trim('[', ']').Trim()).gameObject;
+                            GameObject one = path == "[.]" ? g : g.transform.Find(path.Trim('[', ']').Trim()).gameObject;
                             f.SetValue(c, f.FieldType == typeof(GameObject) ? one : (object)one.GetComponent(f.FieldType));
                             break;
                         }
@@ -170,7 +174,7 @@ namespace UnityEngine
                         break;
                     }
             }
-            foreach (Component c in components) FrameLoop.FillPlaceholders(c);
+            foreach (Component c in components) FrameLoop.FillPlaceholders(c, empty);
             return root;
         }
 

@@ -162,6 +162,7 @@ public class LevelTests : LevelTest
         Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") != null, 10f), "no extra-moves offer " + Level.turnLeftCount + " " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + string.Join("\n", LevelErrors));
         Assert.False(Level.TestVictory(0));
         Assert.True(Find("WindowAdditionalMoves(Clone)/view/glovePanel/panelObject") != null, "no glove offer");
+        Assert.Null(Find("WindowAdditionalMoves(Clone)/view/buyPanel/panelObject"));
         int moves = Level.turnLeftCount;
         Wait(1);
         Do("click WindowAdditionalMoves(Clone)/view/glovePanel/buttonObject");
@@ -200,6 +201,14 @@ public class LevelTests : LevelTest
 
     private static int Boosts(int id) => UserData.instance.boosts.TryGetValue(id, out int count) ? count : 0;
 
+    /// <summary>Takes up a boost from the boost bar, as a tap on its button.</summary>
+    private static void TapBoost(int id)
+    {
+        BoostItemController boost = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && b.boostData.id == id);
+        Assert.True(UICamera.SimulateClick(boost.transform.Find("buttonObject").gameObject));
+        Wait(0.1f);
+    }
+
     [Fact]
     public void J37_TheWhipFromTheBoostBarBreaksTheTappedGemForNoMove()
     {
@@ -209,9 +218,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
         int moves = Level.turnLeftCount;
 
-        BoostItemController whip = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && b.boostData.isWhip);
-        Assert.True(UICamera.SimulateClick(whip.transform.Find("buttonObject").gameObject));
-        Wait(0.1f);
+        TapBoost(BoostLibrary.ID_WHIP);
         Assert.True(Panel.activeBoost != null && Panel.activeBoost.isWhip, "the whip was not taken up\n" + string.Join("\n", LevelErrors));
         CellData target = Level.cells.list.First(c => Plain(c) && c.row > 1);
         GemData gem = target.gem;
@@ -386,4 +393,94 @@ public class LevelTests : LevelTest
         Assert.Empty(LevelErrors);
     }
 
+    /// <summary>Plays the hint (of 30) with the most gems that the filter takes.</summary>
+    private void PlayHintMost(Func<GemData, bool> filter)
+    {
+        List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant()).Where(v => v != null)
+            .OrderByDescending(v => v.Count(g => g.cell != null && filter(g))).First();
+        Swap(move[0].cell, move[1].cell);
+    }
+
+    private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
+
+    [Fact]
+    public void J36_TheShovelClearsTheDirtAndMatchesOpenTheChestsToTheirGoalWithNoGemFallingIntoABlock()
+    {
+        if (Isolate()) return;
+        EnterLevel(10);
+        UserData.instance.AddBoost(BoostLibrary.ID_SHOVEL, 1);
+        WaitForPlay();
+        TapBoost(BoostLibrary.ID_SHOVEL);
+        Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
+
+        // Matches by the chests (beside the blocks) open both and pay the chest goal.
+        for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
+        {
+            PlayHintMost(g => g.cell.row >= 3);
+            Assert.DoesNotContain(Level.cells.list, c => c.gem != null && (c.block != null || c.chest != null));
+        }
+        ConditionController chests = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().Last();
+        Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", LevelErrors));
+        Assert.Empty(LevelErrors);
+    }
+
+    [Fact]
+    public void J37_WhirlsShowTillTheFlugerSnitchesClimbFromTheBottomTillCaughtOrCleanedAndTheBroomSweepsQuicksand()
+    {
+        if (Isolate()) return;
+        // Levels 12, 15 and 14 open from the second map.
+        StartToMenu();
+        UserData.instance.tutorial.PassScenario(100500);
+        for (int i = 1; i < 15; i++)
+            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
+        Do("click playBtn");
+
+        // Level 12: its whirls show, the whip kills one, and the fluger takes the rest.
+        OpenFromMap(12);
+        UserData.instance.AddBoost(BoostLibrary.ID_WHIP, 1);
+        UserData.instance.AddBoost(BoostLibrary.ID_FLUGER, 1);
+        WaitForPlay();
+        List<CellData> whirls = Level.cells.list.Where(c => c.hasWhirl).ToList();
+        Assert.NotEmpty(whirls);
+        Assert.All(whirls, c => Assert.NotNull(Panel.cellsLayer.cellViews[c].whirlController.GetComponentInChildren<tk2dSprite>()));
+        TapBoost(BoostLibrary.ID_WHIP);
+        Do("press " + Point(whirls[0]), "release");
+        Assert.True(WaitFor(() => Panel.interactionAllowed && !whirls[0].hasWhirl, 10f), "the whip left the whirl");
+        Wait(1.5f);
+        TapBoost(BoostLibrary.ID_FLUGER);
+        Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasWhirl), 5f), "the fluger left whirls");
+        Assert.Empty(LevelErrors);
+        QuitToMap();
+
+        // Level 15, the quicksand level, offers the broom: it sweeps all quicksand but the sand generator's.
+        OpenFromMap(15);
+        UserData.instance.AddBoost(BoostLibrary.ID_BROOM, 1);
+        WaitForPlay();
+        TapBoost(BoostLibrary.ID_BROOM);
+        Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasQuicksand && !c.hasSandGenerator), 10f), "the broom left quicksand");
+        Assert.Empty(LevelErrors);
+        QuitToMap();
+
+        // Level 14: the whip catches the first snitch and its view goes; the next climbs from a bottom generator; the cleaner takes it.
+        OpenFromMap(14);
+        UserData.instance.AddBoost(BoostLibrary.ID_WHIP, 1);
+        UserData.instance.AddBoost(BoostLibrary.ID_RESTORE_SNITCHES, 1);
+        WaitForPlay();
+        TapBoost(BoostLibrary.ID_WHIP);
+        Do("press " + Point(Level.cells.list.First(c => IsSnitch(c.gem))), "release");
+        Assert.True(WaitFor(() => Level.snitchManager.destroyed == 1 && Panel.interactionAllowed, 10f), "the snitch was not caught");
+        Wait(1.5f);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<SnitchView>());
+        for (int i = 0; i < 15 && !Level.cells.list.Any(c => IsSnitch(c.gem)); i++)
+            PlayHints(1);
+        PlayHints(1);
+        Assert.True(Level.cells.list.Any(c => IsSnitch(c.gem)), "no snitch came");
+        Assert.False(Level.hasEatingSnitches || LevelScene.playDone, "the snitch escaped");
+        TapBoost(BoostLibrary.ID_RESTORE_SNITCHES);
+        Do("press " + Point(Cell(5, 0)), "release");
+        // The cleaned snitches count as caught.
+        Assert.True(WaitFor(() => Level.snitchManager.destroyed > 1 && !Level.cells.list.Any(c => IsSnitch(c.gem)), 10f), "the snitch cleaner left snitches");
+        Wait(1);
+        Assert.Empty(LevelErrors);
+    }
 }
