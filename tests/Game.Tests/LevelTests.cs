@@ -410,15 +410,22 @@ public class LevelTests : LevelTest
         EnterLevel(10);
         UserData.instance.AddBoost(BoostLibrary.ID_SHOVEL, 1);
         WaitForPlay();
-        TapBoost(BoostLibrary.ID_SHOVEL);
-        Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
+        int dirt = Level.cells.list.Count(c => c.HasDirt);
 
-        // Matches by the chests (beside the blocks) open both and pay the chest goal.
-        for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
+        // Moves by the dirt over the blocks and chests; no gem may fall into a block or closed chest.
+        void PlayLow()
         {
             PlayHintMost(g => g.cell.row >= 3);
             Assert.DoesNotContain(Level.cells.list, c => c.gem != null && (c.block != null || c.chest != null));
         }
+        for (int i = 0; i < 6; i++)
+            PlayLow();
+        Assert.True(Level.cells.list.Count(c => c.HasDirt) < dirt, "matches left the dirt");
+        TapBoost(BoostLibrary.ID_SHOVEL);
+        Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
+        // Matches by the chests open both and pay the chest goal.
+        for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
+            PlayLow();
         ConditionController chests = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().Last();
         Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", LevelErrors));
         Assert.Empty(LevelErrors);
