@@ -78,6 +78,7 @@ public class LevelWindowTests : LevelTest
         Assert.Equal(market.price.count.ToString(), Text("WindowBoostAsk(Clone)/viewLandscape/buyPanelView/buttonLabel"));
         // Not signed in: no friend is offered to ask.
         Assert.Equal("", Text("WindowBoostAsk(Clone)/viewLandscape/askPanelView/FriendName"));
+        Assert.Null(Find("WindowBoostAsk(Clone)/viewLandscape/askPanelView/panelObject"));
 
         Do("click WindowBoostAsk(Clone)/viewLandscape/buyPanelView/buttonObject");
         Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") == null, 5f), "the window stayed");
