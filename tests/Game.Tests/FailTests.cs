@@ -10,17 +10,7 @@ public class FailTests : LevelTest
     /// <summary>Opens level 12 from the map and plays its moves out with the hint's moves, which leave its whirl and bubble goals unmet.</summary>
     private void PlayLevelOut()
     {
-        StartToMenu();
-        UserData.instance.tutorial.PassScenario(100500);
-        Do("click playBtn");
-        for (int i = 1; i < 12; i++)
-            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
-        Wait(1);
-        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
-        Do("click Pillow_12");
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window");
-        Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
+        EnterLevel(12);
         Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the board did not take input");
         // A board left with no swap at the end goes straight to the fail window (no offer): then replay.
         for (int attempt = 0; attempt < 3 && Find(Offer) == null; attempt++)

@@ -9,6 +9,48 @@ public abstract class LevelTest : GameTest
 
     protected static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
 
+    /// <summary>Starts, opens the map with Play and plays level id through its pillow and the start-level window.</summary>
+    protected void EnterLevel(int id, int startBoost = 0, bool tutorialPassed = true)
+    {
+        StartToMenu();
+        UserData.instance.tutorial.PassScenario(100500);
+        Do("click playBtn");
+        OpenFromMap(id, startBoost, tutorialPassed);
+    }
+
+    /// <summary>Once the map opens: wins the levels before id (and passes its tutorial unless told not to), and opens level id
+    /// from its pillow with Play, a start boost ticked where one is given.</summary>
+    protected void OpenFromMap(int id, int startBoost = 0, bool tutorialPassed = true)
+    {
+        if (tutorialPassed)
+            UserData.instance.tutorial.PassScenario(id);
+        for (int i = 1; i < id; i++)
+            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
+        if (startBoost > 0)
+            UserData.instance.AddBoost(startBoost, 1);
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
+        Wait(1);
+        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
+        Do("click Pillow_" + id);
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
+        if (startBoost > 0)
+        {
+            Wait(0.5f);
+            Do("click StartLevelBoostItem(Clone)/toggle");
+        }
+        Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene(), 10f), "the level did not open");
+        Wait(3);
+    }
+
+    /// <summary>Takes up the boost bar's boost that fits, as a tap on its button.</summary>
+    protected static void ClickBoost(Func<BoostLibItem, bool> which)
+    {
+        BoostItemController boost = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && which(b.boostData));
+        Assert.True(UICamera.SimulateClick(boost.transform.Find("buttonObject").gameObject));
+        Wait(0.1f);
+    }
+
     /// <summary>Errors of the level's own code (the loader animation lacks art, outside these jobs).</summary>
     protected List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController")).ToList();
 

@@ -6,38 +6,6 @@ using Xunit;
 
 public class LevelTests : LevelTest
 {
-    /// <summary>Wins levels 1..id-1, opens the map and plays level id through its pillow and the start-level window.</summary>
-    private void EnterLevel(int id, int startBoost = 0)
-    {
-        StartToMenu();
-        UserData.instance.tutorial.PassScenario(100500);
-        Do("click playBtn");
-        OpenFromMap(id, startBoost);
-    }
-
-    /// <summary>Once the map opens: wins the levels before id, and opens level id from its pillow with Play.</summary>
-    private void OpenFromMap(int id, int startBoost = 0)
-    {
-        UserData.instance.tutorial.PassScenario(id);
-        for (int i = 1; i < id; i++)
-            UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(i), 5000);
-        if (startBoost > 0)
-            UserData.instance.AddBoost(startBoost, 1);
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
-        Wait(1);
-        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
-        Do("click Pillow_" + id);
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
-        if (startBoost > 0)
-        {
-            Wait(0.5f);
-            Do("click StartLevelBoostItem(Clone)/toggle");
-        }
-        Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene(), 10f), "the level did not open");
-        Wait(3);
-    }
-
     /// <summary>Quits the level (escape, then OK) back to the map.</summary>
     private void QuitToMap()
     {
@@ -46,9 +14,6 @@ public class LevelTests : LevelTest
         Do("click WindowAlert(Clone)/okBtn");
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene(), 10f), "the map did not open\n" + string.Join("\n", LevelErrors));
     }
-
-
-
 
     /// <summary>Waits for the board to settle and the prestart goals window to close itself.</summary>
     private void WaitForPlay()
@@ -197,16 +162,6 @@ public class LevelTests : LevelTest
         QuitToMap();
         Assert.Equal(lives - 1, UserData.instance.life.count);
         Assert.Empty(LevelErrors);
-    }
-
-    private static int Boosts(int id) => UserData.instance.boosts.TryGetValue(id, out int count) ? count : 0;
-
-    /// <summary>Takes up a boost from the boost bar, as a tap on its button.</summary>
-    private static void TapBoost(int id)
-    {
-        BoostItemController boost = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && b.boostData.id == id);
-        Assert.True(UICamera.SimulateClick(boost.transform.Find("buttonObject").gameObject));
-        Wait(0.1f);
     }
 
     [Fact]
@@ -421,7 +376,7 @@ public class LevelTests : LevelTest
         for (int i = 0; i < 6; i++)
             PlayLow();
         Assert.True(Level.cells.list.Count(c => c.HasDirt) < dirt, "matches left the dirt");
-        TapBoost(BoostLibrary.ID_SHOVEL);
+        ClickBoost(b => b.id == BoostLibrary.ID_SHOVEL);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
         // Matches by the chests open both and pay the chest goal.
         for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
@@ -450,11 +405,11 @@ public class LevelTests : LevelTest
         List<CellData> whirls = Level.cells.list.Where(c => c.hasWhirl).ToList();
         Assert.NotEmpty(whirls);
         Assert.All(whirls, c => Assert.NotNull(Panel.cellsLayer.cellViews[c].whirlController.GetComponentInChildren<tk2dSprite>()));
-        TapBoost(BoostLibrary.ID_WHIP);
+        ClickBoost(b => b.id == BoostLibrary.ID_WHIP);
         Do("press " + Point(whirls[0]), "release");
         Assert.True(WaitFor(() => Panel.interactionAllowed && !whirls[0].hasWhirl, 10f), "the whip left the whirl");
         Wait(1.5f);
-        TapBoost(BoostLibrary.ID_FLUGER);
+        ClickBoost(b => b.id == BoostLibrary.ID_FLUGER);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasWhirl), 5f), "the fluger left whirls");
         Assert.Empty(LevelErrors);
         QuitToMap();
@@ -463,7 +418,7 @@ public class LevelTests : LevelTest
         OpenFromMap(15);
         UserData.instance.AddBoost(BoostLibrary.ID_BROOM, 1);
         WaitForPlay();
-        TapBoost(BoostLibrary.ID_BROOM);
+        ClickBoost(b => b.id == BoostLibrary.ID_BROOM);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasQuicksand && !c.hasSandGenerator), 10f), "the broom left quicksand");
         Assert.Empty(LevelErrors);
         QuitToMap();
@@ -473,7 +428,7 @@ public class LevelTests : LevelTest
         UserData.instance.AddBoost(BoostLibrary.ID_WHIP, 1);
         UserData.instance.AddBoost(BoostLibrary.ID_RESTORE_SNITCHES, 1);
         WaitForPlay();
-        TapBoost(BoostLibrary.ID_WHIP);
+        ClickBoost(b => b.id == BoostLibrary.ID_WHIP);
         Do("press " + Point(Level.cells.list.First(c => IsSnitch(c.gem))), "release");
         Assert.True(WaitFor(() => Level.snitchManager.destroyed == 1 && Panel.interactionAllowed, 10f), "the snitch was not caught");
         Wait(1.5f);
@@ -483,7 +438,7 @@ public class LevelTests : LevelTest
         PlayHints(1);
         Assert.True(Level.cells.list.Any(c => IsSnitch(c.gem)), "no snitch came");
         Assert.False(Level.hasEatingSnitches || LevelScene.playDone, "the snitch escaped");
-        TapBoost(BoostLibrary.ID_RESTORE_SNITCHES);
+        ClickBoost(b => b.id == BoostLibrary.ID_RESTORE_SNITCHES);
         Do("press " + Point(Cell(5, 0)), "release");
         // The cleaned snitches count as caught.
         Assert.True(WaitFor(() => Level.snitchManager.destroyed > 1 && !Level.cells.list.Any(c => IsSnitch(c.gem)), 10f), "the snitch cleaner left snitches");

@@ -7,22 +7,6 @@ using Xunit;
 
 public class LevelWindowTests : LevelTest
 {
-    /// <summary>Once the map is open: wins the levels before id, and plays level id from its pillow and the start-level window.</summary>
-    private void OpenLevel(int id, bool tutorialPassed = true)
-    {
-        if (tutorialPassed)
-            UserData.instance.tutorial.PassScenario(id);
-        Prepare(id);
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null), "the map did not open");
-        Wait(1);
-        Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
-        Do("click Pillow_" + id);
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window");
-        Do("click WindowStartLevel(Clone)/buttonsController/playBtn");
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsLevelScene(), 10f), "the level did not open");
-        Wait(3);
-    }
-
     /// <summary>Passes the map's tutorial and the levels before id, so the map offers level id.</summary>
     private static void Prepare(int id)
     {
@@ -37,25 +21,7 @@ public class LevelWindowTests : LevelTest
         SignIn();
         Prepare(id);
         GlobalSceneManager.instance.ShowMap();
-        OpenLevel(id);
-    }
-
-    private void EnterLevel(int id, bool tutorialPassed = true)
-    {
-        StartToMenu();
-        Do("click playBtn");
-        OpenLevel(id, tutorialPassed);
-    }
-
-
-
-
-
-
-    private static void ClickBoost(Func<BoostLibItem, bool> which)
-    {
-        BoostItemController boost = UnityEngine.Object.FindObjectsOfType<BoostItemController>().First(b => b.gameObject.activeInHierarchy && which(b.boostData));
-        Assert.True(UICamera.SimulateClick(boost.transform.Find("buttonObject").gameObject));
+        OpenFromMap(id);
     }
 
     private static string Text(string path) => Find(path).GetComponent<UILabel>().text;
@@ -134,7 +100,7 @@ public class LevelWindowTests : LevelTest
     public void J30_TheFirstLevelTutorialTakesOnlyTheSwapItShows()
     {
         if (Isolate()) return;
-        EnterLevel(1, false);
+        EnterLevel(1, tutorialPassed: false);
         Assert.True(WaitFor(() => Find("Tutor_cat(Clone)") != null, 3f), "no tutorial cat");
         Assert.Equal(LocaleManager.instance.GetItem("window-tutorial-message-lvl1-01"), Text("Tutor_cat(Clone)/description"));
         Assert.True(WaitFor(() => Panel.interactionAllowed, 10f));
@@ -171,7 +137,7 @@ public class LevelWindowTests : LevelTest
         Do("click playBtn");
         foreach (var (level, swaps) in scenarios.Select(p => (p.Key, p.Value)))
         {
-            OpenLevel(level, false);
+            OpenFromMap(level, tutorialPassed: false);
             Assert.True(WaitFor(() => Find("Tutor_cat(Clone)") != null && Panel.interactionAllowed, 10f), "no tutorial cat on level " + level);
             Assert.Equal(LocaleManager.instance.GetItem($"window-tutorial-message-lvl{level}-01"), Text("Tutor_cat(Clone)/description"));
             foreach (int[] swap in swaps)
@@ -193,7 +159,7 @@ public class LevelWindowTests : LevelTest
     public void J30_J19_TheWhipTutorialGivesFourWhipsFreeAndLeadsToTheShownCell()
     {
         if (Isolate()) return;
-        EnterLevel(7, false);
+        EnterLevel(7, tutorialPassed: false);
         Assert.True(WaitFor(() => Find("Tutor_cat(Clone)") != null && Panel.interactionAllowed, 10f), "no tutorial cat");
         Do("click Boost(Clone)/buttonObject 1");                    // the whip, first on the bar
         Assert.True(WaitFor(() => Find("WindowTutorialBoostAsk(Clone)") != null, 3f), "no tutorial-boost window\n" + string.Join("\n", LevelErrors));
