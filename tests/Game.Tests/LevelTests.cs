@@ -248,12 +248,12 @@ public class LevelTests : LevelTest
         EnterLevel(6);
         WaitForPlay();
 
-        // Moves on the shell rows (2 and 3) first, until the shell goal is met.
+        // Moves on the cells whose shells are left first, until the shell goal is met.
         int left = 0;
         for (int i = 0; i < 20 && !Level.TestConditionComplete(0); i++)
         {
-            List<GemData> move = Enumerable.Range(0, 8).Select(_ => Level.gems.GetRandomTurnVariant())
-                .OrderByDescending(v => v.Count(g => g.cell != null && (g.cell.row == 2 || g.cell.row == 3))).First();
+            List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant())
+                .OrderByDescending(v => v.Count(g => g.cell != null && g.cell.shell != null)).First();
             left = Level.turnLeftCount;
             Swap(move[0].cell, move[1].cell);
         }
@@ -306,12 +306,14 @@ public class LevelTests : LevelTest
         // The random fill around the set-up may lengthen its line: the shape on the board decides.
         string kind = ShapeAt(Cell(row, col), Cell(toRow, toCol));
         Assert.NotEqual("none", kind);
-        Swap(Cell(row, col), Cell(toRow, toCol));
         GemLibrary lib = GemLibrary.instance;
-        string[] made = Level.gems.list.Where(g => g.cell != null && g.libItem != null)
+        Func<string[]> made = () => Level.gems.list.Where(g => g.cell != null && g.libItem != null)
             .Select(g => lib.IsLineItem(g.libItem) ? "line" : lib.IsBombItem(g.libItem) ? "bomb" : lib.IsColorBombItem(g.libItem) ? "colour bomb" : null)
             .Where(k => k != null).ToArray();
-        Assert.True(made.Contains(kind), $"level {level}: {kind} expected, made: {string.Join(", ", made)}\n" + string.Join("\n", LevelErrors));
+        Do("press " + Point(Cell(row, col)), "move " + Point(Cell(toRow, toCol)), "release");
+        // Seen as it is made: a cascade of the random refill may blow it before the board settles.
+        Assert.True(WaitFor(() => made().Contains(kind), 10f), $"level {level}: {kind} expected, made: {string.Join(", ", made())}\n" + string.Join("\n", LevelErrors));
+        WaitFor(() => Panel.interactionAllowed, 10f);
         Assert.Empty(LevelErrors);
     }
 
