@@ -80,6 +80,7 @@ public class FriendsScene : BaseScene
 
     private void GoToMap()
     {
+        GlobalSceneManager.AllFriendWinActive = false;
         GlobalSceneManager.instance.ShowMapAccordingToContext(GlobalSceneManager.LastScene.MAIN);
     }
 

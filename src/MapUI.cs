@@ -65,6 +65,7 @@ public class MapUI : BaseUI
     [SerializeField] GameObject videoAdvBtn;
 
     private int NeededLevel { get; set; }
+    private int NeededPreviousLevel { get; set; }
 
     public CallChain callChain;
     /// <summary>
@@ -242,8 +243,6 @@ public class MapUI : BaseUI
            LocaleManager.instance.GetItem("internet-alert"), null);
             return;
         }
-        // Both map buttons use the single NeededLevel, which holds the level id last passed to
-        // TryShowChangeMapBtn with show set.
         GlobalSceneManager.instance.ShowMap(NeededLevel);
     }
 
@@ -255,7 +254,7 @@ public class MapUI : BaseUI
            LocaleManager.instance.GetItem("internet-alert"), null);
             return;
         }
-        GlobalSceneManager.instance.ShowMap(NeededLevel);
+        GlobalSceneManager.instance.ShowMap(NeededPreviousLevel);
     }
 
     protected override void Start()
@@ -952,7 +951,7 @@ public class MapUI : BaseUI
             {
                 previousMapLabel.gameObject.SetActive(true);
                 previousMapBtn.SetActive(true);
-                NeededLevel = levelID;
+                NeededPreviousLevel = levelID;
             }
         }
     }

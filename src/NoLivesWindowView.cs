@@ -95,9 +95,7 @@ public class NoLivesWindowView : MonoBehaviour {
             socialBtn.GetComponent<UIButton>().isEnabled = false;
             watchBtn.GetComponent<UIButton>().isEnabled = false;
         }
-        // This threshold uses <= 50, while the controller allows video at dotID >= 50; at exactly
-        // 50 the button is disabled here.
-        if (UserData.instance.paid || UserData.instance.CurrentUnlockedLevel.dotID <= 50 || !this.CanShowAdv())
+        if (UserData.instance.paid || UserData.instance.CurrentUnlockedLevel.dotID < 50 || !this.CanShowAdv())
         {
             watchBtn.GetComponent<UIButton>().isEnabled = false;
         }

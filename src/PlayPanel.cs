@@ -2150,9 +2150,8 @@ public class PlayPanel : MonoBehaviour {
       }
     }
 
-    // Neighbours get obstacle hits only: dirt, quicksand, blocks, chests and garbage. A cell next
-    // to two matched gems appears twice in this list.
-    foreach (CellData cell in ignoredCells) {
+    // Neighbours get obstacle hits only: dirt, quicksand, blocks, chests and garbage, once each.
+    foreach (CellData cell in ignoredCells.Distinct()) {
       if (!cell.enabled) {
         continue;
       }
@@ -4366,11 +4365,8 @@ public class PlayPanel : MonoBehaviour {
       convertingRate = Controls.instance.convertingTimeToLineGemCoef;
     }
 
-    // The division is done in integers before CeilToInt. Example: 7 turns left at a rate of 3
-    // gives 2 cells.
-    int cellsToTransformCount = convertingRate > 0 ? Mathf.CeilToInt(reminingSpace / convertingRate) : 0;
-    // No cell to transform (a zero rate when the winning action is not "line"): the counter is
-    // zeroed and the special win is dropped.
+    int cellsToTransformCount = Mathf.CeilToInt((float)reminingSpace / convertingRate);
+    // No cell to transform: the counter is zeroed and the special win is dropped.
     if (cellsToTransformCount == 0)
     {
       this.level.SetCounterToZero();

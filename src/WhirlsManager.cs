@@ -124,14 +124,12 @@ public class WhirlsManager
 		// per turn a swirl spawns on the third ended turn, when the credit reaches 1.2, and 0.2
 		// carries over.
 		creationPeriod += level.levelLib.whirlProbability;
+		isPlayerTurnEnded = false;
 		if (!CanCreateNewWhirl ()) {
 			return false;
 		}
 		creationPeriod--;
 		
-		// The turn flag is cleared only once a spawn is allowed. A refused spawn leaves it set, so
-		// the credit keeps growing on later calls.
-		isPlayerTurnEnded = false;
 		if (AddNewWhirlToRandomCell ()) {
 			createdWhirlsTotalCount++;
 			return true;
@@ -206,10 +204,11 @@ public class WhirlsManager
 		
 		foreach (var whirlCell in whirlCellsWithoutDirt) {
 			CellView cell = GetNewCellForWhirl (whirlCell.Value);
-			// A swirl that finds no target never calls back. The counter then never reaches zero,
-			// and the lock stays held.
+			// A swirl that finds no target counts as finished at once.
 			if (cell != null) {
 				whirlCell.Value.whirlController.MoveTo (cell, whirlMovementFinishCallback);
+			} else {
+				whirlMovementFinishCallback ();
 			}
 		}
 		return true;

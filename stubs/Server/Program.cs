@@ -406,7 +406,8 @@ static class GameServer
         }
         player["device_id"] = deviceId != "" ? deviceId : (string)player["device_id"] ?? Guid.NewGuid().ToString("N");
         foreach (string field in new[] { "first_name", "last_name", "sex", "birthdate", "language", "app_version", "prompt_referal_level", "gcm_id" })
-            if (p.ContainsKey(field)) player[field] = p[field];
+            // A claimed bulbulyator reward (prompt_referal_level 1) stays claimed.
+            if (p.ContainsKey(field) && !(field == "prompt_referal_level" && (string)player[field] == "1")) player[field] = p[field];
         if (p.ContainsKey("avatar_info") && JToken.Parse(p["avatar_info"]) is JArray avatars && avatars.Count > 0)
             player["avatar"] = avatars[0]["link"];
         if (int.TryParse(Get(p, "currency"), out int currency)) player["currency"] = currency;

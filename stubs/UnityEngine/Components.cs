@@ -51,7 +51,17 @@ namespace UnityEngine
         /// <summary>The state last played and the triggers set since (nothing is animated).</summary>
         public string state { get; private set; }
         public readonly List<string> triggers = new List<string>();
-        public void Play(string stateName) { state = stateName; triggers.Clear(); }
+        /// <summary>Each state's clip length and the method that its end event calls (a view line gives them).</summary>
+        internal List<(string state, float length, string method)> stateEnds = new List<(string, float, string)>();
+        int plays;
+        public void Play(string stateName)
+        {
+            state = stateName; triggers.Clear();
+            int play = ++plays;
+            // As Unity's animation events: the method on the animator's object, unless another state was played meanwhile.
+            foreach (var end in stateEnds.Where(e => e.state == stateName))
+                FrameLoop.After(end.length, () => { if (plays == play && !destroyed && gameObject.activeInHierarchy) gameObject.SendMessage(end.method); });
+        }
         public void SetTrigger(string name) => triggers.Add(name);
         public override string DescribeForDump() => state == null ? null : "animator " + state;
     }

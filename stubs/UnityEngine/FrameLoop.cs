@@ -20,6 +20,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        static readonly List<(float at, Action action)> timers = new List<(float, Action)>();
         static readonly List<Component> creating = new List<Component>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Assembly engine = typeof(Object).Assembly;
@@ -99,7 +100,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in SceneObjects().Where(g => g.transform.parent == null)) DestroyNow(g);
-            objects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); creating.Clear();
+            objects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); creating.Clear(); timers.Clear();
             quitPending = false; HasQuit = false;
             Time.Reset(); Input.Reset(); Screen.Reset(); PlayerPrefs.Unload(); Resources.Reset(); Application.Reset();
             SceneManagement.SceneManager.Reset();
@@ -199,8 +200,12 @@ namespace UnityEngine
 
         internal static void StopRoutines(MonoBehaviour b) { foreach (Coroutine c in coroutines) if (c.owner == b) c.done = true; }
 
+        /// <summary>Runs a stand-in's action once that much game time has passed (an animation clip's end event).</summary>
+        internal static void After(float seconds, Action action) => timers.Add((Time.time + seconds, action));
+
         static void RunInvokes()
         {
+            foreach (var timer in timers.Where(t => t.at <= Time.time).ToList()) { timers.Remove(timer); timer.action(); }
             foreach (Invocation i in invokes.ToList())
             {
                 if (!invokes.Contains(i) || i.at > Time.time) continue;

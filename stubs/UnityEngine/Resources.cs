@@ -100,8 +100,8 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a prefab template (kept out of the scene) from a view file's text:
-        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value or a Vector2 "(x, y)";
-        /// "Child/event += Target/Component.Method" joins a persistent call.</summary>
+        /// one line of component type names for the root, or "Child/Path: TypeA, TypeB" for a child; "Child/field = [A, B]" fills an array with children ("[A]" on a single reference: that child); "Child/field = value" sets a plain value, a Vector2 "(x, y)" or an object built from JSON "{...}";
+        /// "Child/event += Target/Component.Method" joins a persistent call; "Child/Animator.State(seconds) += Method" gives a state its clip's end event.</summary>
         internal static GameObject BuildView(string name, string text)
         {
             var root = new GameObject(name, false);
@@ -171,6 +171,8 @@ namespace UnityEngine
                             f.SetValue(c, f.FieldType == typeof(GameObject) ? one : (object)one.GetComponent(f.FieldType));
                             break;
                         }
+                        // "field = {...}": a serialized object that the field's type builds from that JSON.
+                        if (path.StartsWith("{")) { f.SetValue(c, Activator.CreateInstance(f.FieldType, path)); break; }
                         // "field = true" or "field = 3": a serialized value the prefab sets.
                         if (f.FieldType.IsPrimitive) { f.SetValue(c, Convert.ChangeType(path, f.FieldType, System.Globalization.CultureInfo.InvariantCulture)); break; }
                         // "field = (300, 200)": a serialized Vector2.
@@ -181,8 +183,19 @@ namespace UnityEngine
                     }
             }
             foreach (Component c in components) FrameLoop.FillPlaceholders(c, empty);
-            foreach (var (at, call) in calls) AddPersistentCall(name, root, at, call);
+            foreach (var (at, call) in calls)
+                if (at.StartsWith("Animator.") || at.Contains("/Animator.")) AddStateEnd(root, at, call);
+                else AddPersistentCall(name, root, at, call);
             return root;
+        }
+
+        /// <summary>"Child/Animator.State(seconds) += Method": the state's clip plays that long, and its end event calls the method on the animator's object.</summary>
+        static void AddStateEnd(GameObject root, string at, string method)
+        {
+            int dot = at.IndexOf("Animator."), open = at.IndexOf('(');
+            GameObject g = dot == 0 ? root : root.transform.Find(at.Substring(0, dot - 1)).gameObject;
+            float length = float.Parse(at.Substring(open + 1).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture);
+            g.GetComponent<Animator>().stateEnds.Add((at.Substring(dot + 9, open - dot - 9), length, method));
         }
 
         /// <summary>"Child/event += Target/Component.Method(arg, ...)": the call that the prefab stored on the child's event (a UnityEvent,

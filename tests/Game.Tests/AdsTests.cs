@@ -20,11 +20,11 @@ public class AdsTests : GameTest
         Assert.Equal(money + 5, Money);
         Assert.Equal("1/5", Find("countWatched").GetComponent<UILabel>().text);
 
-        // The first tier's prize window follows its item's animation, whose end event is animation
-        // data not here: the screen stays locked, so it is left by its close button and opened again.
-        Do("click VideoAdsScene(Clone)/closeBtn");
-        Assert.True(WaitFor(() => MapScene.instance != null));
-        OpenVideoScreen();
+        // The tier's animation ends in its prize window; closing it moves the next tier on and unlocks the screen.
+        Assert.True(WaitFor(() => Find("VideoAdsPrizeWindow(Clone)") != null, 5f), "no prize window");
+        Assert.Equal("+5", Find("VideoAdsPrizeWindow(Clone)/countLabel").GetComponent<UILabel>().text);
+        Do("click VideoAdsPrizeWindow(Clone)/_continueBtn");
+        Assert.True(WaitFor(() => VideoAdsScene.instance.GetComponent<CanvasGroup>().interactable, 5f), "the screen stayed locked");
         WatchVideo();
         Assert.Equal(money + 5, Money);
         Assert.False(UserData.instance.boosts.ContainsKey(1));

@@ -19,6 +19,7 @@ public class DataTests : GameTest
 
         Assert.True(LibraryList.instance.isLoaded);
         Assert.NotEmpty(LevelLibrary.instance.items);
+        Assert.All(LevelLibrary.instance.items, level => Assert.True(level.isWinningActionLine)); // the win bonus divides by its rate
         Assert.Equal(2, ZoneLibrary.instance.GetByLevel(LevelLibrary.instance.GetItem(11).id).id);
         Assert.Equal("currency2", CurrencyLibrary.instance.GetItem(2).name);
         Assert.NotNull(LibraryList.instance.GetLibItem("boost", 1));
@@ -201,17 +202,17 @@ public class DataTests : GameTest
     public void NoLivesVideoShortensTheRefillOnceAndThenCoolsDown()
     {
         if (Isolate()) return;
-        // The player stands on level 51, past 50, where the video is offered (the window's view enables it only past 50).
+        // The player stands on level 50, the first where the video is offered.
         StartServer();
         StartToMenu();
-        for (int id = 1; id <= 50; id++)
+        for (int id = 1; id <= 49; id++)
             UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1000);
         Do("click playBtn");
         Assert.True(WaitFor(() => MapScene.instance != null && !CatchMeManager.Instance.IsRunning));
         UserData.instance.life.ChangeCount(-5);
         int before = UserData.instance.life.GetTimeToNextAutoIncrement();
 
-        Do("click Pillow_51");
+        Do("click Pillow_50");
         Assert.True(WaitFor(() => Find("WindowNoLives(Clone)") != null));
         Wait(1);
         Do("click watchBtn");

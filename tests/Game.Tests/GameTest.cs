@@ -144,12 +144,8 @@ public abstract class GameTest : IDisposable
         finally { FrameLoop.Reset(); }
     }
 
-    /// <summary>No exception was logged, but the one of the loading window's loader animation, which is missing art.</summary>
-    protected void NoErrors()
-    {
-        List<string> errors = Errors.Where(e => !e.Contains("LoadingWindowController.Start")).ToList();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
-    }
+    /// <summary>No exception was logged.</summary>
+    protected void NoErrors() => Assert.True(Errors.Count == 0, string.Join("\n", Errors));
 
     /// <summary>Starts online and signs in from the start menu with the network's button; the map opens once that is done.</summary>
     protected void SignIn(string button = "_vkAuthBtn", Action beforeSignIn = null)

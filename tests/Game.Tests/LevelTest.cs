@@ -51,8 +51,8 @@ public abstract class LevelTest : GameTest
         Wait(0.1f);
     }
 
-    /// <summary>Errors of the level's own code (the loader animation lacks art, outside these jobs).</summary>
-    protected List<string> LevelErrors => Errors.Where(e => !e.Contains("LoadingWindowController")).ToList();
+    /// <summary>The exceptions logged so far.</summary>
+    protected List<string> LevelErrors => Errors;
 
     /// <summary>The screen point of a cell's centre (screen and world map one to one).</summary>
     protected static string Point(CellData cell)

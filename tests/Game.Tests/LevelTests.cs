@@ -247,6 +247,9 @@ public class LevelTests : LevelTest
         if (Isolate()) return;
         EnterLevel(6);
         WaitForPlay();
+        // A rate above the moves left still turns them into one line gem, and each move left scores once.
+        Controls.instance.convertingTurnsToLineGemCoef = 100;
+        Controls.instance.convertingTurnsToScore = 1000003;
 
         // Moves on the cells whose shells are left first, until the shell goal is met.
         int left = 0;
@@ -263,6 +266,8 @@ public class LevelTests : LevelTest
         Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", LevelErrors));
         Assert.Equal(0, Level.turnLeftCount);
         Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(6).bestScore);
+        // The one line gem's ticks, 0.3 s apart, go on under the win window.
+        Assert.True(WaitFor(() => Level.score / 1000003 == left - 1, 10f), $"{Level.score / 1000003} of {left - 1} moves scored");
         Assert.Empty(LevelErrors);
     }
 
@@ -359,6 +364,23 @@ public class LevelTests : LevelTest
     }
 
     private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
+
+    [Fact]
+    public void J36_AnLMatchHitsTheTwoLayerBlockInItsInnerCornerOnce()
+    {
+        if (Isolate()) return;
+        // Level 3 set up so that (3,3) swapped into (3,4) makes an L of five round a two-layer block at (4,5).
+        StartServer(null, c =>
+        {
+            c["level"][2]["customFillColors"] = Newtonsoft.Json.Linq.JArray.Parse("[{x:3,y:3,color_id:1},{x:4,y:3,color_id:2},{x:5,y:3,color_id:1},{x:6,y:3,color_id:1},{x:4,y:4,color_id:1},{x:4,y:5,color_id:1}]");
+            c["level"][2]["field"].First(f => (int)f["x"] == 5 && (int)f["y"] == 4)["elements"] = new Newtonsoft.Json.Linq.JArray(17);
+        });
+        EnterLevel(3);
+        WaitForPlay();
+        Do("press " + Point(Cell(3, 3)), "move " + Point(Cell(3, 4)), "release");
+        Assert.True(WaitFor(() => Cell(4, 5).block?.id != 17, 5f), "the match left the block");
+        Assert.Equal(16, Cell(4, 5).block?.id);
+    }
 
     [Fact]
     public void J36_TheShovelClearsTheDirtAndMatchesOpenTheChestsToTheirGoalWithNoGemFallingIntoABlock()

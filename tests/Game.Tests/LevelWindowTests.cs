@@ -24,7 +24,7 @@ public class LevelWindowTests : LevelTest
         OpenFromMap(id);
     }
 
-    private static string Text(string path) => Find(path).GetComponent<UILabel>().text;
+    private static string Text(string path) => Find(path)?.GetComponent<UILabel>().text;
 
     [Fact]
     public void J19_AWhipWithNoneLeftOpensTheAskWindowWhereCoinsBuyOne()
@@ -206,8 +206,9 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(100, 50);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => Win("bestPanel/Gold/Score") != "", 5f), "no first place\n" + string.Join("\n", LevelErrors));
-        Assert.Equal("", Win("scoreOutrunPanel/Looser/Score"));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("bestPanel/Gold/Score")), 5f), "no first place\n" + string.Join("\n", LevelErrors));
+        Assert.Null(Find("socialController/scoreOutrunPanel"));
+        Assert.Null(Find("socialController/levelOutrunPanel"));
         Assert.Equal(Level.score.ToString(), Win("bestPanel/Gold/Score"));
         Assert.Equal("100", Win("bestPanel/Silver/Score"));
         Assert.Equal("50", Win("bestPanel/Bronze/Score"));
@@ -228,8 +229,8 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(1000000, 100);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => Win("scoreOutrunPanel/Looser/Score") != "", 5f), "no outrun\n" + string.Join("\n", LevelErrors));
-        Assert.Equal("", Win("bestPanel/Gold/Score"));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("scoreOutrunPanel/Looser/Score")), 5f), "no outrun\n" + string.Join("\n", LevelErrors));
+        Assert.Null(Find("socialController/bestPanel"));
         Assert.Equal(Level.score.ToString(), Win("scoreOutrunPanel/Winner/Score"));
         Assert.Equal("100", Win("scoreOutrunPanel/Looser/Score"));
 
@@ -248,10 +249,10 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(1000000, 100, 2);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => Win("levelOutrunPanel/Looser/Score") != "", 5f), "no outrun by level\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("levelOutrunPanel/Looser/Score")), 5f), "no outrun by level\n" + string.Join("\n", LevelErrors));
         Assert.Equal(Level.score.ToString(), Win("levelOutrunPanel/Winner/Score"));
         Assert.Equal("0", Win("levelOutrunPanel/Looser/Score"));
-        Assert.Equal("", Win("scoreOutrunPanel/Looser/Score"));
+        Assert.Null(Find("socialController/scoreOutrunPanel"));
 
         Wait(4);
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/shareBtn");

@@ -57,6 +57,23 @@ public class MapTests : GameTest
         Assert.True(WaitFor(() => Find("Pillow_10") != null && Find("Pillow_11") == null, 10f), "the previous map did not open");
     }
 
+    [Fact]
+    public void OnAMiddleMapEachArrowOpensItsOwnMap()
+    {
+        if (Isolate()) return;
+        // Map 2 offers map 3 once map 3's bundle is cached, as a level's background download caches it.
+        StartServer(null, c => ((JArray)c["bundle"]).Add(JObject.Parse("{id: 3, url: 'https://cdn.game.example/bundles/map_3', crc: '1', globalMapID: 3, map: 3, order: 3}")));
+        StartToMapWith(16, 3);
+        BundleLibItem bundle = BundleLibrary.instance.GetItemByMap(3);
+        Main.instance.StartCoroutine(DLCManager.DownloadAssetBundle(bundle.url, 0, "map", bundle, (asset, item) => { }));
+        Wait(1);
+        Do("click previousMapBtn");
+        Assert.True(WaitFor(() => Find("Pillow_16") != null && Find("nextMapBtn") != null, 10f), "map 2 did not open with both arrows");
+        Wait(1);
+        Do("click nextMapBtn");
+        Assert.True(WaitFor(() => Find("Pillow_17") != null && Find("Pillow_16") == null, 10f), "the next map did not open");
+    }
+
 
     [Fact]
     public void J16_BankPurchaseIsUnpaidAndTheVideoGivesFreeCurrency()
@@ -70,6 +87,7 @@ public class MapTests : GameTest
         Assert.True(WaitFor(() => Find("WindowBank(Clone)") != null, 3f), "no bank\n" + string.Join("\n", Errors));
         Wait(1);
         Assert.Contains("[label \"0.99 USD\"]", FrameLoop.Dump());
+        Assert.Equal(3, Find("viewPortraitNormal/itemsGrid").transform.childCount); // the coin packs, not the infinite lives
         Do("click WindowBankItem(Clone)/buyButton");
         Wait(1);
         Assert.Equal(before, Money);

@@ -83,6 +83,7 @@ public class SocialTests : GameTest
         Assert.NotNull(Find("Pillow_3/mapFriendPrefab(Clone)")); // 1001 passed level 2, so stands on level 3
         OpenFriendsScene();
         Assert.Equal(new[] { "Test Player Five", "Test Player Four" }, ItemNames("allFriendsScrollViewController"));
+        Assert.Null(Find("allFriendsScrollViewController/itemPrefab")); // the template shows no blank row
 
         Do("click InGameFriendsTabToggle");
         Wait(2);
@@ -93,6 +94,11 @@ public class SocialTests : GameTest
         Wait(2);
         Assert.Equal(new[] { "Test Player Five", "Test Player Four" }, ItemNames("allFriendsScrollViewController"));
         Assert.Null(Find("inGameFriendsScrollViewController"));
+
+        // Left by the back key, the scene opens again with its lists.
+        Do("key escape");
+        Assert.True(WaitFor(() => MapScene.instance != null), "the back key did not return to the map");
+        OpenFriendsScene();
         NoErrors();
     }
 

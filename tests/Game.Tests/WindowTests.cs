@@ -98,10 +98,20 @@ public class WindowTests : LevelTest
         Assert.Equal(money + 50, Money);
         Assert.False(UserData.instance.bulbulyatorActive);
         Assert.Null(Find("bulbulyatorBtn"));                        // the map hides the finished bulbulyator
+        Assert.Null(Find("bulbulyatorCounter"));
         Assert.IsType<RewardInformerController>(Top);
         Do("click _continueBtn", "wait 1");
         Assert.Empty(WindowsManager.instance.OpenedWindows);
         NoErrors();
+        SettingsManager.SetSynchronized(false);                     // the sign-in was only pretended: the same local player starts again
+        NextRun(nameof(BulbulyatorStaysFinished));
+    }
+
+    private void BulbulyatorStaysFinished()
+    {
+        StartToMap();
+        Assert.False(UserData.instance.bulbulyatorActive);
+        Assert.Null(Find("bulbulyatorBtn"));
     }
 
     [Fact]
