@@ -118,6 +118,8 @@ public class LevelTests : LevelTest
     public void J40_ALossToTheSnitchesOffersTheGloveForCoins()
     {
         if (Isolate()) return;
+        // Four snitches to catch where three come, so a lucky special gem cannot win the level.
+        StartServer(null, c => c["level"][13]["condition_list"][0]["count"] = 4);
         EnterLevel(14);
         UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
         WaitForPlay();
@@ -458,9 +460,9 @@ public class LevelTests : LevelTest
         Wait(1.5f);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<SnitchView>());
         for (int i = 0; i < 15 && !Level.cells.list.Any(c => IsSnitch(c.gem)); i++)
-            PlayHints(1);
+            PlayHintMost(g => g.cell.row >= 4);                     // by the bottom generators, which refill the cells cleared
         PlayHints(1);
-        Assert.True(Level.cells.list.Any(c => IsSnitch(c.gem)), "no snitch came");
+        Assert.True(Level.cells.list.Any(c => IsSnitch(c.gem)), $"no snitch came {Level.turnLeftCount} {Level.snitchManager.spawned} {Level.snitchManager.alive} {Level.snitchManager.destroyed} {LevelScene.playDone}");
         Assert.False(Level.hasEatingSnitches || LevelScene.playDone, "the snitch escaped");
         ClickBoost(b => b.id == BoostLibrary.ID_RESTORE_SNITCHES);
         Do("press " + Point(Cell(5, 0)), "release");
