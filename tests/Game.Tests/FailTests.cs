@@ -5,23 +5,13 @@ using Xunit;
 
 public class FailTests : LevelTest
 {
-    private const string Offer = "WindowAdditionalMoves(Clone)";
-
     /// <summary>Opens level 12 from the map and plays its moves out with the hint's moves, which leave its whirl and bubble goals unmet.</summary>
     private void PlayLevelOut()
     {
         EnterLevel(12);
         Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the board did not take input");
-        // A board left with no swap at the end goes straight to the fail window (no offer): then replay.
-        for (int attempt = 0; attempt < 3 && Find(Offer) == null; attempt++)
+        PlayToOffer(() =>
         {
-            if (attempt > 0)
-            {
-                Assert.True(Find("WindowLevelFail(Clone)") != null && !Level.gems.CheckHasMoves(), "no extra-moves offer: moves " + Level.turnLeftCount + " windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
-                Wait(1);
-                Do("click WindowLevelFail(Clone)/replayBtn");
-                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input");
-            }
             for (int i = 0; i < 40 && Find(Offer) == null && !LevelScene.playDone; i++)
             {
                 List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant()).FirstOrDefault(v => v != null);
@@ -29,9 +19,7 @@ public class FailTests : LevelTest
                 Do("press " + Point(move[0].cell), "move " + Point(move[1].cell), "release");
                 WaitFor(() => Panel.interactionAllowed || Find(Offer) != null, 10f);
             }
-            WaitFor(() => Find(Offer) != null || Find("WindowLevelFail(Clone)") != null, 10f);
-        }
-        Assert.True(Find(Offer) != null, "no extra-moves offer\n" + string.Join("\n", Errors));
+        });
         Assert.Equal(0, Level.turnLeftCount);
         Assert.False(Level.TestVictory(0));
         Wait(1);

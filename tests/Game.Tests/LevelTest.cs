@@ -70,6 +70,27 @@ public abstract class LevelTest : GameTest
         WaitFor(() => Panel.interactionAllowed, 10f);
     }
 
+    protected const string Offer = "WindowAdditionalMoves(Clone)";
+
+    /// <summary>Plays the moves until the level is lost and the extra-moves offer opens. A board left with no swap at the end
+    /// goes straight to the fail window (no offer): then the level is replayed.</summary>
+    protected void PlayToOffer(Action playMoves)
+    {
+        for (int attempt = 0; attempt < 3 && Find(Offer) == null; attempt++)
+        {
+            if (attempt > 0)
+            {
+                Assert.True(Find("WindowLevelFail(Clone)") != null && !Level.gems.CheckHasMoves(), "no extra-moves offer: moves " + Level.turnLeftCount + " windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
+                Wait(1);
+                Do("click WindowLevelFail(Clone)/replayBtn");
+                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input");
+            }
+            playMoves();
+            WaitFor(() => Find(Offer) != null || Find("WindowLevelFail(Clone)") != null, 10f);
+        }
+        Assert.True(Find(Offer) != null, "no extra-moves offer\n" + string.Join("\n", Errors));
+    }
+
     /// <summary>Plays the hint's move until the win window opens.</summary>
     protected void PlayToWin()
     {

@@ -84,7 +84,7 @@ public class LevelTests : LevelTest
         for (; made < count && !LevelScene.playDone; made++)
         {
             List<GemData> hint = Level.gems.GetRandomTurnVariant();
-            if (hint == null) break;
+            if (hint == null) { Wait(1); continue; }            // the board is being shuffled
             Swap(hint[0].cell, hint[1].cell);
         }
         return made;
@@ -99,7 +99,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
 
         PlayHints(30);
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), $"no win window {Level.turnLeftCount} {Level.score} {LevelScene.playDone} {Panel.interactionAllowed} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
         CompletedLevelStatisticsStruct stats = UserData.instance.levelStatistics.GetStatistics(3);
         Assert.Equal(Level.score, stats.bestScore);
         Assert.Equal(3, UserData.instance.levelStatistics.lastPassedLevel);
@@ -118,15 +118,12 @@ public class LevelTests : LevelTest
     public void J40_ALossToTheSnitchesOffersTheGloveForCoins()
     {
         if (Isolate()) return;
-        // Four snitches to catch where three come, so a lucky special gem cannot win the level.
-        StartServer(null, c => c["level"][13]["condition_list"][0]["count"] = 4);
         EnterLevel(14);
         UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
         WaitForPlay();
 
         // Level 14's snitches eat their way out while plain hint moves leave them be.
-        PlayHints(40);
-        Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") != null, 10f), "no extra-moves offer " + Level.turnLeftCount + " " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + string.Join("\n", LevelErrors));
+        PlayToOffer(() => PlayHints(40));
         Assert.False(Level.TestVictory(0));
         Assert.True(Find("WindowAdditionalMoves(Clone)/view/glovePanel/panelObject") != null, "no glove offer");
         Assert.Null(Find("WindowAdditionalMoves(Clone)/view/buyPanel/panelObject"));
