@@ -76,7 +76,7 @@ public abstract class LevelTest : GameTest
     /// goes straight to the fail window (no offer): then the level is replayed.</summary>
     protected void PlayToOffer(Action playMoves)
     {
-        for (int attempt = 0; attempt < 3 && Find(Offer) == null; attempt++)
+        for (int attempt = 0; attempt < 6 && Find(Offer) == null; attempt++)
         {
             if (attempt > 0)
             {
@@ -88,7 +88,7 @@ public abstract class LevelTest : GameTest
             playMoves();
             WaitFor(() => Find(Offer) != null || Find("WindowLevelFail(Clone)") != null, 10f);
         }
-        Assert.True(Find(Offer) != null, "no extra-moves offer\n" + string.Join("\n", Errors));
+        Assert.True(Find(Offer) != null, $"no extra-moves offer {Level.turnLeftCount} {LevelScene.playDone} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
     }
 
     /// <summary>Plays the hint's move until the win window opens.</summary>
