@@ -32,7 +32,7 @@ public abstract class LevelTest : GameTest
         Wait(1);
         Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
         Do("click Pillow_" + id);
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
         if (startBoost > 0)
         {
             Wait(0.5f);
@@ -50,9 +50,6 @@ public abstract class LevelTest : GameTest
         Assert.True(UICamera.SimulateClick(boost.transform.Find("buttonObject").gameObject));
         Wait(0.1f);
     }
-
-    /// <summary>The exceptions logged so far.</summary>
-    protected List<string> LevelErrors => Errors;
 
     /// <summary>The screen point of a cell's centre (screen and world map one to one).</summary>
     protected static string Point(CellData cell)
@@ -99,6 +96,6 @@ public abstract class LevelTest : GameTest
             List<GemData> hint = Level.gems.GetRandomTurnVariant();
             Swap(hint[0].cell, hint[1].cell);
         }
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), "no win window\n" + string.Join("\n", Errors));
     }
 }

@@ -12,7 +12,7 @@ public class LevelTests : LevelTest
         Do("key escape");
         Assert.True(WaitFor(() => Find("WindowAlert(Clone)") != null, 3f), "no quit confirm");
         Do("click WindowAlert(Clone)/okBtn");
-        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene(), 10f), "the map did not open\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene(), 10f), "the map did not open\n" + string.Join("\n", Errors));
     }
 
     /// <summary>Waits for the board to settle and the prestart goals window to close itself.</summary>
@@ -50,7 +50,7 @@ public class LevelTests : LevelTest
         List<GemData> hint = Level.gems.GetRandomTurnVariant();
         int moves = Level.turnLeftCount;
         Swap(hint[0].cell, hint[1].cell);
-        Assert.True(Level.score > 0, "no score\n" + string.Join("\n", LevelErrors));
+        Assert.True(Level.score > 0, "no score\n" + string.Join("\n", Errors));
         Assert.Equal(moves - 1, Level.turnLeftCount);
         Assert.All(Level.cells.list.Where(c => c.enabled), c => Assert.NotNull(c.gem));
 
@@ -74,7 +74,7 @@ public class LevelTests : LevelTest
         // Falls keep a gem in its column; the shuffle deals gems across columns.
         Assert.True(columns.Count(p => p.Key.cell != null && p.Key.cell.col != p.Value) > 4, "no shuffle");
         Assert.True(Level.gems.CheckHasMoves());
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     /// <summary>Plays the hint's move until the level is done or the count runs out; returns the moves made.</summary>
@@ -99,7 +99,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
 
         PlayHints(30);
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), $"no win window {Level.turnLeftCount} {Level.score} {LevelScene.playDone} {Panel.interactionAllowed} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), $"no win window {Level.turnLeftCount} {Level.score} {LevelScene.playDone} {Panel.interactionAllowed} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
         CompletedLevelStatisticsStruct stats = UserData.instance.levelStatistics.GetStatistics(3);
         Assert.Equal(Level.score, stats.bestScore);
         Assert.Equal(3, UserData.instance.levelStatistics.lastPassedLevel);
@@ -109,9 +109,9 @@ public class LevelTests : LevelTest
 
         Wait(4);
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/nextLevelBtn");
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 10f), "the next level was not offered\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 10f), "the next level was not offered\n" + string.Join("\n", Errors));
         Assert.Equal(4, Find("WindowStartLevel(Clone)").GetComponent<StartLevelWindowController>().levelLib.id);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -130,10 +130,10 @@ public class LevelTests : LevelTest
         int moves = Level.turnLeftCount;
         Wait(1);
         Do("click WindowAdditionalMoves(Clone)/view/glovePanel/buttonObject");
-        Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") == null && Panel.interactionAllowed, 10f), "the glove did not resume play\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowAdditionalMoves(Clone)") == null && Panel.interactionAllowed, 10f), "the glove did not resume play\n" + string.Join("\n", Errors));
         Assert.True(UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2)) < 500);
         Assert.False(LevelScene.playDone);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -146,7 +146,7 @@ public class LevelTests : LevelTest
         int moves = Level.turnLeftCount;
 
         Do("click levelUI/settingsBtnLandscape");
-        Assert.True(WaitFor(() => Find("WindowSettings(Clone)") != null, 3f), "no settings\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowSettings(Clone)") != null, 3f), "no settings\n" + string.Join("\n", Errors));
         List<GemData> hint = Level.gems.GetRandomTurnVariant();
         Swap(hint[0].cell, hint[1].cell);
         Assert.Equal(moves, Level.turnLeftCount);
@@ -160,7 +160,7 @@ public class LevelTests : LevelTest
 
         QuitToMap();
         Assert.Equal(lives - 1, UserData.instance.life.count);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -173,7 +173,7 @@ public class LevelTests : LevelTest
         int moves = Level.turnLeftCount;
 
         Do("click Boost(Clone)/buttonObject 1");                    // the whip, first on the bar
-        Assert.True(Panel.activeBoost != null && Panel.activeBoost.isWhip, "the whip was not taken up\n" + string.Join("\n", LevelErrors));
+        Assert.True(Panel.activeBoost != null && Panel.activeBoost.isWhip, "the whip was not taken up\n" + string.Join("\n", Errors));
         CellData target = Level.cells.list.First(c => Plain(c) && c.row > 1);
         GemData gem = target.gem;
         Do("press " + Point(target), "release");
@@ -181,7 +181,7 @@ public class LevelTests : LevelTest
         Assert.Equal(0, Boosts(BoostLibrary.ID_WHIP));
         Assert.Equal(moves, Level.turnLeftCount);
         Assert.Null(Panel.activeBoost);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -193,7 +193,7 @@ public class LevelTests : LevelTest
         Assert.Equal(0, Boosts(BoostLibrary.ID_GENERATE_COLOR_BOMB));
         WaitForPlay();
         Assert.Contains(Level.gems.list, g => g.cell != null && GemLibrary.instance.IsColorBombItem(g.libItem));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -215,7 +215,7 @@ public class LevelTests : LevelTest
         // (Extra-time gems matched on the way add their seconds.)
         Assert.True(Level.GetLeftTime(now) > 80, "left " + Level.GetLeftTime(now));
         Assert.Equal(0, Level.GetLeftTime(now + 300));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -236,7 +236,7 @@ public class LevelTests : LevelTest
         }
         Assert.Contains(goals.Skip(1).Take(2), g => g.currentValue > 0);
         Assert.Contains(goals.Skip(1).Take(2), g => g.label.text == g.currentValue + "/12" || g.tick.gameObject.activeSelf);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
 
@@ -262,12 +262,12 @@ public class LevelTests : LevelTest
         Assert.True(Level.TestConditionComplete(0), "the shell goal was not met in 20 moves");
         Assert.True(left > 1, "no move was left");
         // The moves left were spent on the winning bonus.
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", Errors));
         Assert.Equal(0, Level.turnLeftCount);
         Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(6).bestScore);
         // The one line gem's ticks, 0.3 s apart, go on under the win window.
         Assert.True(WaitFor(() => Level.score / 1000003 == left - 1, 10f), $"{Level.score / 1000003} of {left - 1} moves scored");
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -284,7 +284,7 @@ public class LevelTests : LevelTest
         // The combo clears three rows and three columns through the bomb's cell.
         Assert.True(Level.score >= 13 * 3 * GemLibrary.instance.simpleItem.points, "score " + Level.score);
         Assert.DoesNotContain(Level.gems.list, g => g.cell != null && (GemLibrary.instance.IsLineItem(g.libItem) || GemLibrary.instance.IsBombItem(g.libItem)) && g.cell.row == 6);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     /// <summary>The special gem a swap should make at its target: five in a line a colour bomb, a cross of two lines a bomb, four a line gem.</summary>
@@ -316,9 +316,9 @@ public class LevelTests : LevelTest
             .Where(k => k != null).ToArray();
         Do("press " + Point(Cell(row, col)), "move " + Point(Cell(toRow, toCol)), "release");
         // Seen as it is made: a cascade of the random refill may blow it before the board settles.
-        Assert.True(WaitFor(() => made().Contains(kind), 10f), $"level {level}: {kind} expected, made: {string.Join(", ", made())}\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => made().Contains(kind), 10f), $"level {level}: {kind} expected, made: {string.Join(", ", made())}\n" + string.Join("\n", Errors));
         WaitFor(() => Panel.interactionAllowed, 10f);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -351,7 +351,7 @@ public class LevelTests : LevelTest
         Assert.True(Level.GetShellRemainingCount() <= shells - 3, $"shells {shells} -> {Level.GetShellRemainingCount()}");
         ConditionController goal = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>()[1];
         Assert.Equal(Level.GetShellRemainingCount(), goal.totalValue - goal.currentValue);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     /// <summary>Plays the hint (of 30) with the most gems that the filter takes.</summary>
@@ -405,8 +405,8 @@ public class LevelTests : LevelTest
         for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
             PlayLow();
         ConditionController chests = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().Last();
-        Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", LevelErrors));
-        Assert.Empty(LevelErrors);
+        Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", Errors));
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -434,7 +434,7 @@ public class LevelTests : LevelTest
         Wait(1.5f);
         ClickBoost(b => b.id == BoostLibrary.ID_FLUGER);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasWhirl), 5f), "the fluger left whirls");
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
         QuitToMap();
 
         // Level 15, the quicksand level, offers the broom: it sweeps all quicksand but the sand generator's.
@@ -443,7 +443,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
         ClickBoost(b => b.id == BoostLibrary.ID_BROOM);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.hasQuicksand && !c.hasSandGenerator), 10f), "the broom left quicksand");
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
         QuitToMap();
 
         // Level 14: the whip catches the first snitch and its view goes; the next climbs from a bottom generator; the cleaner takes it.
@@ -466,6 +466,6 @@ public class LevelTests : LevelTest
         // The cleaned snitches count as caught.
         Assert.True(WaitFor(() => Level.snitchManager.destroyed > 1 && !Level.cells.list.Any(c => IsSnitch(c.gem)), 10f), "the snitch cleaner left snitches");
         Wait(1);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 }

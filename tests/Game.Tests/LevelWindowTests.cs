@@ -34,7 +34,7 @@ public class LevelWindowTests : LevelTest
         UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
         Wait(2);
         ClickBoost(b => b.isWhip);
-        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window\n" + string.Join("\n", Errors));
         // The board waits while the window is open.
         int moves = Level.turnLeftCount;
         List<GemData> hint = Level.gems.GetRandomTurnVariant();
@@ -52,7 +52,7 @@ public class LevelWindowTests : LevelTest
         Swap(hint[0].cell, hint[1].cell);
         Assert.Equal(moves - 1, Level.turnLeftCount);
         Assert.Equal(500 - market.price.count, Money);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -66,10 +66,10 @@ public class LevelWindowTests : LevelTest
         ClickBoost(b => b.isWhip);
         Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window");
         Do("click WindowBoostAsk(Clone)/viewLandscape/buyPanelView/buttonObject");
-        Assert.True(WaitFor(() => Find("WindowBank(Clone)") != null && Find("WindowBoostAsk(Clone)") == null, 5f), "no bank\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowBank(Clone)") != null && Find("WindowBoostAsk(Clone)") == null, 5f), "no bank\n" + string.Join("\n", Errors));
         Assert.Equal(0, Boosts(BoostLibrary.ID_WHIP));
         Assert.Equal(5, Money);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -79,12 +79,12 @@ public class LevelWindowTests : LevelTest
         SignInAndOpen(9);
         Wait(2);
         ClickBoost(b => b.isWhip);
-        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window\n" + string.Join("\n", Errors));
         string friend = Level.friendForInvite.SocialId;
         Assert.StartsWith("Test ", Text("WindowBoostAsk(Clone)/viewLandscape/askPanelView/FriendName"));
 
         Do("click WindowBoostAsk(Clone)/viewLandscape/askPanelView/buttonObject");
-        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") == null, 5f), "the ask did not go through\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") == null, 5f), "the ask did not go through\n" + string.Join("\n", Errors));
         Assert.Contains(AndroidNative.SocialAccount.Notifications, n => n.Contains(friend));
         Assert.Equal(1, Boosts(BoostLibrary.ID_WHIP));
 
@@ -93,7 +93,7 @@ public class LevelWindowTests : LevelTest
         ClickBoost(b => b.isWhip);
         Assert.True(WaitFor(() => Find("WindowBoostAsk(Clone)") != null, 3f), "no ask-boost window");
         Assert.Equal("", Text("WindowBoostAsk(Clone)/viewLandscape/askPanelView/FriendName"));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -115,7 +115,7 @@ public class LevelWindowTests : LevelTest
         Assert.Equal(moves - 1, Level.turnLeftCount);
         Assert.True(UserData.instance.tutorial.TestScenarioPassed(1));
         Assert.Empty(TutorialController.instance.availableCells);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -145,14 +145,14 @@ public class LevelWindowTests : LevelTest
                 Assert.False(UserData.instance.tutorial.TestScenarioPassed(level), $"level {level} passed early");
                 Swap(Cell(swap[0], swap[1]), Cell(swap[2], swap[3]));
             }
-            Assert.True(UserData.instance.tutorial.TestScenarioPassed(level), $"level {level}: the tutorial was not passed\n" + string.Join("\n", LevelErrors));
+            Assert.True(UserData.instance.tutorial.TestScenarioPassed(level), $"level {level}: the tutorial was not passed\n" + string.Join("\n", Errors));
             Assert.Empty(TutorialController.instance.availableCells);
             UserData.instance.life.count = 5;
             Do("key escape");
             Assert.True(WaitFor(() => Find("WindowAlert(Clone)") != null, 3f), "no quit confirm");
             Do("click WindowAlert(Clone)/okBtn");
         }
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -162,7 +162,7 @@ public class LevelWindowTests : LevelTest
         EnterLevel(7, tutorialPassed: false);
         Assert.True(WaitFor(() => Find("Tutor_cat(Clone)") != null && Panel.interactionAllowed, 10f), "no tutorial cat");
         Do("click Boost(Clone)/buttonObject 1");                    // the whip, first on the bar
-        Assert.True(WaitFor(() => Find("WindowTutorialBoostAsk(Clone)") != null, 3f), "no tutorial-boost window\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => Find("WindowTutorialBoostAsk(Clone)") != null, 3f), "no tutorial-boost window\n" + string.Join("\n", Errors));
         Assert.Equal(LocaleManager.instance.GetItem("windows.askBostTutorial.getFreeLabel"), Text("WindowTutorialBoostAsk(Clone)/viewLandscape/buyPanelView/buttonLabel"));
         int money = Money;
         Do("click WindowTutorialBoostAsk(Clone)/viewLandscape/buyPanelView/buttonObject");
@@ -179,7 +179,7 @@ public class LevelWindowTests : LevelTest
         Assert.Equal(3, Boosts(BoostLibrary.ID_WHIP));
         Assert.True(UserData.instance.tutorial.TestScenarioPassed(7));
         Assert.False(Panel.isTutorialBustBuy);
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     /// <summary>The player's app friends 1001 and 1002 on the server, with these best scores on level 3 (friend two's on the level given).</summary>
@@ -206,7 +206,7 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(100, 50);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("bestPanel/Gold/Score")), 5f), "no first place\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("bestPanel/Gold/Score")), 5f), "no first place\n" + string.Join("\n", Errors));
         Assert.Null(Find("socialController/scoreOutrunPanel"));
         Assert.Null(Find("socialController/levelOutrunPanel"));
         Assert.Equal(Level.score.ToString(), Win("bestPanel/Gold/Score"));
@@ -217,9 +217,9 @@ public class LevelWindowTests : LevelTest
 
         Wait(4);
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/shareBtn");
-        Assert.True(WaitFor(() => AndroidNative.SocialAccount.Posts.Count > 0, 3f), "nothing was posted\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => AndroidNative.SocialAccount.Posts.Count > 0, 3f), "nothing was posted\n" + string.Join("\n", Errors));
         Assert.Equal(new[] { "vk", "1000" }, AndroidNative.SocialAccount.Posts[0].Take(2));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -229,16 +229,16 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(1000000, 100);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("scoreOutrunPanel/Looser/Score")), 5f), "no outrun\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("scoreOutrunPanel/Looser/Score")), 5f), "no outrun\n" + string.Join("\n", Errors));
         Assert.Null(Find("socialController/bestPanel"));
         Assert.Equal(Level.score.ToString(), Win("scoreOutrunPanel/Winner/Score"));
         Assert.Equal("100", Win("scoreOutrunPanel/Looser/Score"));
 
         Wait(4);
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/shareBtn");
-        Assert.True(WaitFor(() => AndroidNative.SocialAccount.Posts.Count > 0, 3f), "nothing was posted\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => AndroidNative.SocialAccount.Posts.Count > 0, 3f), "nothing was posted\n" + string.Join("\n", Errors));
         Assert.Equal(new[] { "vk", "1002" }, AndroidNative.SocialAccount.Posts[0].Take(2));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -249,7 +249,7 @@ public class LevelWindowTests : LevelTest
         SeedFriendScores(1000000, 100, 2);
         SignInAndOpen(3);
         PlayToWin();
-        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("levelOutrunPanel/Looser/Score")), 5f), "no outrun by level\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => !string.IsNullOrEmpty(Win("levelOutrunPanel/Looser/Score")), 5f), "no outrun by level\n" + string.Join("\n", Errors));
         Assert.Equal(Level.score.ToString(), Win("levelOutrunPanel/Winner/Score"));
         Assert.Equal("0", Win("levelOutrunPanel/Looser/Score"));
         Assert.Null(Find("socialController/scoreOutrunPanel"));
@@ -258,6 +258,6 @@ public class LevelWindowTests : LevelTest
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/shareBtn");
         Assert.True(WaitFor(() => AndroidNative.SocialAccount.Posts.Count > 0, 3f), "nothing was posted");
         Assert.Equal(new[] { "vk", "1002" }, AndroidNative.SocialAccount.Posts[0].Take(2));
-        Assert.Empty(LevelErrors);
+        Assert.Empty(Errors);
     }
 }

@@ -242,7 +242,7 @@ public class WindowTests : LevelTest
         int money = Money;
         Do("click WindowLevelWin(Clone)/mainPartButtonsController/nextLevelBtn");
 
-        Assert.True(WaitFor(() => MapScene.instance != null && Top is IntegrationRewardController, 10f), "no event reward on the map\n" + string.Join("\n", LevelErrors));
+        Assert.True(WaitFor(() => MapScene.instance != null && Top is IntegrationRewardController, 10f), "no event reward on the map\n" + string.Join("\n", Errors));
         Assert.Equal(money + 100, Money);
         Assert.Contains("event_map", UserData.instance.integrations);
         Assert.Null(Find("Button event_map"));
