@@ -122,8 +122,8 @@ public class LevelTests : LevelTest
         UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
         WaitForPlay();
 
-        // Level 14's snitches eat their way out while plain hint moves leave them be.
-        PlayToOffer(() => PlayHints(40));
+        // Level 14's snitches eat their way out while hint moves away from them leave them be.
+        PlayToOffer(() => { for (int i = 0; i < 40 && !LevelScene.playDone; i++) PlayHint(v => v.Count(NearSnitch)); });
         Assert.False(Level.TestVictory(0));
         Assert.True(Find("WindowAdditionalMoves(Clone)/view/glovePanel/panelObject") != null, "no glove offer");
         Assert.Null(Find("WindowAdditionalMoves(Clone)/view/buyPanel/panelObject"));
@@ -355,14 +355,19 @@ public class LevelTests : LevelTest
     }
 
     /// <summary>Plays the hint (of 30) with the most gems that the filter takes.</summary>
-    private void PlayHintMost(Func<GemData, bool> filter)
+    private void PlayHintMost(Func<GemData, bool> filter) => PlayHint(v => -v.Count(g => g.cell != null && filter(g)));
+
+    /// <summary>Plays the hint (of 30) that ranks lowest, the first drawn of those.</summary>
+    private void PlayHint(Func<List<GemData>, int> rank)
     {
-        List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant()).Where(v => v != null)
-            .OrderByDescending(v => v.Count(g => g.cell != null && filter(g))).First();
+        List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant()).Where(v => v != null).OrderBy(rank).FirstOrDefault();
+        if (move == null) { Wait(1); return; }                 // the board is being shuffled
         Swap(move[0].cell, move[1].cell);
     }
 
     private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
+
+    private static bool NearSnitch(GemData g) => g.cell == null || Level.cells.list.Any(c => IsSnitch(c.gem) && Math.Abs(c.row - g.cell.row) <= 1 && Math.Abs(c.col - g.cell.col) <= 1);
 
     [Fact]
     public void J36_AnLMatchHitsTheTwoLayerBlockInItsInnerCornerOnce()
