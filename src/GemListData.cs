@@ -303,9 +303,8 @@ public class GemListData
 	{
 		GemData ga = a.gem;
 		GemData gb = b.gem;
-		GemLibrary lib = GemLibrary.instance;
 
-		if (IsComboPiece(ga.libItem) || IsComboPiece(gb.libItem) || lib.TestItemsCanMakeComboSwap(ga.libItem, gb.libItem))
+		if (IsComboSwap(ga.libItem, gb.libItem))
 			return new List<GemData> { ga, gb };
 
 		List<GemData> line = new List<GemData>();
@@ -320,10 +319,32 @@ public class GemListData
 		return line;
 	}
 
-	private bool IsComboPiece(GemLibItem item)
+	/// <summary>
+	/// The pairs PlayPanel.TryProcessComboSwap fires: a cat bomb or coin with anything, line gems,
+	/// bombs and colour bombs with each other, and a colour bomb with a simple gem, snitch, timer
+	/// bomb, bird, fish or bubble.
+	/// </summary>
+	private bool IsComboSwap(GemLibItem x, GemLibItem y)
 	{
 		GemLibrary lib = GemLibrary.instance;
-		return item.id == GemLibrary.ID_CAT_BOMB || lib.IsColorBombItem(item) || lib.IsCoinItem(item);
+		if (x.id == GemLibrary.ID_CAT_BOMB || y.id == GemLibrary.ID_CAT_BOMB || lib.IsCoinItem(x) || lib.IsCoinItem(y))
+			return true;
+		if (IsStripedPiece(x) && IsStripedPiece(y))
+			return true;
+		return (lib.IsColorBombItem(x) && IsColorBombPartner(y)) || (lib.IsColorBombItem(y) && IsColorBombPartner(x));
+	}
+
+	private bool IsStripedPiece(GemLibItem item)
+	{
+		GemLibrary lib = GemLibrary.instance;
+		return lib.IsLineItem(item) || lib.IsBombItem(item) || lib.IsColorBombItem(item);
+	}
+
+	private bool IsColorBombPartner(GemLibItem item)
+	{
+		GemLibrary lib = GemLibrary.instance;
+		return item.id == lib.simpleItem.id || item.id == lib.snitchItem.id || item.id == lib.timerBombItem.id
+			|| item.id == lib.birdItem.id || item.id == lib.fishItem.id || item.id == lib.bubbleItem.id;
 	}
 
 	/// <summary>

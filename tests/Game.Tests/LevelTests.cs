@@ -65,12 +65,22 @@ public class LevelTests : LevelTest
         Assert.Equal(score, Level.score);
         Assert.Equal(moves - 1, Level.turnLeftCount);
 
-        // A board left without a move (forced here by the panel's own switch) is shuffled after the move.
-        Panel.HackNeedShuffle = true;
+        // A board whose only swaps pair a colour bomb with runes has no move: the hint shows none, and once a refused
+        // swap leaves the board idle, it is shuffled.
+        foreach (CellData c in Level.cells.list.Where(c => c.enabled && c.gem != null))
+        {
+            Level.gems.TransformGem(c.gem, GemLibrary.instance.simpleItem);
+            c.gem.ChangeColor(ColorLibrary.instance.GetItem(1 + (2 * c.row + c.col) % 5));
+        }
+        Level.gems.TransformGem(Cell(3, 3).gem, GemLibrary.instance.colorBombItem);
+        foreach (CellData c in new[] { Cell(2, 3), Cell(4, 3), Cell(3, 2), Cell(3, 4) })
+        {
+            Level.gems.TransformGem(c.gem, GemLibrary.instance.GetItem((int)GemLibrary.GEM_TYPES.rune_1));
+            c.gem.ChangeColor(null);
+        }
+        Assert.Null(Level.gems.GetRandomTurnVariant());
         Dictionary<GemData, int> columns = Level.gems.list.Where(g => g.cell != null).ToDictionary(g => g, g => g.cell.col);
-        hint = Level.gems.GetRandomTurnVariant();
-        Swap(hint[0].cell, hint[1].cell);
-        Panel.HackNeedShuffle = false;
+        Swap(Cell(3, 3), Cell(2, 3));
         // Falls keep a gem in its column; the shuffle deals gems across columns.
         Assert.True(columns.Count(p => p.Key.cell != null && p.Key.cell.col != p.Value) > 4, "no shuffle");
         Assert.True(Level.gems.CheckHasMoves());

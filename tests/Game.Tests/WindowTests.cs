@@ -87,8 +87,14 @@ public class WindowTests : LevelTest
         Do("click _cancelBtn", "wait 1", "click WindowBulbulyator(Clone)/closeBtn", "wait 1");
         Assert.Empty(WindowsManager.instance.OpenedWindows);
 
+        UserData.instance.appRateDone = true;                       // one task done: its tick alone shows
+        ReopenMap();
+        Do("click bulbulyatorBtn", "wait 1");
+        Assert.Equal("rateBtn", GameStart.FindActive("Tick", 1).transform.parent.parent.name);
+        Assert.Null(GameStart.FindActive("Tick", 2));
+        Do("click WindowBulbulyator(Clone)/closeBtn", "wait 1");
+
         SettingsManager.SetSynchronized(true);
-        UserData.instance.appRateDone = true;
         UserData.instance.shareFriendsDone = true;
         int money = Money;
         ReopenMap();
