@@ -327,7 +327,7 @@ public class GemListData
 	private bool IsComboSwap(GemLibItem x, GemLibItem y)
 	{
 		GemLibrary lib = GemLibrary.instance;
-		if (x.id == GemLibrary.ID_CAT_BOMB || y.id == GemLibrary.ID_CAT_BOMB || lib.IsCoinItem(x) || lib.IsCoinItem(y))
+		if (lib.IsCatBombItem(x) || lib.IsCatBombItem(y) || lib.IsCoinItem(x) || lib.IsCoinItem(y))
 			return true;
 		if (IsStripedPiece(x) && IsStripedPiece(y))
 			return true;
@@ -343,8 +343,8 @@ public class GemListData
 	private bool IsColorBombPartner(GemLibItem item)
 	{
 		GemLibrary lib = GemLibrary.instance;
-		return item.id == lib.simpleItem.id || item.id == lib.snitchItem.id || item.id == lib.timerBombItem.id
-			|| item.id == lib.birdItem.id || item.id == lib.fishItem.id || item.id == lib.bubbleItem.id;
+		return lib.IsSimpleItem(item) || lib.IsSnitchItem(item) || lib.IsTimerBombItem(item)
+			|| lib.IsBirdItem(item) || lib.IsFishItem(item) || lib.IsBubbleItem(item);
 	}
 
 	/// <summary>
