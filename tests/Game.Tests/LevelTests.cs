@@ -128,12 +128,13 @@ public class LevelTests : LevelTest
     public void J40_ALossToTheSnitchesOffersTheGloveForCoins()
     {
         if (Isolate()) return;
+        // Level 14 asks for more snitches than it sends, so its moves run out (hint moves caught all three in a CI run).
+        StartServer(null, c => c["level"][13]["condition_list"][0]["count"] = 4);
         EnterLevel(14);
         UserData.instance.money.SetCount(CurrencyLibrary.instance.GetItem(2).name, 500);
         WaitForPlay();
 
-        // Level 14's snitches eat their way out while hint moves away from them leave them be.
-        PlayToOffer(() => { for (int i = 0; i < 40 && !LevelScene.playDone; i++) PlayHint(v => v.Count(NearSnitch)); });
+        PlayToOffer(() => PlayHints(40));
         Assert.False(Level.TestVictory(0));
         Assert.True(Find("WindowAdditionalMoves(Clone)/view/glovePanel/panelObject") != null, "no glove offer");
         Assert.Null(Find("WindowAdditionalMoves(Clone)/view/buyPanel/panelObject"));
@@ -376,8 +377,6 @@ public class LevelTests : LevelTest
     }
 
     private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
-
-    private static bool NearSnitch(GemData g) => g.cell == null || Level.cells.list.Any(c => IsSnitch(c.gem) && Math.Abs(c.row - g.cell.row) <= 1 && Math.Abs(c.col - g.cell.col) <= 1);
 
     [Fact]
     public void J36_AnLMatchHitsTheTwoLayerBlockInItsInnerCornerOnce()
