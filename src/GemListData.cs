@@ -329,15 +329,9 @@ public class GemListData
 		GemLibrary lib = GemLibrary.instance;
 		if (lib.IsCatBombItem(x) || lib.IsCatBombItem(y) || lib.IsCoinItem(x) || lib.IsCoinItem(y))
 			return true;
-		if (IsStripedPiece(x) && IsStripedPiece(y))
+		if (lib.TestItemCanMakeComboSwapWithSame(x) && lib.TestItemCanMakeComboSwapWithSame(y))
 			return true;
 		return (lib.IsColorBombItem(x) && IsColorBombPartner(y)) || (lib.IsColorBombItem(y) && IsColorBombPartner(x));
-	}
-
-	private bool IsStripedPiece(GemLibItem item)
-	{
-		GemLibrary lib = GemLibrary.instance;
-		return lib.IsLineItem(item) || lib.IsBombItem(item) || lib.IsColorBombItem(item);
 	}
 
 	private bool IsColorBombPartner(GemLibItem item)
