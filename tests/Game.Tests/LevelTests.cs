@@ -404,20 +404,20 @@ public class LevelTests : LevelTest
         WaitForPlay();
         int dirt = Level.cells.list.Count(c => c.HasDirt);
 
-        // Moves by the dirt over the blocks and chests; no gem may fall into a block or closed chest.
-        void PlayLow()
+        // Moves by the dirt, then by the chests; no gem may fall into a block or closed chest.
+        void PlayBy(Func<CellData, bool> target)
         {
-            PlayHintMost(g => g.cell.row >= 3);
+            PlayHintMost(g => Level.cells.list.Any(c => target(c) && Math.Abs(c.row - g.cell.row) + Math.Abs(c.col - g.cell.col) == 1));
             Assert.DoesNotContain(Level.cells.list, c => c.gem != null && (c.block != null || c.chest != null));
         }
-        for (int i = 0; i < 6; i++)
-            PlayLow();
+        for (int i = 0; i < 15 && Level.cells.list.Count(c => c.HasDirt) == dirt; i++)
+            PlayBy(c => c.HasDirt);
         Assert.True(Level.cells.list.Count(c => c.HasDirt) < dirt, "matches left the dirt");
         ClickBoost(b => b.id == BoostLibrary.ID_SHOVEL);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
         // Matches by the chests open both and pay the chest goal.
         for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
-            PlayLow();
+            PlayBy(c => c.chest != null);
         ConditionController chests = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().Last();
         Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", Errors));
         Assert.Empty(Errors);
