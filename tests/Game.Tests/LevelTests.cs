@@ -407,7 +407,7 @@ public class LevelTests : LevelTest
         // Moves by the dirt, then by the chests; no gem may fall into a block or closed chest.
         void PlayBy(Func<CellData, bool> target)
         {
-            PlayHintMost(g => Level.cells.list.Any(c => target(c) && Math.Abs(c.row - g.cell.row) + Math.Abs(c.col - g.cell.col) == 1));
+            PlayHintMost(g => new[] { g.cell.topCell, g.cell.bottomCell, g.cell.leftCell, g.cell.rightCell }.Any(c => c != null && target(c)));
             Assert.DoesNotContain(Level.cells.list, c => c.gem != null && (c.block != null || c.chest != null));
         }
         for (int i = 0; i < 15 && Level.cells.list.Count(c => c.HasDirt) == dirt; i++)
