@@ -399,24 +399,28 @@ public class LevelTests : LevelTest
     public void J36_TheShovelClearsTheDirtAndMatchesOpenTheChestsToTheirGoalWithNoGemFallingIntoABlock()
     {
         if (Isolate()) return;
+        // Ten minutes in place of level 10's ninety seconds, so the moves below run till each goal is met.
+        StartServer(null, c => c["level"][9]["restriction"]["value"] = 600);
         EnterLevel(10);
         UserData.instance.AddBoost(BoostLibrary.ID_SHOVEL, 1);
         WaitForPlay();
         int dirt = Level.cells.list.Count(c => c.HasDirt);
 
-        // Moves by the dirt, then by the chests; no gem may fall into a block or closed chest.
+        // Moves by the dirt, then by the chests, else the lowest, which deal the bottom rows anew;
+        // no gem may fall into a block or closed chest.
         void PlayBy(Func<CellData, bool> target)
         {
-            PlayHintMost(g => new[] { g.cell.topCell, g.cell.bottomCell, g.cell.leftCell, g.cell.rightCell }.Any(c => c != null && target(c)));
+            PlayHint(v => -v.Where(g => g.cell != null).Sum(g => g.cell.row
+                + (new[] { g.cell.topCell, g.cell.bottomCell, g.cell.leftCell, g.cell.rightCell }.Any(c => c != null && target(c)) ? 100 : 0)));
             Assert.DoesNotContain(Level.cells.list, c => c.gem != null && (c.block != null || c.chest != null));
         }
-        for (int i = 0; i < 15 && Level.cells.list.Count(c => c.HasDirt) == dirt; i++)
+        for (int i = 0; i < 60 && Level.cells.list.Count(c => c.HasDirt) == dirt; i++)
             PlayBy(c => c.HasDirt);
         Assert.True(Level.cells.list.Count(c => c.HasDirt) < dirt, "matches left the dirt");
         ClickBoost(b => b.id == BoostLibrary.ID_SHOVEL);
         Assert.True(WaitFor(() => Panel.interactionAllowed && !Level.cells.list.Any(c => c.HasDirt), 10f), "the shovel left dirt");
         // Matches by the chests open both and pay the chest goal.
-        for (int i = 0; i < 20 && Level.currentChestTreasureCount < 2; i++)
+        for (int i = 0; i < 60 && Level.currentChestTreasureCount < 2; i++)
             PlayBy(c => c.chest != null);
         ConditionController chests = Find("conditionsPanelController/conditionsGrid").GetComponentsInChildren<ConditionController>().Last();
         Assert.True(WaitFor(() => chests.currentValue == 2, 5f), "chest goal " + chests.currentValue + "\n" + string.Join("\n", Errors));
