@@ -80,7 +80,7 @@ public abstract class LevelTest : GameTest
                 Assert.True(Find("WindowLevelFail(Clone)") != null && !Level.gems.CheckHasMoves(), "no extra-moves offer: moves " + Level.turnLeftCount + " windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
                 Wait(1);
                 Do("click WindowLevelFail(Clone)/replayBtn");
-                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input");
+                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input: windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + " lives " + UserData.instance.life.count + "\n" + string.Join("\n", Errors));
             }
             playMoves();
             WaitFor(() => Find(Offer) != null || Find("WindowLevelFail(Clone)") != null, 10f);
