@@ -95,7 +95,7 @@ public class LevelTests : LevelTest
         {
             List<GemData> hint = Level.gems.GetRandomTurnVariant();
             if (hint == null) { Wait(1); continue; }            // the board is being shuffled
-            Swap(hint[0].cell, hint[1].cell);
+            SwapHint(hint);
         }
         return made;
     }
@@ -373,7 +373,17 @@ public class LevelTests : LevelTest
     {
         List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant()).Where(v => v != null).OrderBy(rank).FirstOrDefault();
         if (move == null) { Wait(1); return; }                 // the board is being shuffled
-        Swap(move[0].cell, move[1].cell);
+        SwapHint(move);
+    }
+
+    /// <summary>Swaps a hint's two gems; while the board takes input, the game takes the swap as a move.</summary>
+    private void SwapHint(List<GemData> hint)
+    {
+        int turns = Level.turnsCount;
+        bool live = Panel.interactionAllowed && !LevelScene.playDone;
+        string pair = hint[0].libItem.id + " and " + hint[1].libItem.id;
+        Swap(hint[0].cell, hint[1].cell);
+        Assert.True(!live || Level.turnsCount > turns, "the game refused the hinted swap of " + pair);
     }
 
     private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
