@@ -32,7 +32,7 @@ public abstract class LevelTest : GameTest
         Wait(1);
         Assert.True(WaitFor(() => !CatchMeManager.Instance.IsRunning), "the kitten kept running");
         Do("click Pillow_" + id);
-        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
+        Assert.True(WaitFor(() => Find("WindowStartLevel(Clone)") != null, 3f), "no start-level window " + WindowsAndErrors());
         if (startBoost > 0)
         {
             Wait(0.5f);
@@ -67,6 +67,9 @@ public abstract class LevelTest : GameTest
         WaitFor(() => Panel.interactionAllowed, 10f);
     }
 
+    /// <summary>The open windows, then the errors logged: the detail of a failed wait.</summary>
+    protected string WindowsAndErrors() => string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors);
+
     protected const string Offer = "WindowAdditionalMoves(Clone)";
 
     /// <summary>Plays the moves until the level is lost and the extra-moves offer opens. A board left with no swap at the end
@@ -77,15 +80,15 @@ public abstract class LevelTest : GameTest
         {
             if (attempt > 0)
             {
-                Assert.True(Find("WindowLevelFail(Clone)") != null && !Level.gems.CheckHasMoves(), "no extra-moves offer: moves " + Level.turnLeftCount + " windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
+                Assert.True(Find("WindowLevelFail(Clone)") != null && !Level.gems.CheckHasMoves(), "no extra-moves offer: moves " + Level.turnLeftCount + " windows " + WindowsAndErrors());
                 Wait(1);
                 Do("click WindowLevelFail(Clone)/replayBtn");
-                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input: windows " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + " lives " + UserData.instance.life.count + "\n" + string.Join("\n", Errors));
+                Assert.True(WaitFor(() => Panel != null && Panel.isLoaded && Level.turnLeftCount > 0 && Panel.interactionAllowed && WindowsManager.instance.HasNoOpenWindows(), 15f), "the replay did not take input: lives " + UserData.instance.life.count + " windows " + WindowsAndErrors());
             }
             playMoves();
             WaitFor(() => Find(Offer) != null || Find("WindowLevelFail(Clone)") != null, 10f);
         }
-        Assert.True(Find(Offer) != null, $"no extra-moves offer {Level.turnLeftCount} {LevelScene.playDone} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
+        Assert.True(Find(Offer) != null, $"no extra-moves offer {Level.turnLeftCount} {LevelScene.playDone} " + WindowsAndErrors());
     }
 
     /// <summary>Plays the hint's move until the win window opens.</summary>

@@ -109,7 +109,7 @@ public class LevelTests : LevelTest
         WaitForPlay();
 
         PlayHints(30);
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), $"no win window {Level.turnLeftCount} {Level.score} {LevelScene.playDone} {Panel.interactionAllowed} " + string.Join(",", WindowsManager.instance.OpenedWindows.Select(w => w.name)) + "\n" + string.Join("\n", Errors));
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 15f), $"no win window {Level.turnLeftCount} {Level.score} {LevelScene.playDone} {Panel.interactionAllowed} " + WindowsAndErrors());
         CompletedLevelStatisticsStruct stats = UserData.instance.levelStatistics.GetStatistics(3);
         Assert.Equal(Level.score, stats.bestScore);
         Assert.Equal(3, UserData.instance.levelStatistics.lastPassedLevel);
