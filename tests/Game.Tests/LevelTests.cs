@@ -261,16 +261,25 @@ public class LevelTests : LevelTest
         Controls.instance.convertingTurnsToLineGemCoef = 100;
         Controls.instance.convertingTurnsToScore = 1000003;
 
-        // Moves on the cells whose shells are left first, until the shell goal is met.
+        // A horizontal line gem fired along each shell row (the double shells' row twice) meets the shell goal in three
+        // moves at most: before each, the board is painted with no match, whatever the fill brought.
         int left = 0;
-        for (int i = 0; i < 20 && !Level.TestConditionComplete(0); i++)
+        foreach (int row in new[] { 2, 3, 3 }.TakeWhile(_ => !Level.TestConditionComplete(0)))
         {
-            List<GemData> move = Enumerable.Range(0, 30).Select(_ => Level.gems.GetRandomTurnVariant())
-                .OrderByDescending(v => v.Count(g => g.cell != null && g.cell.shell != null)).First();
+            foreach (CellData c in Level.cells.list.Where(c => c.enabled && c.gem != null))
+            {
+                Level.gems.TransformGem(c.gem, GemLibrary.instance.simpleItem);
+                c.gem.ChangeColor(ColorLibrary.instance.GetItem(1 + (2 * c.row + c.col) % 5));
+            }
+            // The line gem and the next cell take the row's first colour; the third comes in from below.
+            ColorLibItem color = Cell(row, 0).gem.color;
+            Level.gems.TransformGem(Cell(row, 0).gem, GemLibrary.instance.lineItem);
+            Cell(row, 1).gem.ChangeColor(color);
+            Cell(row + 1, 2).gem.ChangeColor(color);
             left = Level.turnLeftCount;
-            Swap(move[0].cell, move[1].cell);
+            Swap(Cell(row + 1, 2), Cell(row, 2));
         }
-        Assert.True(Level.TestConditionComplete(0), "the shell goal was not met in 20 moves");
+        Assert.True(Level.TestConditionComplete(0), "the shell goal was not met in three line-gem moves");
         Assert.True(left > 1, "no move was left");
         // The moves left were spent on the winning bonus.
         Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", Errors));
@@ -288,13 +297,16 @@ public class LevelTests : LevelTest
         EnterLevel(5);
         WaitForPlay();
         CellData line = Cell(6, 5), bomb = Cell(6, 6);
-        Assert.True(GemLibrary.instance.IsLineItem(line.gem.libItem) && GemLibrary.instance.IsBombItem(bomb.gem.libItem));
+        GemData lineGem = line.gem, bombGem = bomb.gem;
+        Assert.True(GemLibrary.instance.IsLineItem(lineGem.libItem) && GemLibrary.instance.IsBombItem(bombGem.libItem));
 
         Swap(line, bomb);
         Assert.True(WaitFor(() => Panel.interactionAllowed, 10f));
         // The combo clears three rows and three columns through the bomb's cell.
         Assert.True(Level.score >= 13 * 3 * GemLibrary.instance.simpleItem.points, "score " + Level.score);
-        Assert.DoesNotContain(Level.gems.list, g => g.cell != null && (GemLibrary.instance.IsLineItem(g.libItem) || GemLibrary.instance.IsBombItem(g.libItem)) && g.cell.row == 6);
+        // The two swapped gems fired and left the board (what falls in after may line up new ones).
+        Assert.DoesNotContain(lineGem, Level.gems.list);
+        Assert.DoesNotContain(bombGem, Level.gems.list);
         Assert.Empty(Errors);
     }
 
