@@ -39,6 +39,16 @@ public class LevelTests : LevelTest
 
     private static bool Plain(CellData c) => c != null && c.enabled && c.gem != null && c.gem.libItem == GemLibrary.instance.simpleItem;
 
+    /// <summary>Makes every gem plain, coloured so that no three of a colour line up in a row or a column.</summary>
+    private static void PaintWithNoMatch()
+    {
+        foreach (CellData c in Level.cells.list.Where(c => c.enabled && c.gem != null))
+        {
+            Level.gems.TransformGem(c.gem, GemLibrary.instance.simpleItem);
+            c.gem.ChangeColor(ColorLibrary.instance.GetItem(1 + (2 * c.row + c.col) % 5));
+        }
+    }
+
     [Fact]
     public void J33_SwapsMatchScoreAndRefillAMissSwapsBackFreeAndAStuckBoardIsShuffled()
     {
@@ -67,11 +77,7 @@ public class LevelTests : LevelTest
 
         // A board whose only swaps pair a colour bomb with runes has no move: the hint shows none, and once a refused
         // swap leaves the board idle, it is shuffled.
-        foreach (CellData c in Level.cells.list.Where(c => c.enabled && c.gem != null))
-        {
-            Level.gems.TransformGem(c.gem, GemLibrary.instance.simpleItem);
-            c.gem.ChangeColor(ColorLibrary.instance.GetItem(1 + (2 * c.row + c.col) % 5));
-        }
+        PaintWithNoMatch();
         Level.gems.TransformGem(Cell(3, 3).gem, GemLibrary.instance.colorBombItem);
         foreach (CellData c in new[] { Cell(2, 3), Cell(4, 3), Cell(3, 2), Cell(3, 4) })
         {
@@ -266,11 +272,7 @@ public class LevelTests : LevelTest
         int left = 0;
         foreach (int row in new[] { 2, 3, 3 }.TakeWhile(_ => !Level.TestConditionComplete(0)))
         {
-            foreach (CellData c in Level.cells.list.Where(c => c.enabled && c.gem != null))
-            {
-                Level.gems.TransformGem(c.gem, GemLibrary.instance.simpleItem);
-                c.gem.ChangeColor(ColorLibrary.instance.GetItem(1 + (2 * c.row + c.col) % 5));
-            }
+            PaintWithNoMatch();
             // The line gem and the next cell take the row's first colour; the third comes in from below.
             ColorLibItem color = Cell(row, 0).gem.color;
             Level.gems.TransformGem(Cell(row, 0).gem, GemLibrary.instance.lineItem);
