@@ -41,6 +41,10 @@ public class AlertWindowController : WindowController
 
     protected override void OnDestroy()
     {
+        if (Main.instance != null)
+        {
+            Main.instance.onEscapeClick -= Cancel;
+        }
         base.OnDestroy();
     }
 

@@ -35,6 +35,10 @@ public class ViralityBlockWindowController : WindowController
 
     protected override void OnDestroy()
 	{
+		if (Main.instance != null)
+		{
+			Main.instance.onEscapeClick -= Cancel;
+		}
 		base.OnDestroy ();
 	}
 

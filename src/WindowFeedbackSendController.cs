@@ -122,4 +122,13 @@ public class WindowFeedbackSendController : OrientableWindowController
         
         base.Close(false, true);
     }
+
+    protected override void OnDestroy()
+    {
+        if (Main.instance != null)
+        {
+            Main.instance.onEscapeClick -= OnBackBtnClick;
+        }
+        base.OnDestroy();
+    }
 }
