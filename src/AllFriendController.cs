@@ -52,6 +52,8 @@ public class AllFriendController : MonoBehaviour
 			}
 			else
 			{
+				inviteButton.SetActive(true);
+				sendButton.SetActive(false);
 				NguiHelper.setButtonEnabled(inviteButton.GetComponent<UIButton>(), false);
 			}
 		}
