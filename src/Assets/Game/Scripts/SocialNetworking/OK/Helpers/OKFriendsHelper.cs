@@ -51,7 +51,16 @@ namespace Assets.Game.Scripts.SocialNetworking.OK.Helpers
         /// </summary>
         public void CancelGetFriends()
         {
+            UnsubscribeFriendsEvents();
             OnDone(new List<JToken>());
+        }
+
+        private void UnsubscribeFriendsEvents()
+        {
+            OkSdk.Events.OnSuccess_GetAppFriendsList -= OnGetAppFriendsDone;
+            OkSdk.Events.OnError_GetAppFriendsList -= OnGetFriendsError;
+            OkSdk.Events.OnSuccess_GetFriendsList -= OnGetFriendsDone;
+            OkSdk.Events.OnError_GetFriendsList -= OnGetFriendsError;
         }
 
         public void GetAppFriends()
@@ -230,6 +239,7 @@ namespace Assets.Game.Scripts.SocialNetworking.OK.Helpers
         private void OnGetFriendsError()
         {
             Debug.LogError("Failed to get OK friends");
+            UnsubscribeFriendsEvents();
             OnDone(new List<JToken>());
         }
 
@@ -258,8 +268,8 @@ namespace Assets.Game.Scripts.SocialNetworking.OK.Helpers
             else
             {
                 var searchInResult = token["result"];
-                var prettier = searchInResult.ToString();
-                parsedFriends = JToken.Parse(prettier);
+                var prettier = searchInResult?.ToString();
+                parsedFriends = prettier != null ? JToken.Parse(prettier) : null;
             }
 
             if (parsedFriends != null)
