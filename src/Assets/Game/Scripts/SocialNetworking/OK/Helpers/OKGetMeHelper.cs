@@ -88,7 +88,7 @@ namespace Assets.Game.Scripts.SocialNetworking.OK.Helpers
                         // Age counts whole 365-day years, ignoring leap days. For example, 20
                         // years of 365 days gives 630720000 seconds, divided by 31536000 that is
                         // 20.
-                        UserData.instance.age = (int)(DateTime.UtcNow - birthDate).TotalSeconds / 31536000;
+                        UserData.instance.age = (int)((DateTime.UtcNow - birthDate).TotalSeconds / 31536000);
                     }
                 }
             }
