@@ -569,7 +569,7 @@ public class PlatformVK:PlatformBase
 		JToken joinResult = JToken.Parse (response);
 		if (_joinGroupCallback != null) {
 			// Join succeeds only when the whole response value is "1".
-			_joinGroupCallback (joinResult ["response"].ToString () == "1");
+			_joinGroupCallback (joinResult ["response"]?.ToString () == "1");
 		}
 	}
 

@@ -103,7 +103,7 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
 			}
 
 			// groups.join answers with a bare value; "1" means joined, anything else gives false.
-			string result = json["response"].ToString();
+			string result = json["response"]?.ToString();
 			OnRequestDone(result == "1");
 		}
 
