@@ -66,11 +66,16 @@ public class PlatformVK:PlatformBase
 	{
 		Debug.Log ("VKSDK LogIn");
         DebugLogger.StepTracking("Authorization", "PlatformVK LogIn");
-        loginSuccessCallback = successCallback;
-		loginFailCallback = failCallback;
+		// While a login is pending, later callers join it and are reported with its outcome.
+		bool isLoginPending = loginSuccessCallback != null || loginFailCallback != null;
+        loginSuccessCallback += successCallback;
+		loginFailCallback += failCallback;
+		if (isLoginPending) {
+			return;
+		}
 
-		// The handler removes itself in OnVKLogin, so each LogIn call subscribes once for one
-		// login result.
+		// The handler removes itself in OnVKLogin, so each login started here subscribes once for
+		// one login result.
 		VKSDK.onLoginDone += OnVKLogin;
 
 		// An existing session is logged out first so Login(true) always starts a fresh sign-in.
@@ -91,20 +96,22 @@ public class PlatformVK:PlatformBase
 		VKSDK.onLoginDone -= OnVKLogin;
 		Debug.Log ("OnVKLogin: " + status);
 		DebugLogger.StepTracking("Authorization", "OnVKLogin status " + string.Format("{0}", status));
+		Action successCallback = loginSuccessCallback;
+		Action failCallback = loginFailCallback;
+		loginSuccessCallback = null;
+		loginFailCallback = null;
 		if (status == VKSDK.ResponseStatus.READY) {
 			// The platform name and user id are stored before the success callback runs, so the
 			// callback sees the new profile.
 			this.ChangeProfile ();
 
-			if (loginSuccessCallback != null) {
-				loginSuccessCallback ();
+			if (successCallback != null) {
+				successCallback ();
 			}
-			loginSuccessCallback = null;
 		} else {
-			if (loginFailCallback != null) {
-				loginFailCallback ();
+			if (failCallback != null) {
+				failCallback ();
 			}
-			loginFailCallback = null;
 		}
 	}
 

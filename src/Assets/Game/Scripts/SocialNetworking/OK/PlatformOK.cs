@@ -230,13 +230,15 @@ namespace Assets.Game.Scripts.SocialNetworking.OK
         }
 
         /// <summary>
-        /// The callbacks are stored in fields, so a second StartLogin before the first finishes
-        /// replaces them.
+        /// While a login is pending, a second StartLogin joins it and is reported with its outcome.
         /// </summary>
         private void StartLogin(Action successCallback = null, Action failCallback = null)
         {
-            _loginSuccessCallback = successCallback;
-            _loginFailCallback = failCallback;
+            bool isLoginPending = _loginSuccessCallback != null || _loginFailCallback != null;
+            _loginSuccessCallback += successCallback;
+            _loginFailCallback += failCallback;
+            if (isLoginPending)
+                return;
 
             DebugLogger.StepTracking("Authorization", "LogIn VK");
 
@@ -263,11 +265,12 @@ namespace Assets.Game.Scripts.SocialNetworking.OK
             // which OnLoginSuccess relies on to detect a profile change.
             ChangeProfile();
 
-            if (_loginSuccessCallback != null)
-                _loginSuccessCallback();
-
+            var successCallback = _loginSuccessCallback;
             _loginSuccessCallback = null;
             _loginFailCallback = null;
+
+            if (successCallback != null)
+                successCallback();
         }
 
         private void OnLoginError()
@@ -279,11 +282,12 @@ namespace Assets.Game.Scripts.SocialNetworking.OK
             Events.OnSuccess_Login -= OnLoginDone;
             Events.OnError_Login -= OnLoginError;
 
-            if (_loginFailCallback != null)
-                _loginFailCallback();
-
+            var failCallback = _loginFailCallback;
             _loginSuccessCallback = null;
             _loginFailCallback = null;
+
+            if (failCallback != null)
+                failCallback();
         }
 
         /// <summary>

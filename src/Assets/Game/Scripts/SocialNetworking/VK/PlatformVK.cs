@@ -115,8 +115,14 @@ namespace Assets.Game.Scripts.SocialNetworking.VK
 				return;
 			}
 
-            _loginSuccessCallback = successCallback;
-			_loginFailCallback = failCallback;
+            // While a login is pending, later callers join it and are reported with its outcome.
+            bool isLoginPending = _loginSuccessCallback != null || _loginFailCallback != null;
+            _loginSuccessCallback += successCallback;
+			_loginFailCallback += failCallback;
+			if (isLoginPending)
+			{
+				return;
+			}
 
 			DebugLogger.StepTracking("Authorization", "LogIn VK");
 
@@ -126,7 +132,7 @@ namespace Assets.Game.Scripts.SocialNetworking.VK
             VkSdk.Events.OnSuccess_Login += OnLoginDone;
 			VkSdk.Events.OnError_Login += OnLoginError;
 
-			// Any existing session is ended first, so every LogIn goes through a fresh SDK login.
+			// Any existing session is ended first, so every login started here is a fresh SDK login.
 			if (VkSdk.Api.IsLoggedIn())
 			{
 				VkSdk.Api.Logout();
@@ -149,10 +155,11 @@ namespace Assets.Game.Scripts.SocialNetworking.VK
 			// userId is empty.
 			ChangeProfile();
 
-            _loginSuccessCallback?.Invoke();
+            var successCallback = _loginSuccessCallback;
 			// Both callbacks are dropped after either outcome so a later login can't trigger them.
 			_loginSuccessCallback = null;
 			_loginFailCallback = null;
+			successCallback?.Invoke();
 		}
 
 		private void OnLoginError()
@@ -163,9 +170,10 @@ namespace Assets.Game.Scripts.SocialNetworking.VK
 			VkSdk.Events.OnSuccess_Login -= OnLoginDone;
 			VkSdk.Events.OnError_Login -= OnLoginError;
 
-			_loginFailCallback?.Invoke();
+			var failCallback = _loginFailCallback;
 			_loginSuccessCallback = null;
 			_loginFailCallback = null;
+			failCallback?.Invoke();
 		}
 
         public override void LogOut()
