@@ -136,7 +136,7 @@ public class AudioManager : MonoBehaviour
 				volume = 0;
 			}
 
-			miscSoundSource.PlayOneShot(audioClip);
+			miscSoundSource.PlayOneShot(audioClip, volume);
 			soundsNames.Add(audioName);
 			
 			return null;

@@ -77,6 +77,7 @@ namespace UnityEngine
         public void Play() { if (clip != null) played.Add(clip); }
         public void PlayDelayed(float delay) => Play();
         public void PlayOneShot(AudioClip oneShot) { if (oneShot != null) played.Add(oneShot); }
+        public void PlayOneShot(AudioClip oneShot, float volumeScale) => PlayOneShot(oneShot);
     }
 
     public class AudioListener : Behaviour
