@@ -45,10 +45,10 @@ public class AuthPanelController : MonoBehaviour, IAnimatedSocialPanel
     private void OnButtonClick(GameObject btn)
     {
         oldSynchronizedAccountValue = SettingsManager.GetSynchronizedAccount();
-        // The authorize callback always goes to the map, whatever platform is reported.
+        // The authorize callback hands over to the success handler, whatever platform is reported.
         WindowsManager.instance.ShowAuthorize((platformChange, platform) =>
 	        {	
-                GlobalSceneManager.instance.ShowMap();
+                OnSuccesFacebookAuthorization();
 	        });
     }
 
