@@ -91,8 +91,8 @@ public class BoostGridController : MonoBehaviour
             if (moneyCount != 0)
             {
                 // i equals the drop count here, so with 3 drops the extra money icon goes to grid
-                // 2; with 4 or more, i/2 + 1 points past grid 2.
-                _icons.Add(CreateIconWithCount(_grid[i / 2 + 1].gameObject, _gridMoneyItemPrefab, moneyCount));
+                // 2; with 4 or more, i is capped at 3 so the icon also goes to grid 2.
+                _icons.Add(CreateIconWithCount(_grid[Mathf.Min(i, 3) / 2 + 1].gameObject, _gridMoneyItemPrefab, moneyCount));
             }
         }
 
