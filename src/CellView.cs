@@ -224,8 +224,8 @@ public class CellView : UnityEngine.MonoBehaviour
 		if (snitchGenerator != null)
 		{
 			snitchGenerator.transform.Find("gateOutput").gameObject.SetActive(false);
+			TrySetSnitchVisible(false);
 		}
-		TrySetSnitchVisible(false);
 	}
 
     private void AddFetter()
@@ -535,6 +535,7 @@ public class CellView : UnityEngine.MonoBehaviour
 			// The shell color is read from cell.shellColor here. If it changed since AddShell, the
 			// clip could go back to a different pool.
 			shellContent.shell.Push(shellMC);
+			shellMC = null;
 			lastShell = null;
 			MovieClip partsFront = shellContent.partsFront.Pop();
 			partsFront.transform.localScale = new UnityEngine.Vector3(0.4f, 0.4f);
@@ -559,6 +560,7 @@ public class CellView : UnityEngine.MonoBehaviour
 		{
 			ShellContent lastContent = ContentHelper.instance.cellContent.GetBlock(lastBlock);
 			lastContent.shell.Push(blockMC);
+			blockMC = null;
 			lastBlock = null;
 			MovieClip partsFront = lastContent.partsFront.Pop();
 			partsFront.transform.localScale = new UnityEngine.Vector3(0.4f, 0.4f);
@@ -597,6 +599,7 @@ public class CellView : UnityEngine.MonoBehaviour
     public void BlowFetter(Action<MovieClip, MovieClip, System.Action> showPartsFunc)
 	{
 		ContentHelper.instance.cellContent.fetterShell.Push(fetterMC);
+		fetterMC = null;
 		MovieClip partsFront = ContentHelper.instance.cellContent.fetterPartsFront.Pop();
 		partsFront.transform.localScale = new UnityEngine.Vector3(0.4f, 0.4f);
 		partsFront.transform.localPosition = base.transform.localPosition + new UnityEngine.Vector3(0f, 0f, -5f);
@@ -609,9 +612,11 @@ public class CellView : UnityEngine.MonoBehaviour
 
     public void DeleteQuicksand(System.Action callback = null)
 	{
+		MovieClip deadQuicksandMC = quicksandMC;
+		quicksandMC = null;
 		System.Action endAction = delegate
 		{
-			quicksandPoolHelper.Push(quicksandMC);
+			quicksandPoolHelper.Push(deadQuicksandMC);
 			if (callback != null)
 			{
 				callback();
@@ -619,12 +624,13 @@ public class CellView : UnityEngine.MonoBehaviour
 		};
 		// The clip goes back to its pool only after the _dead animation ends; the callback runs
 		// after that.
-		quicksandMC.Play("_dead", string.Empty, endAction);
+		deadQuicksandMC.Play("_dead", string.Empty, endAction);
 	}
 
     public void DeleteQuicksandSilently()
 	{
 		quicksandPoolHelper.Push(quicksandMC);
+		quicksandMC = null;
 	}
 
     public void ShowQuicksand(System.Action callback)
