@@ -29,9 +29,8 @@ public class ChangeMarketScrollPositionUtil : MonoBehaviour
 
     private void UpdateOrientation(ScreenOrientation newOrientation)
     {
-        // The else branch also runs on non-portrait changes while already normal, shifting the
-        // anchor down each time.
-        if(!currentNormalPosition && newOrientation != ScreenOrientation.Portrait)
+        // Non-portrait orientations restore the usual anchor; portrait applies the offset.
+        if(newOrientation != ScreenOrientation.Portrait)
         {
             StartCoroutine(SetNormalPosition());
         }
@@ -54,8 +53,8 @@ public class ChangeMarketScrollPositionUtil : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         currentNormalPosition = false;
-        // Relative change; two shifts without a reset in between lower the anchor by 160.
-        topAnchor.absolute -= System.Convert.ToInt32(ChangePositionUtil.YAxisOffset);
+        // Set from the usual value so repeated calls give the same position.
+        topAnchor.absolute = usualTopAnchorValue - System.Convert.ToInt32(ChangePositionUtil.YAxisOffset);
     }
 
     void OnDestroy()
