@@ -14,6 +14,7 @@ public class ChangeSizeUtil : MonoBehaviour
 
     private UISprite currentSprite;
     private int normalSize;
+    private int normalOtherSize;
 
     private bool currentNormalSize = true;
 
@@ -26,15 +27,17 @@ public class ChangeSizeUtil : MonoBehaviour
 
     private void SetNormalSize()
     {
-        // Stores width when any landscape flag is set, otherwise height; with mixed flags only
-        // that one dimension is restored later.
+        // Stores width when any landscape flag is set, otherwise height; the other dimension is
+        // kept as well so both are restored later.
         if (landscapeRight || landscapeLeft)
         {
             normalSize = currentSprite.width;
+            normalOtherSize = currentSprite.height;
         }
         else
         {
             normalSize = currentSprite.height;
+            normalOtherSize = currentSprite.width;
         }
     } 
 
@@ -90,10 +93,12 @@ public class ChangeSizeUtil : MonoBehaviour
         if(landscapeRight || landscapeLeft)
         {
             currentSprite.width = normalSize;
+            currentSprite.height = normalOtherSize;
         }
         else
         {
             currentSprite.height = normalSize;
+            currentSprite.width = normalOtherSize;
         }
     }
 
