@@ -58,6 +58,7 @@ public class ColorBombGemViewState : SimpleGemViewState
     public override void Blow()
     {
         ContentHelper.instance.specialEffect.colorBombToken.Push(mc);
+        mc = null;
 
         base.Blow();
     }
@@ -65,6 +66,7 @@ public class ColorBombGemViewState : SimpleGemViewState
     public override void Cleanup()
     {
         ContentHelper.instance.specialEffect.colorBombToken.Push(mc);
+        mc = null;
 
         base.Cleanup();
     }
