@@ -140,10 +140,9 @@ public class ConditionRune : MonoBehaviour
 
     private void FixedUpdate()
     {
-        // Each fixed step adds deltaTime to t. Nothing clamps t at 1, so if the rune never comes
-        // within 1 unit of P3 it keeps moving past the curve's end, and its scale keeps shrinking
-        // by 0.005 per step and can go below zero.
-        time += deltaTime;
+        // Each fixed step adds deltaTime to t, clamped at 1, so the rune ends exactly at P3 and
+        // is destroyed there; until then its scale shrinks by 0.005 per step.
+        time = Mathf.Min(time + deltaTime, 1f);
         
             transform.localPosition = Evaluate(time);
             transform.localScale -= new Vector3(0.005f, 0.005f);
