@@ -146,7 +146,7 @@ public class DLCManager
 
         // This only removes bundles from the SWF loader. assetBundleRefs and the bundles
         // themselves stay as they are.
-        for (int i = 0; i < loader.bundles.Count; i++)
+        for (int i = loader.bundles.Count - 1; i >= 0; i--)
         {
             loader.removeAssetBundle(loader.bundles[i]);
         }
