@@ -240,9 +240,11 @@ public class DailyBonusWindowController : PanelWindowController
 	{
 		DebugLogger.StepTracking("Daily Bonus", $"OnCallBack {response?.Count}");
 
-		// An empty or null response returns at once and leaves loading on screen.
+		// An empty or null response hides loading, enables continue and returns at once.
 		if (response == null || response.Count == 0)
 		{
+			WindowsManager.instance.HideLoading();
+			TurnOnContinueBtn();
 			return;
 		}
 
@@ -273,6 +275,7 @@ public class DailyBonusWindowController : PanelWindowController
 			case SocialResponseState.Fail:
                 // After a failure the search starts again from invitable friends.
                 isFriendForInvite = true;
+                WindowsManager.instance.HideLoading();
 
                 TurnOnContinueBtn();
 		        System.Action callback = () => {
@@ -294,6 +297,7 @@ public class DailyBonusWindowController : PanelWindowController
                 break;
 
             case SocialResponseState.Cancel:
+                WindowsManager.instance.HideLoading();
                 TurnOnContinueBtn();
 				
                 if(Controls.instance.daily_bonus_invite_enabled)

@@ -50,14 +50,13 @@ public class SocialController
     }
 
     /// <summary>
-    /// An empty response leaves the loading indicator on screen, because HideLoading is only
-    /// reached after this check.
+    /// The loading indicator is hidden first, so an empty response does not leave it on screen.
     /// </summary>
     private void OnNotificationDone(List<SocialResponse> response)
     {
-        if(response.Count == 0) return;
-
         WindowsManager.instance.HideLoading();
+
+        if(response.Count == 0) return;
 
         SocialResponse defaultResponse = response[0];
 
