@@ -450,7 +450,7 @@ public class DebugLogger : MonoBehaviour
         {
             if (!_suspectTracking.Contains(form.errorMessage))
                 _suspectTracking.Add(form.errorMessage);
-            while (_localErrorList.Count >= MAX_DEBUG_LOG)
+            while (_localErrorList.Count >= MAX_ERROR_LOG)
                 _localErrorList.RemoveAt(0);
 
             _localErrorList.Add(form);
