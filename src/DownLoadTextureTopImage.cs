@@ -43,7 +43,13 @@ public class DownLoadTextureTopImage : MonoBehaviour
             yield break;
         }
 
-        mTex = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
+        if (mTex != null)
+        {
+            Destroy(mTex);
+        }
+        var src = www.texture;
+        mTex = new Texture2D(src.width, src.height, src.format, false);
+        Destroy(src);
         www.LoadImageIntoTexture(mTex);
         if (mTex != null)
         {
