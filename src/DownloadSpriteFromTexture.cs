@@ -35,7 +35,9 @@ public class DownloadSpriteFromTexture : MonoBehaviour
 
         // The copy belongs to this component and is destroyed in OnDestroy. At 1 pixel per unit, a
         // 256 px image is 256 units wide.
-        _tex = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
+        var src = www.texture;
+        _tex = new Texture2D(src.width, src.height, src.format, false);
+        Destroy(src);
         www.LoadImageIntoTexture(_tex);
         if (_tex != null)
         {
