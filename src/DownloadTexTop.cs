@@ -49,7 +49,13 @@ public class DownloadTexTop : MonoBehaviour
         }
         
         // mTex is owned here and destroyed in OnDestroy.
-        mTex = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
+        if (mTex != null)
+        {
+            Destroy(mTex);
+        }
+        var src = www.texture;
+        mTex = new Texture2D(src.width, src.height, src.format, false);
+        Destroy(src);
         www.LoadImageIntoTexture(mTex);
         if (mTex != null)
         {
