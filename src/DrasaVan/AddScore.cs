@@ -16,13 +16,14 @@ namespace DrasaVan
             if(!Debug.isDebugBuild)
             {
                 gameObject.SetActive(false);
+                return;
             }
             Init();
 
         }
         /// <summary>
-        /// Runs even in release builds, because deactivating the object does not stop the rest of
-        /// Awake.
+        /// Runs only in debug builds; in release builds Awake deactivates the object and returns
+        /// before calling it.
         /// </summary>
         void Init()
         {

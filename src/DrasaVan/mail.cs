@@ -29,10 +29,10 @@ namespace DrasaVan
         private void Awake()
         {
             DontDestroyOnLoad(gameObject);
-            // Init still runs after deactivation, so HUDMenu must exist even in non-debug builds.
             if (!UnityEngine.Debug.isDebugBuild)
             {
                 gameObject.SetActive(false);
+                return;
             }
 
             Init();

@@ -23,6 +23,7 @@ namespace DrasaVan
             if (!UnityEngine.Debug.isDebugBuild)
             {
                 gameObject.SetActive(false);
+                return;
             }
 
             Init();
