@@ -17,6 +17,7 @@ namespace DrasaVan
             if (!UnityEngine.Debug.isDebugBuild)
             {
                 gameObject.SetActive(false);
+                return;
             }
 
             Init();
