@@ -38,7 +38,10 @@ public class FileManager
 		ValidateFileDoesNotExist(fileName);
 
 		// Missing parent folders are made first, since File.Create needs the folder to exist.
-		CreateDirectory(Path.GetDirectoryName(fileName));
+		string directoryName = Path.GetDirectoryName(fileName);
+		if (false == string.IsNullOrEmpty(directoryName)) {
+			CreateDirectory(directoryName);
+		}
 		FileStream file = File.Create(fileName);
 		// Close the handle at once so later reads and writes can open the file.
 		file.Close();
