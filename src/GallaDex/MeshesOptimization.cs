@@ -73,6 +73,7 @@ namespace GallaDex
                 meshFilters[i].gameObject.SetActive(false);
             }
 
+            System.Array.Resize(ref combine, combinedCount);
             parentMeshFilter.mesh.CombineMeshes(combine);
             // Needs at least one usable renderer, otherwise index -1 throws.
             parentMeshFilter.GetComponent<Renderer>().material = meshFilters[defaultMatIndex].GetComponent<Renderer>().material;
