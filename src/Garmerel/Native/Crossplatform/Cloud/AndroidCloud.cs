@@ -306,8 +306,7 @@ namespace Garmerel.Native.Crossplatform.Cloud
 		{
 			if (status == GooglePlayGames.BasicApi.SavedGame.SelectUIStatus.SavedGameSelected)
 			{
-				GooglePlayGames.BasicApi.SavedGame.ISavedGameClient savedGame = GooglePlayGames.PlayGamesPlatform.Instance.SavedGame;
-				savedGame.ReadBinaryData(game, OnSavedGameDataRead);
+				OpenSavedGame(game.Filename, SaveMode.Read);
 			}
 			else
 			{
