@@ -477,6 +477,8 @@ namespace Garmerel.Native.Crossplatform.Cloud
 			catch (Exception error)
 			{
 				Debug.LogError(error.Message);
+				if (mode == SaveMode.Read)
+					CloudDelegate.InvokeOnFinish(CloudDelegate.ECloudStatusCode.Error);
 			}
 		}
 

@@ -89,13 +89,13 @@ namespace Garmerel.Native.Crossplatform.Cloud
 
 			try
 			{
-				// Exceptions here are only logged. OnFinish is not raised, so listeners wait until
-				// a later call fires it.
+				// Exceptions here are logged and reported to listeners as Error.
 				_cloudBehaviour.LoadFromCloud(gameName, name);
 			}
 			catch(System.Exception exceptionText)
 			{
 				Debug.LogError("LoadFromCloud: " + exceptionText.Message);
+				InvokeOnFinish(CloudDelegate.ECloudStatusCode.Error);
 			}
 		}
 
