@@ -131,10 +131,10 @@ namespace Garmerel.Native.Crossplatform
 		{
 			// Cleared before the callbacks run, so a callback may start a new generation.
 			isInvoked = false;
-			foreach (Action call in Callbacks)
-				call();
-
+			Action[] calls = Callbacks.ToArray();
 			Callbacks.Clear();
+			foreach (Action call in calls)
+				call();
 		}
 
 		static AndroidJavaClass javaClass;
