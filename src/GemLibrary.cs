@@ -354,9 +354,9 @@ public class GemLibrary : BaseLibrary
         }
         else if (IsColorBombItem(item1))
         {
-            // item2 is dereferenced here, so a null second gem throws when the first is a colour
-            // bomb. A colour bomb combines with any coloured gem except a clew.
-            if (IsColorBombItem(item2) || (item2.isColored && !IsClewItem(item2)))
+            // A null second gem never combines with a colour bomb. A colour bomb combines with
+            // any coloured gem except a clew.
+            if (IsColorBombItem(item2) || (item2 != null && item2.isColored && !IsClewItem(item2)))
             {
                 return true;
             }
