@@ -31,7 +31,8 @@ public class GemPortalFallProcessor
         // The gem must already be assigned to targetCell when this is built.
         gem = targetCell.gem;
         this.view = view;
-        targetY = 0;
+        // The gem first falls one cell down, out through the source cell's bottom.
+        targetY = -(sourceCell.row + 1) * PlayPanel.CELL_HEIGHT;
         this.colorTransformFunc = colorTransformFunc;
         this.callback = callback;
         // Carries over the gem's current fall speed, capped at maxSpeed.
@@ -68,14 +69,15 @@ public class GemPortalFallProcessor
             speed = Mathf.Min(speed + acceleration, maxSpeed);
         }
         dy -= speed;
-        // First crossing of targetY 0 ends the exit phase; the second crossing at the target row
-        // ends the fall.
+        view.transform.localPosition = new Vector3(view.transform.localPosition.x, Mathf.Max(dy, targetY));
+        // Crossing the cell below the source ends the exit phase; the second crossing at the target
+        // row ends the fall.
         if (dy <= targetY) {
             if (isOut == true) {
                 // Rows grow downward, so row 3 with CELL_HEIGHT 80 gives targetY -240.
                 targetY = -targetCell.row * PlayPanel.CELL_HEIGHT;
-                view.transform.localPosition = new Vector3(targetCell.col * PlayPanel.CELL_WIDTH, targetY);
-                dy = targetY;
+                view.transform.localPosition = new Vector3(targetCell.col * PlayPanel.CELL_WIDTH, targetY + PlayPanel.CELL_HEIGHT);
+                dy = targetY + PlayPanel.CELL_HEIGHT;
                 if (colorTransformFunc != null) {
                     colorTransformFunc(targetCell);
                 }
