@@ -94,11 +94,12 @@ public class GemView : MonoBehaviour
         {
             this.gem.bubbleController = bC;
         }
-        // Null for an unknown kind, which the next Load call does not allow for.
+        // Null for an unknown kind.
         state = GemViewStateFactory.CreateState(gem);
 
         gameObject.SetActive(true);
-        state.Load(gem, this);
+        if (state != null)
+            state.Load(gem, this);
 
         if (gem.containsExtraTime)
         {
@@ -302,8 +303,11 @@ public class GemView : MonoBehaviour
         CleanExtraTime();
         CleanTimerBomb();
 
-        state.TryForceTransformIn();
-        state.Cleanup();
+        if (state != null)
+        {
+            state.TryForceTransformIn();
+            state.Cleanup();
+        }
 
         gem = null;
 
@@ -323,8 +327,11 @@ public class GemView : MonoBehaviour
         CleanExtraTime();
         CleanTimerBomb();
 
-        state.TryForceTransformIn();
-        state.Cleanup();
+        if (state != null)
+        {
+            state.TryForceTransformIn();
+            state.Cleanup();
+        }
 
         Load(newGem);
     }
