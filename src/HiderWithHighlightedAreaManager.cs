@@ -61,13 +61,14 @@ public class HiderWithHighlightedAreaManager
 			return; 
 		}
 
-		// Input is locked before the overlay is created, so if creation fails below, input stays
-		// locked and IsActive stays false, and Remove will then not restore it.
+		// Input is locked before the overlay is created, so if creation fails below, the saved
+		// input state is restored here, since IsActive stays false and Remove will not restore it.
 		SetInputRestrictions();
 
         HiderWithHighlightedAreaController newController = CreateHider();
         if (newController == null)
         {
+            RemoveInputRestrictions();
             return;
         }
 
