@@ -353,6 +353,7 @@ public class InfiniteListPopulator : MonoBehaviour {
         
         for (int i = 0; i < itemsPool.Count; i++)
         {
+            this.onLateReset -= (itemsPool[i] as Transform).GetComponent<InfiniteItemBehavior>().LateReset;
             Destroy((itemsPool[i] as Transform).gameObject);
         }
 
@@ -381,11 +382,12 @@ public class InfiniteListPopulator : MonoBehaviour {
             InfiniteItemBehavior iib = (itemsPool[i] as Transform).GetComponent<InfiniteItemBehavior>();
 
             iib.Reset(i);
+            iib.itemDataIndex = this.startIndex + i;
 
-            // Pool view i is given dataList[i] only when that much data exists. Views beyond the
-            // data keep only their Reset state.
-            if(dataList.Count > i)
-                iib.Load(dataList[i]);
+            // Pool view i is given dataList[startIndex + i] only when that much data exists. Views
+            // beyond the data keep only their Reset state.
+            if(dataList.Count > this.startIndex + i)
+                iib.Load(dataList[this.startIndex + i]);
         }
     }
 
