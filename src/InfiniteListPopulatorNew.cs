@@ -266,6 +266,7 @@ public class InfiniteListPopulatorNew : MonoBehaviour
         poolSize = 500;
         for (int i = 0; i < itemsPool.Count; ++i)
         {
+            onLateReset -= itemsPool[i].GetComponent<InfiniteItemNew>().LateReset;
             Destroy(itemsPool[i].gameObject);
         }
         itemsPool.Clear();
@@ -291,9 +292,10 @@ public class InfiniteListPopulatorNew : MonoBehaviour
         {
             InfiniteItemNew item = itemsPool[i].GetComponent<InfiniteItemNew>();
             item.Reset(i);
-            if (dataList.Count > i)
+            if (dataList.Count > startIndex + i)
             {
-                item.Load(dataList[i]);
+                item.itemDataIndex = startIndex + i;
+                item.Load(dataList[startIndex + i]);
             }
         }
     }
