@@ -176,6 +176,12 @@ public class IntegrationOfferWindowController : WindowController
         if (_data.closeButtonCallback != null)
             _data.closeButtonCallback();
     }
+
+    protected override void OnDestroy()
+    {
+        Main.instance.onEscapeClick -= OnEscClose;
+        base.OnDestroy();
+    }
     
     private void OnRightButtonClick(GameObject btn)
     {
