@@ -30,6 +30,7 @@ public class KittenAnimator : MonoBehaviour
     public void CreatePath(Dictionary<int, Vector3> path)
     {
         _path = path.Values.ToList();
+        _cameraPath.Clear();
         float camX = GlobalSceneManager.instance.mainCamera.transform.localPosition.x;
         foreach (var point in _path)
         {
