@@ -30,14 +30,28 @@ public class LabelTranslatorText : MonoBehaviour
     public void FontChange()
     {
         string appLang = Main.GetApplicationSystemLanguage();
-        // For these language codes, the UILabel switches to the font at Resources
+        // For these language codes, the UILabel or Text switches to the font at Resources
         // "Fonts/ARIALUNI". isSmall makes the 10-point shrink happen only once per component, even
         // if FontChange is called again.
         if (appLang == "ko" || appLang == "zh_s" || appLang == "zh_tr" || appLang == "jp")
         {
-            // This needs a UILabel on the same object. GetComponent returns null when there is
-            // none.
+            // This uses the UILabel on the same object, or the UI Text when there is no
+            // UILabel.
             UILabel comp = gameObject.GetComponent<UILabel>();
+            if (comp == null)
+            {
+                Text uiText = GetComponent<Text>();
+                if (uiText != null)
+                {
+                    uiText.font = (Font)Resources.Load("Fonts/ARIALUNI");
+                    if (!isSmall)
+                    {
+                        uiText.fontSize = uiText.fontSize - 10;
+                        isSmall = true;
+                    }
+                }
+                return;
+            }
             comp.trueTypeFont = (Font)Resources.Load("Fonts/ARIALUNI");
             if (!isSmall)
             {

@@ -25,6 +25,8 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
         public override string DescribeForDump() => enabled ? "text \"" + text + "\"" : null;
     }
 
