@@ -2164,9 +2164,12 @@ public class LevelData
         PlayPanel.instance.whirlsManager.RemoveAllWhirls(true);
 
         // The helper cleans up each gem in a list and returns null. Assigning its result clears
-        // the pool field. It expects a non-null list.
+        // the pool field. A null list is skipped.
         var cleanupGemList = new Func<List<GemData>, List<GemData>>((List<GemData> list) =>
         {
+            if (list == null)
+                return null;
+
             foreach (GemData gem in list)
             {
                 gem.Cleanup();
@@ -2280,7 +2283,7 @@ public class LevelData
         else if (colorBirdCondition != null)
         {
             var collected = GetTotalColorBirdCountToCollect() - CalculateColorBirdRemainingCount();
-            float progressInPercents =  100-((float) collected / (float) GetBirdTotalCount())* 100;
+            float progressInPercents =  100-((float) collected / (float) colorBirdCondition.counts.Values.Sum())* 100;
             if (_percentsLevelConditionComplete.ContainsKey(colorBirdCondition.type))
                 _percentsLevelConditionComplete[colorBirdCondition.type] = (int) progressInPercents;
             else
