@@ -22,13 +22,20 @@ public class LevelWinStarController : MonoBehaviour
     private TweenScale ghostStarScalingAnimator;
 
     /// <summary>
-    /// GetComponentInChildren also searches this object, so if the root has a UISprite the ghost
-    /// resolves to the main sprite.
+    /// GetComponentsInChildren also searches this object, so the main sprite is skipped
+    /// when picking the ghost.
     /// </summary>
     void Awake()
     {
         mainStarSprite = this.gameObject.GetComponent<UISprite>();
-        ghostStarSprite = this.gameObject.GetComponentInChildren<UISprite>();
+        foreach (UISprite sprite in this.gameObject.GetComponentsInChildren<UISprite>(true))
+        {
+            if (sprite != mainStarSprite)
+            {
+                ghostStarSprite = sprite;
+                break;
+            }
+        }
     }
 
     public void SetToGold()
