@@ -132,7 +132,7 @@ public class MapLeapfrog {
             else {
                 // Final hop to the unraised last position when the raised friend offset left the
                 // label elsewhere; NextLeap runs again after landing.
-                if((Vector2)playerLabel.transform.position != lastPillowPos) {
+                if((Vector2)playerLabel.transform.localPosition != lastPillowPos) {
                     playerLabel.Throw(lastPillowPos, true, NextLeap);
                     return;
                 }
