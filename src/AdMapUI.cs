@@ -230,6 +230,7 @@ public class AdMapUI : BaseUI
     {
         if (!UserData.instance.life.isFull) {
             var time = UserData.instance.life.GetTimeToNextAutoIncrement();
+            lifeTimerPanel.SetActive(true);
             lifeTimeLabel.text = PFExtension.SecondsToTime(time, showHours: false);
             // Re-schedules itself while lives are not full, so the countdown label keeps
             // refreshing. The loop stops once lives are full.

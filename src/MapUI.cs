@@ -699,6 +699,7 @@ public class MapUI : BaseUI
             // Lives not full: the refill countdown is refreshed every second until the lives are
             // full. The full branch stops the polling.
             int seconds = UserData.instance.life.GetTimeToNextAutoIncrement();
+            lifeTimerPanel.SetActive(true);
             lifeTimeLabel.text = seconds.SecondsToTime(false);
             this.Invoke(1.0f, UpdateLifeTime);
             _heartIcon.spriteName = "ico_life_82x82";

@@ -199,6 +199,22 @@ public class DataTests : GameTest
     }
 
     [Fact]
+    public void WhenInfiniteLivesRunOutTheMapShowsTheRefillCountdownAgain()
+    {
+        if (Isolate()) return;
+        StartToMap();
+        UserData.instance.life.ChangeCount(-3);
+        UserData.instance.buffs[BuffLibrary.ID_INFINITY_LIFE_ONE_HOUR] = new UserBuffData(PFExtensions.PFExtension.GetTimestamp(), 3600);
+        Wait(1.5f);
+        Assert.Null(Find("lifeTimeLabel"));
+
+        UserData.instance.buffs[BuffLibrary.ID_INFINITY_LIFE_ONE_HOUR].BuffDuration = 0; // the hour is over
+        Wait(1.5f);
+        Assert.NotNull(Find("lifeTimeLabel"));
+        NoErrors();
+    }
+
+    [Fact]
     public void NoLivesVideoShortensTheRefillOnceAndThenCoolsDown()
     {
         if (Isolate()) return;
