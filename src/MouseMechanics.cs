@@ -169,8 +169,8 @@ public class MouseMechanics : MonoBehaviour
         mouseView.SetRun();
 
         // The body flags move with the mouse, together with the gem reference.
-        ResetBodyCell();
         mouseCell.rightCell.gem = mouseCell.gem;
+        ResetBodyCell();
         mouseCell = mouseCell.rightCell;
         SetupBodyCell();
 
@@ -239,6 +239,12 @@ public class MouseMechanics : MonoBehaviour
         mouseCell.isUntouchable = false;
         mouseCell.hasFetter = false;
         mouseCell.lockCount--;
+        var lockedCell = mouseCell;
+        while (lockedCell != checkingCell)
+        {
+            lockedCell = lockedCell.rightCell;
+            lockedCell.lockCount--;
+        }
         mouseView.Remove();
         cheese.Remove();
         this.enabled = false;
