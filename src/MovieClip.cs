@@ -127,14 +127,15 @@ public class MovieClip : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Searches only the first layer; it throws when that layer has no frame with the label, and
-	/// returns -1 only when there are no layers.
+	/// Searches only the first layer; it returns -1 when that layer has no frame with the label, or
+	/// when there are no layers.
 	/// </summary>
 	private int GetFrameIndexByLabel(string label)
 	{
 		foreach(var l in data.layers)
 		{
-			return l.frames.Find(i=>i.name == label).index;
+			var frame = l.frames.Find(i=>i.name == label);
+			return frame != null ? frame.index : -1;
 		}
 		return(-1) ;
 	}
