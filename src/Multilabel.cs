@@ -82,9 +82,11 @@ public class Multilabel : MonoBehaviour
 
 		private void Clear ()
 		{
-				foreach (Transform child in transform) {
-						// Destroy is deferred to the end of the frame, so old children are still
-						// present while the new ones are built in the same call.
+				for (int i = transform.childCount - 1; i >= 0; i--) {
+						Transform child = transform.GetChild (i);
+						// Destroy is deferred to the end of the frame, so old children are detached
+						// first to keep them out of the new row and its bounds.
+						child.SetParent (null);
 						Destroy (child.gameObject);
 				}
 		}
