@@ -343,6 +343,14 @@ public class OKSDK : MonoBehaviour
     {
         // Unsubscribes before retrying so a later sign-in does not replay this request again.
         onLoginDone -= ReloginGetFriendsList;
+        if (resStatus != ResponseStatus.READY)
+        {
+            if (onGetFriendsListDone != null)
+            {
+                onGetFriendsListDone(new List<JToken>());
+            }
+            return;
+        }
         GetFriendsList(gRequestType, count: gCount, offset: gOffset);
     }
 
