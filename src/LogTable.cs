@@ -66,10 +66,10 @@ public class LogTable
                 File.WriteAllText(pathNew, text ?? jarr.ToString());
             }
 
-            // The buffer is emptied after any successful write, even when the caller passed its
-            // own text, so records still buffered at that moment are dropped from memory and exist
-            // only if an earlier write saved them.
-            jarr = new JArray();
+            // The buffer is emptied only after it was written itself; a caller's own text leaves
+            // it for a later write or send.
+            if (text == null)
+                jarr = new JArray();
         }
         catch { }
     }

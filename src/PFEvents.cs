@@ -334,7 +334,7 @@ public class PFEvents : MonoBehaviour {
         {
             Debug.Log("LogSend query: " + url + query.GetString());
             WWW www = new WWW(url, query.GetForm());
-            StartCoroutine(WaitForLogSendRequest(www));
+            StartCoroutine(WaitForActionsLogSendRequest(www, data));
             return;
         }
 
@@ -345,13 +345,15 @@ public class PFEvents : MonoBehaviour {
         else
         {
             WWW www = new WWW(url, query.GetForm());
-            StartCoroutine(WaitForLogSendRequest(www));
+            StartCoroutine(WaitForActionsLogSendRequest(www, data));
             Debug.Log("LogSend query: " + url + query.GetString());
         }
     }
 
     private IEnumerator WaitForLogSendRequest(WWW www)
     {
+        JArray sent = LogTable.jarr;
+        int sentCount = sent.Count;
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))
@@ -364,9 +366,20 @@ public class PFEvents : MonoBehaviour {
             }
             LogTable.WriteToFile(null);
         }
-        else
+        else if (LogTable.jarr == sent)
         {
-            LogTable.jarr = new JArray();
+            LogTable.jarr = new JArray(sent.Skip(sentCount));
+        }
+    }
+
+    private IEnumerator WaitForActionsLogSendRequest(WWW www, JArray data)
+    {
+        yield return www;
+
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Debug.Log("TALTETRA LogSend request Error: " + www.error);
+            LogTable.WriteToFile(Environment.NewLine + data.ToString(Formatting.None), actionTableLogFilePath);
         }
     }
 
