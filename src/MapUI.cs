@@ -847,10 +847,9 @@ public class MapUI : BaseUI
         {
             RequestVirality.GetFilter(FilterType.RETANTION, 1, (ResponseStatus status, string friendsId) =>
             {
-                // The response is parsed before the status is checked, so the body must hold
-                // response.data even on failure.
-                var data = (JArray)JToken.Parse(friendsId)["response"]["data"];
-                if (status == ResponseStatus.SUCCESS && data.Count > 0)
+                // The body is parsed only when the status is SUCCESS.
+                var data = status == ResponseStatus.SUCCESS ? JToken.Parse(friendsId)["response"]["data"] as JArray : null;
+                if (data != null && data.Count > 0)
                 {
                     bulbulyatorBtn.SetActive(true);
                     // Replaces the button's press handler, so this button now opens the

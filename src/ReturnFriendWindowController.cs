@@ -86,10 +86,9 @@ public class ReturnFriendWindowController : WindowController
     {
         TALTETRA.RequestVirality.GetFilter(TALTETRA.FilterType.RETANTION, 1, (status, friendsId) =>
         {
-            // The body is parsed before the status is checked, so an error reply without
-            // response.data throws here.
-            Newtonsoft.Json.Linq.JArray arr = (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.Linq.JToken.Parse(friendsId)["response"]["data"];
-            if (status == TALTETRA.Request.ResponseStatus.OK && arr.Count > 0)
+            // The body is parsed only when the status is OK.
+            Newtonsoft.Json.Linq.JArray arr = status == TALTETRA.Request.ResponseStatus.OK ? Newtonsoft.Json.Linq.JToken.Parse(friendsId)["response"]["data"] as Newtonsoft.Json.Linq.JArray : null;
+            if (arr != null && arr.Count > 0)
             {
                 // Only the first id is used, because the request asks for a limit of 1.
                 friendId = arr[0].ToString();
