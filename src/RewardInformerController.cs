@@ -34,6 +34,7 @@ public class RewardInformerController : WindowController
 
         Open(true);
 
+        Main.instance.onEscapeClick -= OnEscClose;
         Main.instance.onEscapeClick += OnEscClose;
     }
 
@@ -42,6 +43,7 @@ public class RewardInformerController : WindowController
     /// </summary>
     private void OnCloseButtonClick(GameObject btn)
     {
+        Main.instance.onEscapeClick -= OnEscClose;
         Close(false, true);
         OnEscClose();
     }
