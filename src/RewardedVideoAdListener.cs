@@ -44,15 +44,16 @@ public class RewardedVideoAdListener : AdListener, IRewardedVideoAdListener
 	}
 	
 	/// <summary>
-	/// The finished flag picks the result: false reports Skipped, true reports Finished.
+	/// The finished flag picks the result: false reports Skipped, true reports Finished unless it was already reported.
 	/// </summary>
 	public void onRewardedVideoClosed(bool finished)
 	{
+		bool finishedReported = lastResult == AdResult.Finished;
 		lastResult = AdResult.Skipped;
 		Debug.Log("appodeal: onRewardedVideoClosed, finished = " + finished);
 		if (finished == false)
 			_callBackAction(AdResult.Skipped);
-		else
+		else if (!finishedReported)
 			_callBackAction(AdResult.Finished);
 	}
 }
