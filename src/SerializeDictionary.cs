@@ -30,7 +30,7 @@ public abstract class SerializeDictionary<TKey, TValue, TPair> where TPair : Ser
 		if(null == list)
 			list = new List<TPair>();
 		if(null == dict)
-			dict = new Dictionary<TKey, TValue>();
+			dict = ConvertListToDictionary(list);
 
 		// Lookup is a linear scan of the list, so Set and Remove cost O(n).
 		var item = ContainsKey(pair.Key);
