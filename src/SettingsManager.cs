@@ -54,8 +54,7 @@ public class SettingsManager : MonoBehaviour
 
     /// <summary>
     /// Replaces the first line whose name matches, or appends a new line. The whole block is then
-    /// written back. If reading throws, the list stays empty and the stored block becomes just this
-    /// one line.
+    /// written back. If reading throws, the error is logged and the stored block is left as it is.
     /// </summary>
     private static void SetSettingValue(Settings settingName, string settingValue)
     {
@@ -64,8 +63,11 @@ public class SettingsManager : MonoBehaviour
         {
             settings = GetSettingsFileContentsSplit();
         }
-        catch
-        {}
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            return;
+        }
 
         int settingCount = settings.Count;
         int count = 0;
