@@ -26,7 +26,7 @@ public class TabFriendsInfiniteListPopulator : InfiniteListPopulatorNew
 
     private int CalculateColumnNumber(int itemPoolNumber)
     {
-        return columnCount == 0 ? 0 : (int) Mathf.Ceil((float) (itemPoolNumber / columnCount));
+        return columnCount == 0 ? 0 : itemPoolNumber % columnCount;
     }
 
     private int CalculateLineNumber(int itemPoolNumber)
