@@ -33,6 +33,7 @@ public class TabFriendsItemAllFriendsControllerCanvas : TabFriendsItemBaseContro
         SetAvatar(friendData.AvatarUrl);
         SetName($"{friendData.FirstName} {friendData.LastName}");
         SetSocialId(friendData.SocialId);
+        SetButtonEnable(inviteBtn, !sendedSocialId.Contains(friendData.SocialId));
     }
 
     #endregion
