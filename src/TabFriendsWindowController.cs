@@ -55,6 +55,7 @@ public class TabFriendsWindowController : WindowController
             allFriendsScrollViewController.LoadItems(allFriendsDataList);
             inGameFriendsScrollViewController.LoadItems(inGameFriendsDataList);
 
+            IsInGameFriendTab = !IsInGameFriendTab;
             SwitchTab();
         };
 
