@@ -193,7 +193,7 @@ public class TutorialCatAnimationSlide : WindowAnimation
 		float windowCenterY = windowPosY - PlayPanel.instance.height / 2f;
 		// A full open starts the cat two board widths left of the board; slide-only starts from
 		// where it stands.
-		catXClosed = (!isSlideOnly) ? windowPosX - PlayPanel.instance.width * 2 : transform.position.x;
+		catXClosed = (!isSlideOnly) ? windowPosX - PlayPanel.instance.width * 2 : transform.localPosition.x;
 		
 		// Scenario 3 step 0 in landscape measures from the board edge and raises the text bubble.
 		if (indexCoef == 2 && indexStepOfCoef == 0 && isLandScape)
@@ -226,7 +226,7 @@ public class TutorialCatAnimationSlide : WindowAnimation
 		}
 		else
 		{
-			transform.localPosition = new Vector3(catXClosed, (!isSlideOnly) ? windowY : transform.position.y, windowZ);
+			transform.localPosition = new Vector3(catXClosed, (!isSlideOnly) ? windowY : transform.localPosition.y, windowZ);
 		}
 		
 		if (gameObject != null)
