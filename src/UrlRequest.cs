@@ -48,8 +48,9 @@ public class UrlRequest : MonoBehaviour
 	public static void GetResponse(string url, System.Action<string> successCallback, System.Action<string> failCallback = null)
 	{
 
-		// Both callbacks must be set, because the catch blocks here and in the completion handler
-		// call failCallback without a null check.
+		// A missing failCallback is replaced by a no-op, because the catch blocks here and in the
+		// completion handler call failCallback without a null check.
+		if (failCallback == null) failCallback = delegate { };
 		ValidateRequestCallbacks(successCallback, failCallback);
 		try
 		{
