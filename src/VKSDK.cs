@@ -96,6 +96,7 @@ public class  VKSDK: MonoBehaviour
 		obj.AddComponent<DontDestroyOnLoad>();
 
 		vksdk = new AndroidJavaClass("com.vk.unity.VK");
+		VKSDK.appID = appID;
 		isInit = true;
 
 		FileManager.CreateDirectory(FileManager.GetPersistentDataPath() + "/VK_TOKEN/");
@@ -255,7 +256,10 @@ public class  VKSDK: MonoBehaviour
 	private static void ReloginWallSelf(ResponseStatus resStatus)
     {
 			onLoginDone -= ReloginWallSelf;
-            WallPost(wMessage, wUrlLink, wPhotoLink);
+			if (resStatus == ResponseStatus.READY)
+				WallPost(wMessage, wUrlLink, wPhotoLink);
+			else if (onWallPostDone != null)
+				onWallPostDone(ResponseStatus.ERROR.ToString());
 
         Debug.Log("Relogin self wall done");
     }
@@ -263,7 +267,10 @@ public class  VKSDK: MonoBehaviour
 	private static void ReloginWallUser(ResponseStatus resStatus)
     {
             onLoginDone -= ReloginWallUser;
-            WallPost(wUserId, wMessage, wPhotoLink, wUrlLink);
+			if (resStatus == ResponseStatus.READY)
+				WallPost(wUserId, wMessage, wPhotoLink, wUrlLink);
+			else if (onWallPostDone != null)
+				onWallPostDone(ResponseStatus.ERROR.ToString());
 
         Debug.Log("Relogin user wall done");
     }
@@ -320,7 +327,10 @@ public class  VKSDK: MonoBehaviour
 	private static void ReloginNotification(ResponseStatus resStatus)
     {
 			onLoginDone -= ReloginNotification;
-            SendAppNotification(nMessage, nUserId, nRequestType, nName);
+			if (resStatus == ResponseStatus.READY)
+				SendAppNotification(nMessage, nUserId, nRequestType, nName);
+			else if (onNotificationDone != null)
+				onNotificationDone(ResponseStatus.ERROR.ToString());
 
         Debug.Log("Relogin notification done");
     }
@@ -368,7 +378,7 @@ public class  VKSDK: MonoBehaviour
 			return;
 		}
 
-		if (!isLogin)
+		if (!IsLogged())
 		{
 			onLoginDone += ReloginGetFriendsList;
 			Login(false);
@@ -386,14 +396,19 @@ public class  VKSDK: MonoBehaviour
 	{
 		Debug.Log("Friends list response = " + response);
 
-		if (reqType == RequestType.INVITE)
-			inviteFriends.Clear();
-		else
-			requestFriends.Clear();
+		if (currentOffset == 0)
+		{
+			if (reqType == RequestType.INVITE)
+				inviteFriends.Clear();
+			else
+				requestFriends.Clear();
+		}
 
 		if (response.Contains(VKSDK.ResponseStatus.ERROR.ToString()))
 		{
 			Debug.Log("Error get friends list");
+			remains = 0;
+			currentOffset = 0;
 		}
 		else
 		{
@@ -432,8 +447,8 @@ public class  VKSDK: MonoBehaviour
 
 			Debug.Log("remains: " + remains + "   GET_FRIENDS_LIMIT: " + GET_FRIENDS_LIMIT);
 
-			if (remains < GET_FRIENDS_LIMIT)
-				GetFriendsList(reqType, false, GET_FRIENDS_LIMIT, currentOffset, 1, getFriendsFields);
+			if (remains <= GET_FRIENDS_LIMIT)
+				currentOffset = 0;
 
 			remains = remains - GET_FRIENDS_LIMIT;
 			Debug.Log("Remains request = " + remains);
@@ -441,7 +456,7 @@ public class  VKSDK: MonoBehaviour
 			{
 				Debug.Log("Repeat request with offset arg");
 				currentOffset = count - remains;
-				GetFriendsList(reqType, false, GET_FRIENDS_LIMIT, currentOffset, 1, getFriendsFields);
+				vksdk.CallStatic("GetFriendsList", 1, GET_FRIENDS_LIMIT, currentOffset, reqType, getFriendsFields);
 				return;
 			}
 		}
@@ -474,7 +489,10 @@ public class  VKSDK: MonoBehaviour
 	private static void ReloginGetFriendsList(ResponseStatus resStatus)
     {
 			onLoginDone -= ReloginGetFriendsList;
-            GetFriendsList(gRequestType, false, gCount, gOffset, 1, getFriendsFields);
+			if (resStatus == ResponseStatus.READY)
+				GetFriendsList(gRequestType, false, gCount, gOffset, 1, getFriendsFields);
+			else if (onGetFriendsListDone != null)
+				onGetFriendsListDone(new List<JToken>());
     }
 
 	public static void GetFriendInfo(string friendId, string fields = "photo_50")
