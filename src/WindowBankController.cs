@@ -175,6 +175,7 @@ public class WindowBankController : OrientableWindowController
 	{
 		Debug.Log ("OnFreeClick");
 		if (hasMediator && !UserData.instance.paid) {
+			AdvertisementManager.Instance.OnAdShownEventReceived -= OnShowAd;
 			AdvertisementManager.Instance.OnAdShownEventReceived += OnShowAd;
 		}
 		SetEnableFreeBtn(false);
