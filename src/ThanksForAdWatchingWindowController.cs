@@ -59,7 +59,8 @@ public class ThanksForAdWatchingWindowController : MonoBehaviour
     {
         if (closeDelegate == null)
             OnFadeOutComplete();
-        GetComponent<WindowAnimation>().Close(closeDelegate);
+        if (GetComponent<WindowAnimation>())
+            GetComponent<WindowAnimation>().Close(closeDelegate);
         AudioManager.instance.Play("window_close");
     }
 

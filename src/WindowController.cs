@@ -108,7 +108,11 @@ public class WindowController : MonoBehaviour
 		}
 		// This runs even after an immediate destroy, because Object.Destroy only takes effect at
 		// the end of the frame.
-		GetComponent<WindowAnimation>().Close(closeDelegate);
+		WindowAnimation anim = GetComponent<WindowAnimation>();
+		if (anim != null)
+		{
+			anim.Close(closeDelegate);
+		}
 		AudioManager.instance.Play("window_close", false, null);
 		isOpened = false;
 	}
