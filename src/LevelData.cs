@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorbeVan = PFExtensions.PFExtension;
+using PFExtensions;
 using UnityEngine;
 
 /// <summary>
@@ -1073,7 +1073,7 @@ public class LevelData
 		// Works out the time still left in the same way as GetLeftTime, using the current
 		// timestamp. The added seconds are stacked on top of what is still left, not on the stored
 		// timeLeft.
-		int currentTimeStamp = DorbeVan.GetTimestamp();
+		int currentTimeStamp = PFExtension.GetTimestamp();
 		int delta = Mathf.Max(0, timeLeft - ((timeLeftStamp == 0) ? 0 : currentTimeStamp - timeLeftStamp));
 		
 		// If time has already run out and a restart is not allowed, the call does nothing. The
@@ -1256,14 +1256,14 @@ public class LevelData
         // While PlayPanel.isFreezeTime is set, the stamp is left alone. If it was 0, the timer
         // stays stopped.
         if (!PlayPanel.isFreezeTime)
-			timeLeftStamp = DorbeVan.GetTimestamp();
+			timeLeftStamp = PFExtension.GetTimestamp();
 	}
 
 	public void StopTimer()
 	{
 		// Moves the elapsed time into timeLeft and zeroes the stamp. From then on, GetLeftTime
 		// returns timeLeft unchanged until StartTimer runs again.
-		timeLeft = Mathf.Max(0, timeLeft - ((timeLeftStamp == 0) ? 0 : DorbeVan.GetTimestamp() - timeLeftStamp));
+		timeLeft = Mathf.Max(0, timeLeft - ((timeLeftStamp == 0) ? 0 : PFExtension.GetTimestamp() - timeLeftStamp));
 		timeLeftStamp = 0;
 	}
 
@@ -1606,7 +1606,7 @@ public class LevelData
 			timeLeft = save.timeLeft;
 			// The timer restarts at restore time, so time that passed while the level was closed
 			// is not deducted.
-			timeLeftStamp = DorbeVan.GetTimestamp();
+			timeLeftStamp = PFExtension.GetTimestamp();
 		}
         
 		cells.RestoreFromSave(save);
@@ -1867,7 +1867,7 @@ public class LevelData
         save.turnLeftCount = turnLeftCount;
         // Saves the time actually left at this moment, including any running interval, not the raw
         // timeLeft.
-        save.timeLeft = Mathf.Max(0, timeLeft - ((timeLeftStamp == 0) ? 0 : DorbeVan.GetTimestamp() - timeLeftStamp));
+        save.timeLeft = Mathf.Max(0, timeLeft - ((timeLeftStamp == 0) ? 0 : PFExtension.GetTimestamp() - timeLeftStamp));
 
         save.SaveGems(gems.list);
         save.SaveCells(cells.list);
