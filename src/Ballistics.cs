@@ -30,7 +30,7 @@ public class Ballistics : MonoBehaviour
 	public bool IsFlying 			{ get; private set; }							// Летит ли сейчас тело
 
 	private bool bLocalSpace;														// Система координат: локальная или глобальная
-	private Transform cachedTrandform;												// Кэшированный трансформ
+	private Transform cachedTransform;												// Кэшированный трансформ
 
 	public void Throw(Vector3 destinationPos, bool bInLocalSpace, Action OnFlyEndedCallback = null)
 	{
@@ -41,8 +41,8 @@ public class Ballistics : MonoBehaviour
 			// Запоминаем переданные переменные
 			OnFlyEnded = OnFlyEndedCallback;
 			bLocalSpace = bInLocalSpace;
-			cachedTrandform = transform;
-			startPos = (bLocalSpace) ? cachedTrandform.localPosition : cachedTrandform.position;
+			cachedTransform = transform;
+			startPos = (bLocalSpace) ? cachedTransform.localPosition : cachedTransform.position;
 			destPos = destinationPos;
 			// Converting to Vector2 drops Z, so the distance S is measured in the XY plane only.
 			R = destPos - startPos;
@@ -115,9 +115,9 @@ public class Ballistics : MonoBehaviour
 	private void SetObjectPosition(Vector3 newPos) 
 	{
 		if (bLocalSpace) {
-			cachedTrandform.localPosition = newPos;
+			cachedTransform.localPosition = newPos;
 		} else {
-			cachedTrandform.position = newPos;
+			cachedTransform.position = newPos;
 		}
 	}
 }

@@ -5,15 +5,14 @@ using UnityEngine;
 public class Bezier : MonoBehaviour {
 
 	private float speed = 1f;
-	private Transform cachedTrandform;
+	private Transform cachedTransform;
 	private Vector3 P0, P1, P2, P3;
 	private bool isInited;
 	private Action OnMovementFinish;
 
-	private Vector3 Evolute(float t) {
+	private Vector3 Evaluate(float t) {
 		// Cubic Bezier in Bernstein form: t = 0 gives P0 and t = 1 gives P3.
-		Vector3 pos = P0 * Mathf.Pow(1 - t, 3) + 3 * P1 * t * Mathf.Pow((1 - t), 2) + 3 * P2 * t * t * (1 - t) + P3 * t * t * t;
-		return pos;
+		return P0 * Mathf.Pow(1 - t, 3) + 3 * P1 * t * Mathf.Pow((1 - t), 2) + 3 * P2 * t * t * (1 - t) + P3 * t * t * t;
 	}
 
 	public void Initialize(Vector3 destPos, Action callback = null) {
@@ -21,9 +20,9 @@ public class Bezier : MonoBehaviour {
 	}
 
 	public void Initialize(Vector3 destPos, float movSpeed, Action callback = null) {
-		cachedTrandform = transform;
+		cachedTransform = transform;
 		speed = movSpeed;
-		P0 = cachedTrandform.position;
+		P0 = cachedTransform.position;
 		// Both ends are flattened to Z = 0, so the path lies in the XY plane.
 		P0.z = 0f;
 		P3 = destPos;
@@ -47,7 +46,7 @@ public class Bezier : MonoBehaviour {
 		// The last step can make t pass 1, so the final frame may stop short of P3 and the object
 		// is not snapped to it.
 		while (t <= 1f) {
-			cachedTrandform.position = Evolute(t);
+			cachedTransform.position = Evaluate(t);
 			// A speed of 1 takes about one second, and 0 or less never finishes.
 			t += speed * Time.deltaTime;
 			yield return null;
