@@ -234,7 +234,7 @@ public class TutorialController {
     /// Handler for onHitCell. It reassigns the current orientation, then hides the highlight and
     /// arrow as soon as the player touches a cell.
     /// </summary>
-    private void DiHide()
+    private void HideHintOnCellHit()
     {
         Screen.orientation = Screen.orientation;
         TutorialHider.instance.Hide();
@@ -256,7 +256,7 @@ public class TutorialController {
         ShowHiderForCells(2, 1, 4, 1);
         ShowArrowForCells(2, 1);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         // The next step is chained from onHitCellEnded, and each step removes its own handlers so
         // a later hit cannot run it twice.
         PlayPanel.instance.onHitCellEnded += Match3ScenarioStep2;
@@ -266,7 +266,7 @@ public class TutorialController {
         SetAndSlideCat(1, 2.0f);
 
         availableCells.Clear();
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= Match3ScenarioStep2;
         SettingsManager.UnlockOrientation();
         FinishScenario();
@@ -284,7 +284,7 @@ public class TutorialController {
         ShowHiderForCells(1, 4, 2, 4);
         ShowArrowForCells(3, 4);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += PolosatikScenarioStep2;
     }
 
@@ -292,14 +292,14 @@ public class TutorialController {
         availableCells.Clear();
         availableCells.Add(new Vector2(4, 4));
         availableCells.Add(new Vector2(4, 5));
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= PolosatikScenarioStep2;
         ShowHiderForCells(4, 2, 4, 1);
         // Rotation is in degrees; -180 points the arrow the opposite way to the default.
         ShowArrowForCells(4, 5, -180);
         SetAndSlideCat(1);
         SettingsManager.UnlockOrientation();
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         // This step advances on onHitCell rather than onHitCellEnded, so the scenario finishes as
         // soon as the second cell is touched.
         PlayPanel.instance.onHitCell += PolosatikScenarioStep3;
@@ -307,7 +307,7 @@ public class TutorialController {
 
     private void PolosatikScenarioStep3() {
         availableCells.Clear();
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCell -= PolosatikScenarioStep3;
         TutorialHider.instance.Hide();
         TutorialArrow.instance.Hide();
@@ -328,7 +328,7 @@ public class TutorialController {
         ShowHiderForCells(2, 4, 4, 3);
         ShowArrowForCells(3, 4);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += BombScenarioStep2;
     }
 
@@ -336,19 +336,19 @@ public class TutorialController {
         availableCells.Clear();
         availableCells.Add(new Vector2(4, 5));
         availableCells.Add(new Vector2(5, 5));
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= BombScenarioStep2;
         ShowHiderForCells(4, 5, 1, 4);
         ShowArrowForCells(4, 5, -90);
         SetAndSlideCat(1);
         SettingsManager.UnlockOrientation();
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += BombScenarioStep3;
     }
 
     private void BombScenarioStep3() {
         availableCells.Clear();
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= BombScenarioStep3;
         SetAndSlideCat(2, 3.0f);
         SettingsManager.UnlockOrientation();
@@ -367,7 +367,7 @@ public class TutorialController {
         ShowHiderForCells(4, 2, 5, 2);
         ShowArrowForCells(4, 4, -90);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += ColorBombScenarioStep2;
     }
 
@@ -375,12 +375,12 @@ public class TutorialController {
         availableCells.Clear();
         availableCells.Add(new Vector2(4, 4));
         availableCells.Add(new Vector2(5, 4));
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= ColorBombScenarioStep2;
         ShowHiderForCells(4, 4, 1, 2);
         ShowArrowForCells(5, 4, 90);
         SettingsManager.UnlockOrientation();
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += ColorBombScenarioStep3;
         SetAndSlideCat(1, 0.5f);
     }
@@ -388,7 +388,7 @@ public class TutorialController {
     private void ColorBombScenarioStep3() {
         availableCells.Clear();
         
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= ColorBombScenarioStep3;
 
         TutorialHider.instance.Hide();
@@ -412,7 +412,7 @@ public class TutorialController {
         ShowHiderForCells(6, 5, 2);
         ShowArrowForCells(6, 5);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += SpecialUnionScenarioStep2;
     }
 
@@ -420,7 +420,7 @@ public class TutorialController {
     private void SpecialUnionScenarioStep2() {
         availableCells.Clear();
 
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= SpecialUnionScenarioStep2;
 
         SetAndSlideCat(1, 2.0f);
@@ -443,7 +443,7 @@ public class TutorialController {
         ShowHiderForCells(2, 2, 3, 3);
         ShowArrowForCells(2, 3, -90);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += ShellScenarioStep2;
     }
 
@@ -452,7 +452,7 @@ public class TutorialController {
         
         HiderWithHighlightedAreaManager.Instance.RemoveInputRestrictions();
 
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= ShellScenarioStep2;
 
         SetAndSlideCat(1, 3.0f);
@@ -506,7 +506,7 @@ public class TutorialController {
 
         HiderWithHighlightedAreaManager.Instance.SetInputRestrictions();
         SetDefaultLayerToBoosts();
-        DiHide();
+        HideHintOnCellHit();
 
         LogTable.AddTransactionTutorialStep(currentScenario, 2);
         Main.instance.pfevents.LogSend();
@@ -535,7 +535,7 @@ public class TutorialController {
         waitingForBoostUse = true;
         BoostsPanelController.instance.SetEnabled(false);
 
-        DiHide();
+        HideHintOnCellHit();
         needShowArrowForBoost = false;
 
         HideArrows();
@@ -552,7 +552,7 @@ public class TutorialController {
         // sendLog is false because step 3 was already logged at the top of this method.
         SetAndSlideCat(2, 0.5f, true, false);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += BoostWhipScenarioStep5;
     }
 
@@ -564,7 +564,7 @@ public class TutorialController {
         Main.instance.pfevents.LogSend();
 
         availableCells.Clear();
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= BoostWhipScenarioStep5;
         SetAndSlideCat(3, 1.5f, true, false);
         SettingsManager.UnlockOrientation();
@@ -686,7 +686,7 @@ public class TutorialController {
         ShowHiderForCells(0, 5, 1, 5);
         ShowArrowForCells(4, 5, 90);
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += RuneScenarioStep2;
     }
 
@@ -695,7 +695,7 @@ public class TutorialController {
         availableCells.Add(new Vector2(7, 4));
         availableCells.Add(new Vector2(8, 4));
 
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= RuneScenarioStep2;
 
         ShowHiderForCells(7, 3, 3, 2);
@@ -705,7 +705,7 @@ public class TutorialController {
 
         SettingsManager.UnlockOrientation();
 
-        PlayPanel.instance.onHitCell += DiHide;
+        PlayPanel.instance.onHitCell += HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded += RuneScenarioStep3;
     }
 
@@ -714,7 +714,7 @@ public class TutorialController {
         HiderWithHighlightedAreaManager.Instance.RemoveInputRestrictions();
         SetDefaultLayerToBoosts();
 
-        PlayPanel.instance.onHitCell -= DiHide;
+        PlayPanel.instance.onHitCell -= HideHintOnCellHit;
         PlayPanel.instance.onHitCellEnded -= RuneScenarioStep3;
 
         SetAndSlideCat(2, 2.0f);
