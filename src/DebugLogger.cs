@@ -130,13 +130,13 @@ public class DebugLogger : MonoBehaviour
 
                 // Relies on the instance set in Awake; building the JSON before any DebugLogger
                 // has woken would fail.
-                LogDic jsonVlogDicalue = new LogDic()
+                LogDic logEntry = new LogDic()
                 {
                     index = _instance.elasticSearchDb,
                     index_type = "error",
                     data = dataDic
                 };
-                return JsonUtility.ToJson(jsonVlogDicalue);
+                return JsonUtility.ToJson(logEntry);
             }
         }
     }

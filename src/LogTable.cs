@@ -294,7 +294,7 @@ public class LogTable
     /// Records one level result and buffers it. The boost and turn flags, the time and both Match3
     /// arguments are accepted but never written to the record.
     /// </summary>
-    public static JObject AddTransactionLevel(int levelID, bool useBoost, bool useTurns, int turns, string status, int starsCount, int earnedPoints, int levelTime, Match3 natchSelf, Match3 matchAll)
+    public static JObject AddTransactionLevel(int levelID, bool useBoost, bool useTurns, int turns, string status, int starsCount, int earnedPoints, int levelTime, Match3 matchSelf, Match3 matchAll)
     {
         JObject jobj = new JObject();
 

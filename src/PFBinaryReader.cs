@@ -55,9 +55,8 @@ public class PFBinaryReader : BinaryReader
 	
 	public Quaternion ReadQuaternion()
 	{
-		Vector4 drainage = ReadVector4();
-		Quaternion quaternion = new Quaternion(drainage.x, drainage.y, drainage.z, drainage.w);
-		return quaternion;
+		Vector4 components = ReadVector4();
+		return new Quaternion(components.x, components.y, components.z, components.w);
 	}
 	
 	public Color ReadColor()

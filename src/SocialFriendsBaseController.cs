@@ -96,7 +96,7 @@ public abstract class SocialFriendsBaseController : MonoBehaviour
         int result = stats != null ? stats.bestScore : 0;
 
         SocialFriendsTopPlayerData.Places place = SocialFriendsTopPlayerData.Places.Gold;
-        bool isSelfPled = false;
+        bool isSelfPlaced = false;
         Dictionary<SocialFriendsTopPlayerData.Places, SocialFriendsTopPlayerData> places = new Dictionary<SocialFriendsTopPlayerData.Places, SocialFriendsTopPlayerData>();
         foreach (JToken item in data) 
         {
@@ -106,16 +106,16 @@ public abstract class SocialFriendsBaseController : MonoBehaviour
             int.TryParse((string)jitem.GetValue("point"), out point);
             // Ties go to the player. With best 100 and friends at 120 and 100, you get Gold 120,
             // then you at Silver, then the friend at Bronze with 100.
-            if (result >= point && !isSelfPled && !lessThen5Players) 
+            if (result >= point && !isSelfPlaced && !lessThen5Players) 
             {
                 places.Add(place, new SocialFriendsTopPlayerData(UserData.instance.firstName, result, LocaleManager.instance.GetItem("label-you"), UserData.instance.avatar, "self", true));
-                isSelfPled = true;
+                isSelfPlaced = true;
                 place++;
             }
-            if (result >= point && lessThen5Players && !isSelfPled) 
+            if (result >= point && lessThen5Players && !isSelfPlaced) 
             {
                 places.Add(place, new SocialFriendsTopPlayerData(UserData.instance.firstName, result, LocaleManager.instance.GetItem("label-you"), UserData.instance.avatar, "self", true));
-                isSelfPled = true;
+                isSelfPlaced = true;
                 place++;
             }
             // Once place passes Bronze, the friends left over are skipped.
@@ -132,7 +132,7 @@ public abstract class SocialFriendsBaseController : MonoBehaviour
         }
         // If no friend scored at or below the player, the player is appended after the friends.
         // This can add a place past Bronze.
-        if (isSelfPled == false && lessThen5Players == false && result > 0) 
+        if (isSelfPlaced == false && lessThen5Players == false && result > 0) 
         {
             places.Add(place, new SocialFriendsTopPlayerData(UserData.instance.firstName, result, LocaleManager.instance.GetItem("label-you"), UserData.instance.avatar, "self", true));
         }

@@ -19,12 +19,12 @@ public class TK2DDownloadTexture : MonoBehaviour
 		// "Null", null or the stub image URL show defaultImage without any download.
 		if (url == "Null" || url == null || url.Contains("stub_50x50.gif"))
 		{
-			var sprout  = GetComponent<tk2dSpriteFromTexture>();
-			sprout.texture = defaultImage;
+			var spriteFromTexture  = GetComponent<tk2dSpriteFromTexture>();
+			spriteFromTexture.texture = defaultImage;
 			// pixelsPerMeter follows the current camera zoom times TouchZoom.scaleFactor, the same
 			// on all three paths.
-			sprout.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor; 
-			sprout.Create (sprout.spriteCollectionSize, sprout.texture, sprout.anchor);
+			spriteFromTexture.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor; 
+			spriteFromTexture.Create (spriteFromTexture.spriteCollectionSize, spriteFromTexture.texture, spriteFromTexture.anchor);
 			yield break;
 		}
 		
@@ -36,21 +36,21 @@ public class TK2DDownloadTexture : MonoBehaviour
 		if (!string.IsNullOrEmpty(www.error))
 		{
 
-			var sprout  = GetComponent<tk2dSpriteFromTexture>();
-			sprout.texture = defaultImage;
-			sprout.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor; 
-			sprout.Create (sprout.spriteCollectionSize, sprout.texture, sprout.anchor);
+			var spriteFromTexture  = GetComponent<tk2dSpriteFromTexture>();
+			spriteFromTexture.texture = defaultImage;
+			spriteFromTexture.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor; 
+			spriteFromTexture.Create (spriteFromTexture.spriteCollectionSize, spriteFromTexture.texture, spriteFromTexture.anchor);
 			www.Dispose ();
 			yield break;
 		}
 		mTex = www.texture;
 		if (mTex != null) {
-			var sprout  = GetComponent<tk2dSpriteFromTexture>();
-			sprout.texture = mTex;
-			sprout.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor;
+			var spriteFromTexture  = GetComponent<tk2dSpriteFromTexture>();
+			spriteFromTexture.texture = mTex;
+			spriteFromTexture.spriteCollectionSize.pixelsPerMeter = GlobalSceneManager.instance.mainCamera.ZoomFactor * TouchZoom.scaleFactor;
 			// The texture must remain on the gpu after ungluing!
-			// So we just call a function on the sprout renderer before releasing the WWW reference.
-			sprout.Create (sprout.spriteCollectionSize, sprout.texture, sprout.anchor);
+			// So we just call a function on the sprite renderer before releasing the WWW reference.
+			spriteFromTexture.Create (spriteFromTexture.spriteCollectionSize, spriteFromTexture.texture, spriteFromTexture.anchor);
 			
 			
 			tk2dSprite sprite = GetComponent<tk2dSprite>();
