@@ -280,12 +280,11 @@ public class WindowsManager : MonoBehaviour
 		{
 			// Returns null when the MainUI object has no child named Panel. Callers that use the
 			// result straight away will then throw.
-			GameObject gameObject = GameObject.FindGameObjectWithTag("MainUI");
-			if ((bool)gameObject.transform.Find("Panel"))
+			GameObject mainUI = GameObject.FindGameObjectWithTag("MainUI");
+			if (mainUI.transform.Find("Panel"))
 			{
-				GameObject gameObject2 = gameObject.transform.Find("Panel").gameObject;
-				GameObject result = PrefabHelper.InstantiatePrefab(windowPrefabPath, gameObject2);
-				return result;
+				GameObject panel = mainUI.transform.Find("Panel").gameObject;
+				return PrefabHelper.InstantiatePrefab(windowPrefabPath, panel);
 			}
 		}
 		catch (global::System.Exception ex)
@@ -302,8 +301,8 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowAuthorize(global::System.Action<bool, string> successCallback = null, global::System.Action<bool> failCallback = null, global::System.Action cancelCallback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowAuth");
-		WindowAuthController component = gameObject.GetComponent<WindowAuthController>();
+		GameObject window = ShowWindow("Windows/WindowAuth");
+		WindowAuthController component = window.GetComponent<WindowAuthController>();
 		component.Load(successCallback, failCallback, cancelCallback);
 		component.Open();
 	}
@@ -312,8 +311,8 @@ public class WindowsManager : MonoBehaviour
 	{
 		if (Controls.instance.bulbEnabled && UserData.instance.bulbulyatorActive && DeviceInfo.IsNetworkAvailable())
 		{
-			GameObject gameObject = ShowWindow("Windows/WindowBulbulyator");
-			BulbulyatorWindowController component = gameObject.GetComponent<BulbulyatorWindowController>();
+			GameObject window = ShowWindow("Windows/WindowBulbulyator");
+			BulbulyatorWindowController component = window.GetComponent<BulbulyatorWindowController>();
 			component.Load(callback);
 		}
 	}
@@ -325,14 +324,14 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowFeedbackAsk(global::System.Action<bool> callback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowFeedbackAsk");
-		gameObject.GetComponent<WindowFeedbackAskController>().Load(callback);
+		GameObject window = ShowWindow("Windows/WindowFeedbackAsk");
+		window.GetComponent<WindowFeedbackAskController>().Load(callback);
 	}
 
 	public void ShowFeedbacSend(global::System.Action<bool> callback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowFeedbackSend");
-		gameObject.GetComponent<WindowFeedbackSendController>().Load(callback);
+		GameObject window = ShowWindow("Windows/WindowFeedbackSend");
+		window.GetComponent<WindowFeedbackSendController>().Load(callback);
 	}
 
 	public void ShowNotifications()
@@ -347,20 +346,20 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowSelectLevel(LevelQuestLibItem questLevel)
 	{
-		GameObject gameObject = ShowWindow("Windows/SelectLevelWindow");
-		gameObject.GetComponent<SelectLevelController>().stars_full.text = "/" + questLevel.needs.GetStarTotalCountNeedItem().starCount;
+		GameObject window = ShowWindow("Windows/SelectLevelWindow");
+		window.GetComponent<SelectLevelController>().stars_full.text = "/" + questLevel.needs.GetStarTotalCountNeedItem().starCount;
 	}
 
 	public void ShowTrophyInfo(int statueID)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowTrophyInfo");
-		gameObject.GetComponent<TrophyInfoWindowController>().Load(statueID);
+		GameObject window = ShowWindow("Windows/WindowTrophyInfo");
+		window.GetComponent<TrophyInfoWindowController>().Load(statueID);
 	}
 
 	public void ShowStartLevel(LevelLibItem level)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowStartLevel");
-		gameObject.GetComponent<StartLevelWindowController>().Load(level);
+		GameObject window = ShowWindow("Windows/WindowStartLevel");
+		window.GetComponent<StartLevelWindowController>().Load(level);
 	}
 
 	public void ShowBank(global::System.Action onCloseCallback)
@@ -370,8 +369,8 @@ public class WindowsManager : MonoBehaviour
 			bool flag = IAPManager.Instance.IsInitialized();
 			if (flag)
 			{
-				GameObject gameObject = ShowWindow("Windows/WindowBank/WindowBank");
-				WindowBankController component = gameObject.GetComponent<WindowBankController>();
+				GameObject window = ShowWindow("Windows/WindowBank/WindowBank");
+				WindowBankController component = window.GetComponent<WindowBankController>();
 				component.Load(onCloseCallback);
 			}
 			else
@@ -392,8 +391,8 @@ public class WindowsManager : MonoBehaviour
 			bool flag = IAPManager.Instance.IsInitialized();
 			if (flag)
 			{
-				GameObject gameObject = ShowWindow("Windows/WindowBank/WindowBank");
-				WindowBankController component = gameObject.GetComponent<WindowBankController>();
+				GameObject window = ShowWindow("Windows/WindowBank/WindowBank");
+				WindowBankController component = window.GetComponent<WindowBankController>();
 				component.Load(null);
 			}
 			else
@@ -409,26 +408,26 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowLevelWin(LevelData levelData, LevelLibItem nextLevelId)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowLevelWin");
-		gameObject.GetComponent<LevelWinWindowController>().Load(levelData, nextLevelId);
+		GameObject window = ShowWindow("Windows/WindowLevelWin");
+		window.GetComponent<LevelWinWindowController>().Load(levelData, nextLevelId);
 	}
 
 	public void ShowLevelFail(LevelData levelData)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowLevelFail");
-		gameObject.GetComponent<LevelFailWindowController>().Load(levelData);
+		GameObject window = ShowWindow("Windows/WindowLevelFail");
+		window.GetComponent<LevelFailWindowController>().Load(levelData);
 	}
 
 	public void ShowAdditionalMoves(LevelData levelData, BoostLibItem boostLoosing, global::System.Action onAction = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowAdditionalMoves");
-		gameObject.GetComponent<AdditionalMovesWindowController>().Load(levelData, boostLoosing, onAction);
+		GameObject window = ShowWindow("Windows/WindowAdditionalMoves");
+		window.GetComponent<AdditionalMovesWindowController>().Load(levelData, boostLoosing, onAction);
 	}
 
 	public void ShowDailyBonus(global::System.Action<bool> callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowDailyBonus/WindowDailyBonus");
-		gameObject.GetComponent<DailyBonusWindowController>().Load(callback);
+		GameObject window = ShowWindow("Windows/WindowDailyBonus/WindowDailyBonus");
+		window.GetComponent<DailyBonusWindowController>().Load(callback);
 	}
 
 	public void ShowNoLives()
@@ -440,34 +439,34 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowInfo(string title, string description, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowInfo");
-		gameObject.GetComponent<InfoWindowController>().Load(title, description, callback);
+		GameObject window = ShowWindow("Windows/WindowInfo");
+		window.GetComponent<InfoWindowController>().Load(title, description, callback);
 	}
 
 	public void ShowInfo(string title, string description, string buttonTitle, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowInfo");
-		gameObject.GetComponent<InfoWindowController>().Load(title, description, buttonTitle, callback);
+		GameObject window = ShowWindow("Windows/WindowInfo");
+		window.GetComponent<InfoWindowController>().Load(title, description, buttonTitle, callback);
 	}
 
 	public void ShowInfoVirality(global::System.Action callback = null)
 	{
 		string item = LocaleManager.instance.GetItem("virality-message-title");
 		string item2 = LocaleManager.instance.GetItem("virality-message-text");
-		GameObject gameObject = ShowWindow("Windows/WindowInfo");
-		gameObject.GetComponent<InfoWindowController>().Load(item, item2, callback);
+		GameObject window = ShowWindow("Windows/WindowInfo");
+		window.GetComponent<InfoWindowController>().Load(item, item2, callback);
 	}
 
 	public void ShowConfirm(string title, string description, global::System.Action<bool> callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowAlert");
-		gameObject.GetComponent<AlertWindowController>().Load(title, description, callback);
+		GameObject window = ShowWindow("Windows/WindowAlert");
+		window.GetComponent<AlertWindowController>().Load(title, description, callback);
 	}
 
 	public void ShowBlockVirality(string title, string description)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowViralityBlock");
-		gameObject.GetComponent<ViralityBlockWindowController>().Load(title, description);
+		GameObject window = ShowWindow("Windows/WindowViralityBlock");
+		window.GetComponent<ViralityBlockWindowController>().Load(title, description);
 	}
 
 	public void ShowConfirm(string description, global::System.Action<bool> callback = null)
@@ -483,12 +482,12 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowConfirmWithSwappedButtons(string title, string description, global::System.Action<bool> callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowAlert");
-		if (gameObject == null)
+		GameObject window = ShowWindow("Windows/WindowAlert");
+		if (window == null)
 		{
 			return;
 		}
-		AlertWindowController component = gameObject.GetComponent<AlertWindowController>();
+		AlertWindowController component = window.GetComponent<AlertWindowController>();
 		if (component == null)
 		{
 			return;
@@ -501,12 +500,12 @@ public class WindowsManager : MonoBehaviour
 	{
 		if (DeviceInfo.IsNetworkAvailable())
 		{
-			GameObject gameObject = ShowWindow("Windows/WindowVKBanner");
-			if (gameObject == null)
+			GameObject window = ShowWindow("Windows/WindowVKBanner");
+			if (window == null)
 			{
 				return;
 			}
-			VKBannerWindowController component = gameObject.GetComponent<VKBannerWindowController>();
+			VKBannerWindowController component = window.GetComponent<VKBannerWindowController>();
 			if (component == null)
 			{
 				return;
@@ -517,47 +516,47 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowAllFriends(bool IsInGameFriendTabOn = false)
 	{
-		GameObject gameObject = ShowWindow("Windows/TabFriends/TabFriendsWindow");
-		gameObject.GetComponent<TabFriendsWindowController>().Load(IsInGameFriendTabOn);
+		GameObject window = ShowWindow("Windows/TabFriends/TabFriendsWindow");
+		window.GetComponent<TabFriendsWindowController>().Load(IsInGameFriendTabOn);
 	}
 
 	public void ShowPrestartLevel(LevelData data, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowPrestartLevel");
-		gameObject.GetComponent<PrestartLevelWindowController>().Load(data, callback);
+		GameObject window = ShowWindow("Windows/WindowPrestartLevel");
+		window.GetComponent<PrestartLevelWindowController>().Load(data, callback);
 	}
 
 	public void ShowTutorialHelp(int scenarioId, global::System.Action callback)
 	{
-		GameObject gameObject = ShowWindow("Tutorial/Cat/Tutor_cat");
-		gameObject.GetComponent<TutorialHelpWindowController>().Load(scenarioId, callback);
+		GameObject window = ShowWindow("Tutorial/Cat/Tutor_cat");
+		window.GetComponent<TutorialHelpWindowController>().Load(scenarioId, callback);
 	}
 
 	public void ChangeTutorialHelp(int scenarioId, global::System.Action callback, int step)
 	{
-		GameObject gameObject = GameObject.Find("Tutor_cat(Clone)");
-		if (gameObject != null)
+		GameObject tutorCat = GameObject.Find("Tutor_cat(Clone)");
+		if (tutorCat != null)
 		{
-			gameObject.GetComponent<TutorialHelpWindowController>().ChangeText(scenarioId, callback, step);
+			tutorCat.GetComponent<TutorialHelpWindowController>().ChangeText(scenarioId, callback, step);
 		}
 	}
 
 	public void ShowBoostBuy(LevelLibItem levelLib, int boostId, global::System.Action closeCallback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowBoostBuy");
-		gameObject.GetComponent<BuyBoostWindowController>().Load(levelLib, boostId, closeCallback);
+		GameObject window = ShowWindow("Windows/WindowBoostBuy");
+		window.GetComponent<BuyBoostWindowController>().Load(levelLib, boostId, closeCallback);
 	}
 
 	public void ShowBoostBuy(MarketLibItem marketItem, global::System.Action closeCallback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowBoostBuy");
-		gameObject.GetComponent<BuyBoostWindowController>().Load(marketItem, closeCallback);
+		GameObject window = ShowWindow("Windows/WindowBoostBuy");
+		window.GetComponent<BuyBoostWindowController>().Load(marketItem, closeCallback);
 	}
 
 	public void ShowRateApp(global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowRateApp");
-		gameObject.GetComponent<RateAppController>().Load(callback);
+		GameObject window = ShowWindow("Windows/WindowRateApp");
+		window.GetComponent<RateAppController>().Load(callback);
 	}
 
 	public void ShowSubmit()
@@ -567,14 +566,14 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowOffer(global::System.Action<bool> callback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowSpecialOffer");
-		gameObject.GetComponent<WindowSpecialOfferController>().Load(callback);
+		GameObject window = ShowWindow("Windows/WindowSpecialOffer");
+		window.GetComponent<WindowSpecialOfferController>().Load(callback);
 	}
 
 	public void ShowOffer(global::System.Action<bool> callback, global::System.Action callback2)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowSpecialOffer");
-		gameObject.GetComponent<WindowSpecialOfferController>().Load(callback, callback2);
+		GameObject window = ShowWindow("Windows/WindowSpecialOffer");
+		window.GetComponent<WindowSpecialOfferController>().Load(callback, callback2);
 	}
 
 	public void ShowLoading()
@@ -618,26 +617,26 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowInGameFriends(global::System.Action onCloseCallback = null, global::System.Action<string, FriendsWindowController> onClickCallback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowFriends");
-		gameObject.GetComponent<FriendsWindowController>().Load(onCloseCallback, onClickCallback);
+		GameObject window = ShowWindow("Windows/WindowFriends");
+		window.GetComponent<FriendsWindowController>().Load(onCloseCallback, onClickCallback);
 	}
 
 	public void ShowPopup(string text)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowPopup");
-		gameObject.GetComponent<WindowPopupController>().Load(text);
+		GameObject window = ShowWindow("Windows/WindowPopup");
+		window.GetComponent<WindowPopupController>().Load(text);
 	}
 
 	public void ShowAskBoost(int boostId)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowBoostAsk");
-		gameObject.GetComponent<AskBoostWindowController>().Load(boostId);
+		GameObject window = ShowWindow("Windows/WindowBoostAsk");
+		window.GetComponent<AskBoostWindowController>().Load(boostId);
 	}
 
 	public void ShowAskBoostTutorial(int boostId, global::System.Action callback)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowTutorialBoostAsk");
-		gameObject.GetComponent<AskBoostTutorialWindowController>().Load(boostId, callback);
+		GameObject window = ShowWindow("Windows/WindowTutorialBoostAsk");
+		window.GetComponent<AskBoostTutorialWindowController>().Load(boostId, callback);
 	}
 
 	public void ShowReturnFriend()
@@ -647,48 +646,48 @@ public class WindowsManager : MonoBehaviour
 
 	public void ShowNews(NewsData data, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowNews");
-		gameObject.GetComponent<NewsWindowController>().Load(data, callback);
+		GameObject window = ShowWindow("Windows/WindowNews");
+		window.GetComponent<NewsWindowController>().Load(data, callback);
 	}
 
 	public void ShowIntegrationPopup(IntegrationWindowData windowData)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowIntegrationOffer");
-		IntegrationOfferWindowController component = gameObject.GetComponent<IntegrationOfferWindowController>();
+		GameObject window = ShowWindow("Windows/WindowIntegrationOffer");
+		IntegrationOfferWindowController component = window.GetComponent<IntegrationOfferWindowController>();
 		component.Load(windowData);
 	}
 
 	public void ShowRewardInformer(global::System.Collections.Generic.List<BaseDropItem> dropsItems, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowRewardInformer");
-		RewardInformerController component = gameObject.GetComponent<RewardInformerController>();
+		GameObject window = ShowWindow("Windows/WindowRewardInformer");
+		RewardInformerController component = window.GetComponent<RewardInformerController>();
 		component.Load(dropsItems, callback, 0);
 	}
 
 	public void ShowVideoAdsPrize(VideoAdsLibItem videoItem, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/VideoAdsPrizeWindow");
-		VideoAdsRewardWindowController component = gameObject.GetComponent<VideoAdsRewardWindowController>();
+		GameObject window = ShowWindow("Windows/VideoAdsPrizeWindow");
+		VideoAdsRewardWindowController component = window.GetComponent<VideoAdsRewardWindowController>();
 		component.Load(videoItem, callback);
 	}
 
 	public void ShowRewardInformerWithMoney(global::System.Collections.Generic.List<BaseDropItem> dropsItems, int moneyCount, global::System.Action callback = null)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowRewardInformer");
-		RewardInformerController component = gameObject.GetComponent<RewardInformerController>();
+		GameObject window = ShowWindow("Windows/WindowRewardInformer");
+		RewardInformerController component = window.GetComponent<RewardInformerController>();
 		component.Load(dropsItems, callback, moneyCount);
 	}
 
 	public void ShowCloudProgress(string[] localArgs, string[] cloudArgs)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowCloud");
-		gameObject.GetComponent<CloudWindowController>().Load(localArgs, cloudArgs);
+		GameObject window = ShowWindow("Windows/WindowCloud");
+		window.GetComponent<CloudWindowController>().Load(localArgs, cloudArgs);
 	}
 
 	public void ShowSupersaleOffer(global::System.Action onClose)
 	{
-		GameObject gameObject = ShowWindow("Windows/WindowSupersaleOffer");
-		SupersaleWindowController component = gameObject.GetComponent<SupersaleWindowController>();
+		GameObject window = ShowWindow("Windows/WindowSupersaleOffer");
+		SupersaleWindowController component = window.GetComponent<SupersaleWindowController>();
 		component.Show(onClose);
 	}
 
