@@ -23,10 +23,10 @@ public class AdditionalMovesWindowController : WindowController
 	/// Boost ids 12 and 13 mean the level runs out of turns, 4 and 15 mean time; these must match
 	/// the cases in AdditionalMovesWindowPrices.GetValueByBoost.
 	/// </summary>
-	private bool IsLoseByTurns { get { return boostLoosing.id == 12 || boostLoosing.id == 13; } }
-	private bool IsLoseByTime { get { return boostLoosing.id == 4 || boostLoosing.id == 15; } }
-	private bool IsLoseByTimerBomb { get { return boostLoosing.id == 22; } }
-	private bool IsLoseBySnitch { get { return boostLoosing.id == 30; } }
+	private bool IsLoseByTurns { get { return boostLoosing.id == BoostLibrary.ID_ADDITIONAL_TURNS_AFTER_LOSE || boostLoosing.id == BoostLibrary.ID_ADDITIONAL_TURNS_AFTER_LOSE_BY_FRIEND; } }
+	private bool IsLoseByTime { get { return boostLoosing.id == BoostLibrary.ID_ADDITIONAL_TIME_AFTER_LOSE || boostLoosing.id == BoostLibrary.ID_ADDITIONAL_TIME_AFTER_LOSE_BY_FRIEND; } }
+	private bool IsLoseByTimerBomb { get { return boostLoosing.id == BoostLibrary.ID_RELOAD_TIME_ON_BOMB; } }
+	private bool IsLoseBySnitch { get { return boostLoosing.id == BoostLibrary.ID_RESTORE_SNITCHES_AFTER_LOSE; } }
 
 	private Color32 usualAskColor;
 	private bool canShowVirality = true;
@@ -236,7 +236,7 @@ public class AdditionalMovesWindowController : WindowController
 
 	private void LoadCatbombPanel()
 	{
-		view.CatbombPanel.Load(LocaleManager.instance.GetItem("window-additional-catbomb"), levelData.additionalMovesWindowPrices.GetValueByBoost(BoostLibrary.instance.GetItem(26)).CurrentPrice.ToString());
+		view.CatbombPanel.Load(LocaleManager.instance.GetItem("window-additional-catbomb"), levelData.additionalMovesWindowPrices.GetValueByBoost(BoostLibrary.instance.GetItem(BoostLibrary.ID_CATBOMB)).CurrentPrice.ToString());
 	}
 
 	private void LoadGlovePanel()
@@ -426,7 +426,7 @@ public class AdditionalMovesWindowController : WindowController
 
 	private void OnCatbombClick(GameObject btn)
 	{
-		if (!TryBuyBoostLoosingItem(levelData.additionalMovesWindowPrices.GetValueByBoost(BoostLibrary.instance.GetItem(26))))
+		if (!TryBuyBoostLoosingItem(levelData.additionalMovesWindowPrices.GetValueByBoost(BoostLibrary.instance.GetItem(BoostLibrary.ID_CATBOMB))))
 		{
 			return;
 		}

@@ -107,7 +107,7 @@ public class GemView : MonoBehaviour
         }
 
         // Id 17 gets a countdown label on top of its look.
-        if (gem.libItem.id == 17)
+        if (gem.libItem.id == GemLibrary.ID_TIMER_BOMB)
         {
             LoadTimerBomb(gem.turnsTillExplosion);
         }

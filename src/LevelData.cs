@@ -310,17 +310,17 @@ public class LevelData
     {
         // Start boost ids: 7 generates coins, 8 clews, 10 a color bomb, and 9 adds start time. Ids
         // 18 and 19 are read in LoadRestrictions instead.
-        if (boosts.IndexOf(7) >= 0)
+        if (boosts.IndexOf(BoostLibrary.ID_GENERATE_COIN) >= 0)
             LoadCoinGeneration();
 
-        if (boosts.IndexOf(8) >= 0)
+        if (boosts.IndexOf(BoostLibrary.ID_GENERATE_CLEW) >= 0)
             LoadClewGeneration();
         
-        if (boosts.IndexOf(10) >= 0)
+        if (boosts.IndexOf(BoostLibrary.ID_GENERATE_COLOR_BOMB) >= 0)
             LoadColorBombGeneration();
 
-        if (boosts.IndexOf(9) >= 0)
-            prestartTimeBoost = BoostLibrary.instance.GetItem(9).effectCounter;
+        if (boosts.IndexOf(BoostLibrary.ID_PRESTART_ADD_TIME_BOOST) >= 0)
+            prestartTimeBoost = BoostLibrary.instance.GetItem(BoostLibrary.ID_PRESTART_ADD_TIME_BOOST).effectCounter;
     }
 
 	public void LoadCoinGeneration()
@@ -621,13 +621,13 @@ public class LevelData
         // value. They are not added together.
         foreach (var boostId in startBoosts)
         {
-            if (boostId == 18)
+            if (boostId == BoostLibrary.ID_ADDITIONAL_TURNS_FOR_STUCK_FRIEND)
             {
-                prestartRestrictionBoost = BoostLibrary.instance.GetItem(18).effectCounter;
+                prestartRestrictionBoost = BoostLibrary.instance.GetItem(BoostLibrary.ID_ADDITIONAL_TURNS_FOR_STUCK_FRIEND).effectCounter;
             }
-            if (boostId == 19)
+            if (boostId == BoostLibrary.ID_ADDITIONAL_TIME_FOR_STUCK_FRIEND)
             {
-                prestartRestrictionBoost = BoostLibrary.instance.GetItem(19).effectCounter;
+                prestartRestrictionBoost = BoostLibrary.instance.GetItem(BoostLibrary.ID_ADDITIONAL_TIME_FOR_STUCK_FRIEND).effectCounter;
             }
         }
 

@@ -701,22 +701,22 @@ public class LevelScene : BaseScene
                 {
                     // Boosts 22 and 30 are excluded from the default pick and used only for their
                     // matching loss cause. Among the rest, the last one in the list wins.
-                    if (boostId != 22
-                        && boostId != 30)
+                    if (boostId != BoostLibrary.ID_RELOAD_TIME_ON_BOMB
+                        && boostId != BoostLibrary.ID_RESTORE_SNITCHES_AFTER_LOSE)
                     {
                         boost = BoostLibrary.instance.GetItem(boostId);
                     }
                 }
 
-                if (PlayPanel.instance.loseBySnitch && levelData.levelLib.boostAfterLosing.Contains(30))
+                if (PlayPanel.instance.loseBySnitch && levelData.levelLib.boostAfterLosing.Contains(BoostLibrary.ID_RESTORE_SNITCHES_AFTER_LOSE))
                 {
-                    boost = BoostLibrary.instance.GetItem(30);
+                    boost = BoostLibrary.instance.GetItem(BoostLibrary.ID_RESTORE_SNITCHES_AFTER_LOSE);
                     PlayPanel.instance.loseBySnitch = false;
                 }
                 // Checked after the snitch case, so a timer-bomb loss overrides it.
-                if (PlayPanel.instance.loseByTimerBomb && levelData.levelLib.boostAfterLosing.Contains(22))
+                if (PlayPanel.instance.loseByTimerBomb && levelData.levelLib.boostAfterLosing.Contains(BoostLibrary.ID_RELOAD_TIME_ON_BOMB))
                 {
-                    boost = BoostLibrary.instance.GetItem(22);
+                    boost = BoostLibrary.instance.GetItem(BoostLibrary.ID_RELOAD_TIME_ON_BOMB);
                 }
 
                 if (!additionalMovesShowed)

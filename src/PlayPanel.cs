@@ -314,7 +314,7 @@ public class PlayPanel : MonoBehaviour {
 
       // While the paw boost is dragged, the cell under the pointer becomes the paw target and no
       // swap happens.
-      if (activeBoost != null && activeBoost.id == 11) {
+      if (activeBoost != null && activeBoost.id == BoostLibrary.ID_PAW) {
         CellData second = GetCellByRowCol(currentRow, currentCol);
         if (catchedCell != null && second != null && catchedCell != second) {
           pawTargetCell = second;
@@ -666,7 +666,7 @@ public class PlayPanel : MonoBehaviour {
     if (TutorialController.currentScenario == 7 && TutorialController.waitingForBoostUse)
       return;
 
-    if (this.activeBoost != null && this.activeBoost.id == 11) {
+    if (this.activeBoost != null && this.activeBoost.id == BoostLibrary.ID_PAW) {
       HidePaw ();
     }
 
@@ -717,7 +717,7 @@ public class PlayPanel : MonoBehaviour {
 	/// same cell it started in.
 	/// </summary>
 	private void OnPressUp() {
-    if (this.activeBoost != null && this.activeBoost.id == 11) {
+    if (this.activeBoost != null && this.activeBoost.id == BoostLibrary.ID_PAW) {
       if (this.catchedCell != null && this.pawTargetCell != null && this.pawTargetCell.gem != null && !this.pawTargetCell.gem.libItem.isGuidable && !this.pawTargetCell.hasFetter && !this.pawTargetCell.hasWhirl) {
         this.pawLock = false;
 
@@ -3156,7 +3156,7 @@ public class PlayPanel : MonoBehaviour {
       () => {
 
         foreach (int boostId in this.level.levelLib.boostAfterLosing) {
-          if (boostId == 22) {
+          if (boostId == BoostLibrary.ID_RELOAD_TIME_ON_BOMB) {
 
                 boost = BoostLibrary.instance.GetItem(boostId);
 
@@ -3179,10 +3179,10 @@ public class PlayPanel : MonoBehaviour {
           } else {
             if (this.level.levelLib.restriction.isTurnType)
             {
-              WindowsManager.instance.ShowAdditionalMoves(LevelScene.levelData, BoostLibrary.instance.GetItem(12), done);
+              WindowsManager.instance.ShowAdditionalMoves(LevelScene.levelData, BoostLibrary.instance.GetItem(BoostLibrary.ID_ADDITIONAL_TURNS_AFTER_LOSE), done);
             } else
             {
-              WindowsManager.instance.ShowAdditionalMoves(LevelScene.levelData, BoostLibrary.instance.GetItem(4), done);
+              WindowsManager.instance.ShowAdditionalMoves(LevelScene.levelData, BoostLibrary.instance.GetItem(BoostLibrary.ID_ADDITIONAL_TIME_AFTER_LOSE), done);
             }
 
             this.isTimerBombBlowed = true; 
