@@ -165,7 +165,7 @@ public class InfiniteListPopulator : MonoBehaviour {
 
         for (int i = 0; i < itemsPool.Count; i++)
         {
-            Transform item = itemsPool[i] as Transform;
+            Transform item = itemsPool[i];
             item.localPosition = CalculateItemPosition(item, i);
         }
     }
@@ -182,7 +182,7 @@ public class InfiniteListPopulator : MonoBehaviour {
 
         // From the only caller, item and itemsPool[poolIndex] are the same view, so this records
         // its new data index against its own itemNumber.
-        var ptd = (itemsPool[poolIndex] as Transform).GetComponent<InfiniteItemBehavior>();
+        var ptd = itemsPool[poolIndex].GetComponent<InfiniteItemBehavior>();
         this.dataTracker.Add(ptd.itemDataIndex, ptd.itemNumber);
         this.backupDataTracker.Add(ptd.itemDataIndex, ptd.itemNumber);
 
@@ -232,7 +232,7 @@ public class InfiniteListPopulator : MonoBehaviour {
         // When all data fits in the pool, nothing needs recycling.
         if (this.dataList.Count > this.poolSize)
         {
-            Transform t = this.itemsPool[itemNumber] as Transform;
+            Transform t = this.itemsPool[itemNumber];
 
 
             int t_dataIndex = 0;
@@ -249,7 +249,7 @@ public class InfiniteListPopulator : MonoBehaviour {
             //if the lower one is invisible and we need to prepare another one
             if (this.dataTracker.ContainsKey(t_dataIndex + 1))
             {
-                iibTest = (itemsPool[(int)this.dataTracker[t_dataIndex + 1]] as Transform).GetComponent<InfiniteItemBehavior>();
+                iibTest = itemsPool[(int)this.dataTracker[t_dataIndex + 1]].GetComponent<InfiniteItemBehavior>();
                 if (iibTest != null && iibTest.VerifyVisibility())
                 {
                     dataIndexTest = t_dataIndex - extraBuffer / 2;
@@ -259,10 +259,10 @@ public class InfiniteListPopulator : MonoBehaviour {
                         {
                             if (this.dataTracker.ContainsKey(i))
                             {
-                                iibTest = (itemsPool[(int)this.dataTracker[i]] as Transform).GetComponent<InfiniteItemBehavior>();
+                                iibTest = itemsPool[(int)this.dataTracker[i]].GetComponent<InfiniteItemBehavior>();
                                 if (iibTest != null && !iibTest.VerifyVisibility())
                                 {
-                                    t = itemsPool[(int)this.dataTracker[i]] as Transform;
+                                    t = itemsPool[(int)this.dataTracker[i]];
                                     // Recycling happens only when the target index exists in the
                                     // data.
                                     if (i + this.poolSize < this.dataList.Count && i > -1)
@@ -285,7 +285,7 @@ public class InfiniteListPopulator : MonoBehaviour {
             if (this.dataTracker.ContainsKey(t_dataIndex - 1))
             {
 
-                iibTest = (itemsPool[(int)this.dataTracker[t_dataIndex - 1]] as Transform).GetComponent<InfiniteItemBehavior>();
+                iibTest = itemsPool[(int)this.dataTracker[t_dataIndex - 1]].GetComponent<InfiniteItemBehavior>();
                 if (iibTest != null && iibTest.VerifyVisibility())
                 {
                     dataIndexTest = t_dataIndex + extraBuffer / 2;
@@ -295,10 +295,10 @@ public class InfiniteListPopulator : MonoBehaviour {
                         {
                             if (this.dataTracker.ContainsKey(i))
                             {
-                                iibTest = (itemsPool[(int)this.dataTracker[i]] as Transform).GetComponent<InfiniteItemBehavior>();
+                                iibTest = itemsPool[(int)this.dataTracker[i]].GetComponent<InfiniteItemBehavior>();
                                 if (iibTest != null && !iibTest.VerifyVisibility())
                                 {
-                                    t = itemsPool[(int)this.dataTracker[i]] as Transform;
+                                    t = itemsPool[(int)this.dataTracker[i]];
                                     if (i - this.poolSize > -1 && i < this.dataList.Count)
                                     {
                                         this.PrepareListItemWithIndex(t, i - this.poolSize, i);
@@ -339,8 +339,8 @@ public class InfiniteListPopulator : MonoBehaviour {
         // Returns null outside the pool. This is what stops the fill loop in InitTableViewImp.
         if (i >= 0 && i < poolSize)
         {
-            (itemsPool[i] as Transform).gameObject.SetActive(true);
-            return itemsPool[i] as Transform;
+            itemsPool[i].gameObject.SetActive(true);
+            return itemsPool[i];
 
         }
         return null;
@@ -353,15 +353,15 @@ public class InfiniteListPopulator : MonoBehaviour {
         
         for (int i = 0; i < itemsPool.Count; i++)
         {
-            this.onLateReset -= (itemsPool[i] as Transform).GetComponent<InfiniteItemBehavior>().LateReset;
-            Destroy((itemsPool[i] as Transform).gameObject);
+            this.onLateReset -= itemsPool[i].GetComponent<InfiniteItemBehavior>().LateReset;
+            Destroy(itemsPool[i].gameObject);
         }
 
         itemsPool.Clear();
 
         for (int i = 0; i < poolSize; i++)
         {
-            Transform item = Instantiate(itemPrefab) as Transform;
+            Transform item = Instantiate(itemPrefab);
             item.gameObject.SetActive(false);
 
             item.GetComponent<InfiniteItemBehavior>().itemNumber = i;
@@ -379,7 +379,7 @@ public class InfiniteListPopulator : MonoBehaviour {
 
         for (int i = 0; i < itemsPool.Count; i++)
         {
-            InfiniteItemBehavior iib = (itemsPool[i] as Transform).GetComponent<InfiniteItemBehavior>();
+            InfiniteItemBehavior iib = itemsPool[i].GetComponent<InfiniteItemBehavior>();
 
             iib.Reset(i);
             iib.itemDataIndex = this.startIndex + i;

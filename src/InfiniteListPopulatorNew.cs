@@ -273,7 +273,7 @@ public class InfiniteListPopulatorNew : MonoBehaviour
 
         for (int i = 0; i < poolSize; ++i)
         {
-            Transform item = Instantiate(itemPrefab) as Transform;
+            Transform item = Instantiate(itemPrefab);
             item.gameObject.SetActive(false);
             item.GetComponent<InfiniteItemNew>().itemNumber = i;
             item.transform.SetParent(table.transform);

@@ -118,7 +118,7 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 		
 		
 		for (int i=0; i<itemsPool.Count; i ++) {
-			Transform item = itemsPool [i] as Transform;
+			Transform item = itemsPool [i];
 			// Overrides the grid layout. With cellWidth 300, item 0 sits at x = 150 and item 2 at
 			// x = 750.
 			item.localPosition = new Vector3 (cellWidth / 2 + i * cellWidth, item.localPosition.y, item.localPosition.z);
@@ -134,7 +134,7 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 		utd.panel = draggablePanel.panel;
 		PopulateListItemWithIndex (item, dataIndex);
 
-		var ptd = (itemsPool [poolIndex] as Transform).GetComponent<InfiniteItemBehaviorPF> ();
+		var ptd = itemsPool [poolIndex].GetComponent<InfiniteItemBehaviorPF> ();
 		// Hashtable.Add throws if this data index is already tracked.
 		dataTracker.Add (ptd.itemDataIndex, ptd.itemNumber);
 	}
@@ -171,7 +171,7 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 		isUpdatingList = true;
 
 		if (dataList.Count > poolSize) {
-			Transform t = itemsPool [itemNumber] as Transform;
+			Transform t = itemsPool [itemNumber];
 
 			int t_dataIndex = 0;
 			
@@ -188,7 +188,7 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 
 			//if the left one is invisible and we need to prepare another one
 			if (dataTracker.ContainsKey (t_dataIndex + 1)) {
-				iibTest = (itemsPool [(int)dataTracker [t_dataIndex + 1]] as Transform).GetComponent<InfiniteItemBehaviorPF> ();
+				iibTest = itemsPool [(int)dataTracker [t_dataIndex + 1]].GetComponent<InfiniteItemBehaviorPF> ();
 				if (iibTest!= null && iibTest.verifyVisibility ()) {
 					// The walk keeps 5 items next to the invisible one, then recycles invisible
 					// views to i + poolSize until it reaches an untracked index.
@@ -196,9 +196,9 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 					if (dataTracker.ContainsKey (dataIndexTest)) {
 						for (int i = dataIndexTest; i>=0; i--) {
 							if (dataTracker.ContainsKey (i)) {
-								iibTest = (itemsPool [(int)dataTracker [i]] as Transform).GetComponent<InfiniteItemBehaviorPF> ();
+								iibTest = itemsPool [(int)dataTracker [i]].GetComponent<InfiniteItemBehaviorPF> ();
 								if (iibTest != null && !iibTest.verifyVisibility ()) {
-									t = itemsPool [(int)dataTracker [i]] as Transform;
+									t = itemsPool [(int)dataTracker [i]];
 									if (i + poolSize < dataList.Count && i > -1) {
 										PrepareListItemWithIndex (t, i + poolSize, i);
 									}
@@ -215,7 +215,7 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 			//if the right one is not invisible and we need to check the left
 			if (dataTracker.ContainsKey (t_dataIndex - 1)) {
 			
-				iibTest = (itemsPool [(int)dataTracker [t_dataIndex - 1]] as Transform).GetComponent<InfiniteItemBehaviorPF> ();
+				iibTest = itemsPool [(int)dataTracker [t_dataIndex - 1]].GetComponent<InfiniteItemBehaviorPF> ();
 				if (iibTest != null && iibTest.verifyVisibility ()) {
 					// Mirror walk in the other direction, recycling invisible views to i -
 					// poolSize.
@@ -223,9 +223,9 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 					if (dataTracker.ContainsKey (dataIndexTest)) {
 						for (int i = dataIndexTest; i<dataList.Count; i++) {
 							if (dataTracker.ContainsKey (i)) {
-								iibTest = (itemsPool [(int)dataTracker [i]] as Transform).GetComponent<InfiniteItemBehaviorPF> ();
+								iibTest = itemsPool [(int)dataTracker [i]].GetComponent<InfiniteItemBehaviorPF> ();
 								if (iibTest != null && !iibTest.verifyVisibility ()) {
-									t = itemsPool [(int)dataTracker [i]] as Transform;
+									t = itemsPool [(int)dataTracker [i]];
 									if (i - poolSize > -1 && i< dataList.Count) {
 										PrepareListItemWithIndex (t, i - poolSize, i);
 									}
@@ -259,8 +259,8 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 	{
 		// Returns null outside the pool, which ends the fill loop.
 		if (i >= 0 && i < poolSize) {
-			(itemsPool [i] as Transform).gameObject.SetActive (true);
-			return itemsPool [i] as Transform;
+			itemsPool [i].gameObject.SetActive (true);
+			return itemsPool [i];
 			
 		}
 		return null;
@@ -272,13 +272,13 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 		
 		
 		for (int i=0; i<itemsPool.Count; i ++) {
-			GameObject.Destroy ((itemsPool [i] as Transform).gameObject);
+			GameObject.Destroy (itemsPool [i].gameObject);
 		}
 		
 		itemsPool.Clear ();
 		
 		for (int i=0; i<poolSize; i ++) {
-			Transform item = Instantiate (itemPrefab) as Transform;
+			Transform item = Instantiate (itemPrefab);
 			item.gameObject.SetActive (false);
 			item.GetComponent<InfiniteItemBehaviorPF> ().itemNumber = i;
 			item.localPosition = new Vector3 (cellWidth / 2 + i * cellWidth, item.localPosition.y, item.localPosition.z);	//assign the position for the item
