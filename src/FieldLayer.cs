@@ -38,7 +38,7 @@ public class FieldLayer : MonoBehaviour
 			row = matrix [i];
 			for (int j = 0; j < colCount; j++) {
 				if (row [j].enabled) {
-					cell = (GameObject)Instantiate (fieldBG);
+					cell = Instantiate (fieldBG);
 					cell.transform.parent = backLayerTransform;
 					cell.transform.localPosition = new Vector3 (j * PlayPanel.CELL_WIDTH, -i * PlayPanel.CELL_HEIGHT);
 					cell.transform.localScale = Vector3.one * PlayPanel.PlayPanelScale;

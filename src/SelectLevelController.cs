@@ -137,7 +137,7 @@ public class SelectLevelController : WindowController
             digit.mainTexture = digitTexture[Convert.ToInt32(digit.name)];
             digit.transform.localPosition = new Vector3(-3 - (text.Length - 1) * 6, 24, 0);
 
-            GameObject pillow = (GameObject)Instantiate(pillowPrefab);
+            GameObject pillow = Instantiate(pillowPrefab);
             UIEventListener.Get(pillow).onPress += OnSelectLevel;
             pillow.transform.parent = transform.Find("Body");
             pillow.transform.localScale = transform.Find("Body").localScale;

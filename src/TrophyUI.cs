@@ -116,7 +116,7 @@ public class TrophyUI : MonoBehaviour {
 		// Items can arrive in any order as downloads finish; layout waits until the count reaches
 		// 0. A download that never calls back leaves the grid unlaid.
 		statuesForLoad--;
-		GameObject newItem = (GameObject)Instantiate (itemPrefab);
+		GameObject newItem = Instantiate (itemPrefab);
 		newItem.transform.parent = grid.transform;
 		newItem.transform.localScale = Vector3.one;
 		newItem.transform.localPosition = Vector3.zero;
