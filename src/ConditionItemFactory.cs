@@ -12,9 +12,7 @@ public class ConditionItemFactory {
 		switch ((ConditionType) condition.type) {
 			case ConditionType.SHELL:
             case ConditionType.DESTROY_SHELLS:
-                var items = new List<BaseConditionItem>();
-				items.Add(new ShellConditionItem(condition));
-				return items;
+                return new List<BaseConditionItem> { new ShellConditionItem(condition) };
 
 			case ConditionType.CELL:
                 // The as-casts give null when the runtime type does not match, and the helpers
@@ -28,52 +26,34 @@ public class ConditionItemFactory {
                 return CreateColorBirdItems(condition as ColorBirdLevelCondition);
 
             case ConditionType.BIRD:
-                var items2 = new List<BaseConditionItem>();
-				items2.Add(new BirdConditionItem(condition));
-				return items2;
+                return new List<BaseConditionItem> { new BirdConditionItem(condition) };
 
 			case ConditionType.TIMER_BOMB:
-				var items3 = new List<BaseConditionItem>();
-				items3.Add(new TimerBombConditionItem(condition));
-				return items3;
+				return new List<BaseConditionItem> { new TimerBombConditionItem(condition) };
 
             case ConditionType.COMBO:
-				var items4 = new List<BaseConditionItem>();
-				items4.Add(CreateComboItem(condition as ComboLevelCondition));
-                return items4;
+				return new List<BaseConditionItem> { CreateComboItem(condition as ComboLevelCondition) };
 
 			case ConditionType.CHEST:
-				var items5 = new List<BaseConditionItem>();
 				// These two entries receive only condition.value rather than the whole condition.
-				items5.Add(new ChestConditionItem(condition.value));
-				return items5;
+				return new List<BaseConditionItem> { new ChestConditionItem(condition.value) };
 
 			case ConditionType.BUBBLE:
-				var items6 = new List<BaseConditionItem>();
-				items6.Add(new BubbleConditionItem(condition.value));
-				return items6;
+				return new List<BaseConditionItem> { new BubbleConditionItem(condition.value) };
 
 			case ConditionType.IVY:
-				var items7 = new List<BaseConditionItem>();
-				items7.Add(new IvyMechanicsConditionItem(condition));
-				return items7;
+				return new List<BaseConditionItem> { new IvyMechanicsConditionItem(condition) };
 
 
             case ConditionType.SNITCHES:
-                var items8 = new List<BaseConditionItem>();
-                items8.Add(new SnitchesConditionItem(condition));
-                return items8;
+                return new List<BaseConditionItem> { new SnitchesConditionItem(condition) };
 
 
             case ConditionType.FEED_CAT:
-                var items9 = new List<BaseConditionItem>();
-                items9.Add(new FeedCatConditionItem(condition));
-                return items9;
+                return new List<BaseConditionItem> { new FeedCatConditionItem(condition) };
 
             case ConditionType.MOUSE:
-                var items10 = new List<BaseConditionItem>();
-                items10.Add(new MouseMechanicsConditionItem(condition));
-                return items10;
+                return new List<BaseConditionItem> { new MouseMechanicsConditionItem(condition) };
         }
 
         return null;
