@@ -5,7 +5,7 @@ using Xunit;
 public class AdsTests : GameTest
 {
     [Fact]
-    public void J48_VideoScreenPaysEachTiersRewardOnceItsVideosAreWatched()
+    public void VideoScreenPaysEachTiersRewardOnceItsVideosAreWatched()
     {
         if (Isolate()) return;
         StartServer();
@@ -71,7 +71,7 @@ public class AdsTests : GameTest
     }
 
     [Fact]
-    public void J49_InterstitialPlaysOnlyForUnpaidPlayersPastItsLevelAndPaysTheSyncsReward()
+    public void InterstitialPlaysOnlyForUnpaidPlayersPastItsLevelAndPaysTheSyncsReward()
     {
         if (Isolate()) return;
         // The level-win window makes this call as it opens (hyperadxWin, past its cooldown, online).
@@ -119,7 +119,7 @@ public class AdsTests : GameTest
     }
 
     [Fact]
-    public void J50_LeavingTheMarketPlaysTheUnityAdsPromoAndStartsItsCooldown()
+    public void LeavingTheMarketPlaysTheUnityAdsPromoAndStartsItsCooldown()
     {
         if (Isolate()) return;
         StartServer();

@@ -26,7 +26,7 @@ public class FailTests : LevelTest
     }
 
     [Fact]
-    public void J40_OutOfMovesExtraMovesBoughtForCoinsResumePlay()
+    public void OutOfMovesExtraMovesBoughtForCoinsResumePlay()
     {
         if (Isolate()) return;
         PlayLevelOut();
@@ -42,7 +42,7 @@ public class FailTests : LevelTest
     }
 
     [Fact]
-    public void J40_ClosingTheOfferFailsTheLevelAndCostsALife()
+    public void ClosingTheOfferFailsTheLevelAndCostsALife()
     {
         if (Isolate()) return;
         PlayLevelOut();

@@ -50,7 +50,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J33_SwapsMatchScoreAndRefillAMissSwapsBackFreeAndAStuckBoardIsShuffled()
+    public void SwapsMatchScoreAndRefillAMissSwapsBackFreeAndAStuckBoardIsShuffled()
     {
         if (Isolate()) return;
         EnterLevel(3);
@@ -107,7 +107,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J39_AWinShowsTheStarsRecordsTheScoreSyncsAndGoesOn()
+    public void AWinShowsTheStarsRecordsTheScoreSyncsAndGoesOn()
     {
         if (Isolate()) return;
         StartServer();
@@ -131,7 +131,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J40_ALossToTheSnitchesOffersTheGloveForCoins()
+    public void ALossToTheSnitchesOffersTheGloveForCoins()
     {
         if (Isolate()) return;
         // Level 14 asks for more snitches than it sends, so its moves run out (hint moves caught all three in a CI run).
@@ -154,7 +154,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J42_SettingsPauseTheBoardAndQuittingTheLevelCostsALife()
+    public void SettingsPauseTheBoardAndQuittingTheLevelCostsALife()
     {
         if (Isolate()) return;
         EnterLevel(3);
@@ -181,7 +181,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J37_TheWhipFromTheBoostBarBreaksTheTappedGemForNoMove()
+    public void TheWhipFromTheBoostBarBreaksTheTappedGemForNoMove()
     {
         if (Isolate()) return;
         EnterLevel(9);
@@ -202,7 +202,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J38_AStartBoostTickedInTheStartWindowIsSpentAndPutsAColourBombOnTheBoard()
+    public void AStartBoostTickedInTheStartWindowIsSpentAndPutsAColourBombOnTheBoard()
     {
         if (Isolate()) return;
         EnterLevel(9, BoostLibrary.ID_GENERATE_COLOR_BOMB);
@@ -214,7 +214,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J41_ATimedLevelRunsOnTheClockAndMovesSpendNoTurns()
+    public void ATimedLevelRunsOnTheClockAndMovesSpendNoTurns()
     {
         if (Isolate()) return;
         EnterLevel(10);
@@ -236,7 +236,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J35_TheConditionsPanelShowsEachGoalAndCountsItDown()
+    public void TheConditionsPanelShowsEachGoalAndCountsItDown()
     {
         if (Isolate()) return;
         EnterLevel(9);
@@ -293,7 +293,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J34_SwappingTheLineGemIntoTheBombFiresTheirCombo()
+    public void SwappingTheLineGemIntoTheBombFiresTheirCombo()
     {
         if (Isolate()) return;
         EnterLevel(5);
@@ -364,7 +364,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J36_AMatchOnShellsBreaksThemAndCountsTheShellGoalDown()
+    public void AMatchOnShellsBreaksThemAndCountsTheShellGoalDown()
     {
         if (Isolate()) return;
         EnterLevel(6);
@@ -403,7 +403,7 @@ public class LevelTests : LevelTest
     private static bool IsSnitch(GemData g) => g != null && GemLibrary.instance.IsSnitchItem(g.libItem);
 
     [Fact]
-    public void J36_AnLMatchHitsTheTwoLayerBlockInItsInnerCornerOnce()
+    public void AnLMatchHitsTheTwoLayerBlockInItsInnerCornerOnce()
     {
         if (Isolate()) return;
         // Level 3 set up so that (3,3) swapped into (3,4) makes an L of five round a two-layer block at (4,5).
@@ -420,7 +420,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J36_TheShovelClearsTheDirtAndMatchesOpenTheChestsToTheirGoalWithNoGemFallingIntoABlock()
+    public void TheShovelClearsTheDirtAndMatchesOpenTheChestsToTheirGoalWithNoGemFallingIntoABlock()
     {
         if (Isolate()) return;
         // Ten minutes in place of level 10's ninety seconds, so the moves below run till each goal is met.
@@ -452,7 +452,7 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
-    public void J37_WhirlsShowTillTheFlugerSnitchesClimbFromTheBottomTillCaughtOrCleanedAndTheBroomSweepsQuicksand()
+    public void WhirlsShowTillTheFlugerSnitchesClimbFromTheBottomTillCaughtOrCleanedAndTheBroomSweepsQuicksand()
     {
         if (Isolate()) return;
         // Levels 12, 15 and 14 open from the second map.

@@ -27,7 +27,7 @@ public class LevelWindowTests : LevelTest
     private static string Text(string path) => Find(path)?.GetComponent<UILabel>().text;
 
     [Fact]
-    public void J19_AWhipWithNoneLeftOpensTheAskWindowWhereCoinsBuyOne()
+    public void AWhipWithNoneLeftOpensTheAskWindowWhereCoinsBuyOne()
     {
         if (Isolate()) return;
         EnterLevel(9);
@@ -73,7 +73,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J19_ASignedInPlayerAsksAFriendForTheBoostOnceALevel()
+    public void ASignedInPlayerAsksAFriendForTheBoostOnceALevel()
     {
         if (Isolate()) return;
         SignInAndOpen(9);
@@ -97,7 +97,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J30_TheFirstLevelTutorialTakesOnlyTheSwapItShows()
+    public void TheFirstLevelTutorialTakesOnlyTheSwapItShows()
     {
         if (Isolate()) return;
         EnterLevel(1, tutorialPassed: false);
@@ -119,7 +119,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J30_EachLevelTutorialLeadsThroughItsShownSwapsAndIsPassed()
+    public void EachLevelTutorialLeadsThroughItsShownSwapsAndIsPassed()
     {
         if (Isolate()) return;
         // Scenario (= level) and the swaps its steps show, in order (row, column of both cells).
@@ -156,7 +156,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J30_J19_TheWhipTutorialGivesFourWhipsFreeAndLeadsToTheShownCell()
+    public void TheWhipTutorialGivesFourWhipsFreeAndLeadsToTheShownCell()
     {
         if (Isolate()) return;
         EnterLevel(7, tutorialPassed: false);
@@ -200,7 +200,7 @@ public class LevelWindowTests : LevelTest
     private string Win(string path) => Text("WindowLevelWin(Clone)/socialController/" + path);
 
     [Fact]
-    public void J46_AWinAboveEveryFriendShowsTheTopThreeAndSharesFirstPlaceOnTheOwnWall()
+    public void AWinAboveEveryFriendShowsTheTopThreeAndSharesFirstPlaceOnTheOwnWall()
     {
         if (Isolate()) return;
         SeedFriendScores(100, 50);
@@ -223,7 +223,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J46_AWinPastAFriendsScoreShowsTheOutrunAndPostsOnTheFriendsWall()
+    public void AWinPastAFriendsScoreShowsTheOutrunAndPostsOnTheFriendsWall()
     {
         if (Isolate()) return;
         SeedFriendScores(1000000, 100);
@@ -242,7 +242,7 @@ public class LevelWindowTests : LevelTest
     }
 
     [Fact]
-    public void J46_WithNoScorePassedAFriendOneLevelBehindIsOutrunByLevel()
+    public void WithNoScorePassedAFriendOneLevelBehindIsOutrunByLevel()
     {
         if (Isolate()) return;
         // Friend two has won up to level 2, so stands on level 3, which the player passes; friend one's score on level 3 stays out of reach.

@@ -19,7 +19,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J14_PillowOpensTheStartLevelWindowAndPlayStartsTheLevel()
+    public void PillowOpensTheStartLevelWindowAndPlayStartsTheLevel()
     {
         if (Isolate()) return;
         StartToMapWith(8, 1);
@@ -37,7 +37,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J15_ZoneQuestAsksForStarsThenLetsThePlayerIntoTheNextZone()
+    public void ZoneQuestAsksForStarsThenLetsThePlayerIntoTheNextZone()
     {
         if (Isolate()) return;
         StartToMapWith(10, 1);
@@ -76,7 +76,7 @@ public class MapTests : GameTest
 
 
     [Fact]
-    public void J16_BankPurchaseIsUnpaidAndTheVideoGivesFreeCurrency()
+    public void BankPurchaseIsUnpaidAndTheVideoGivesFreeCurrency()
     {
         if (Isolate()) return;
         StartServer();
@@ -97,7 +97,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J17_MarketSellsForSoftCurrencyAndSendsAShortPlayerToTheBank()
+    public void MarketSellsForSoftCurrencyAndSendsAShortPlayerToTheBank()
     {
         if (Isolate()) return;
         StartServer();
@@ -120,7 +120,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J19_BuyBoostWindowSellsTheMarketBoost()
+    public void BuyBoostWindowSellsTheMarketBoost()
     {
         if (Isolate()) return;
         StartToMapWith(8, 1);
@@ -138,7 +138,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J18_DailyBonusGivesTheDaysGiftAndMovesTheStreakOn()
+    public void DailyBonusGivesTheDaysGiftAndMovesTheStreakOn()
     {
         if (Isolate()) return;
         StartServer();
@@ -185,7 +185,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void J21_PresentsInboxAcceptsAndDeclinesGiftsAndCountsThem()
+    public void PresentsInboxAcceptsAndDeclinesGiftsAndCountsThem()
     {
         if (Isolate()) return;
         SeedPresents(14, 14, 2);
@@ -238,7 +238,7 @@ public class MapTests : GameTest
         UnityEngine.Object.FindObjectsOfType<PresentsItemController>().FirstOrDefault(p => p.notificationID == notificationId);
 
     [Fact]
-    public void J22_PayingPlayerIsAskedForFeedbackAndRewardedForIt()
+    public void PayingPlayerIsAskedForFeedbackAndRewardedForIt()
     {
         if (Isolate()) return;
         StartServer();

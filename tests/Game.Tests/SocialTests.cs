@@ -34,7 +34,7 @@ public class SocialTests : GameTest
 
 
     [Fact]
-    public void J43_SignInWithVkLoadsProfileAndFriendsAndStoresThePlayerOnTheServer()
+    public void SignInWithVkLoadsProfileAndFriendsAndStoresThePlayerOnTheServer()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -61,7 +61,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J43_SignInWithOk()
+    public void SignInWithOk()
     {
         if (Isolate()) return;
         SignIn("_okAuthBtn");
@@ -74,7 +74,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J44_FriendsSceneListsInvitableAndPlayingFriendsInItsTabs()
+    public void FriendsSceneListsInvitableAndPlayingFriendsInItsTabs()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -103,7 +103,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J45_InviteAFriendFromTheFriendsSceneAndNotOfferThemAgainTheSameDay()
+    public void InviteAFriendFromTheFriendsSceneAndNotOfferThemAgainTheSameDay()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -122,7 +122,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J45_GiveLivesToTheTopPlayersThenAskAnotherFriendForALife()
+    public void GiveLivesToTheTopPlayersThenAskAnotherFriendForALife()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -148,7 +148,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J45_ATopPlayersRowGivesThatFriendALife()
+    public void ATopPlayersRowGivesThatFriendALife()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -165,7 +165,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J46_TheStartWindowRanksThePlayerAmongTheTopFriendsOfTheLevel()
+    public void TheStartWindowRanksThePlayerAmongTheTopFriendsOfTheLevel()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -184,7 +184,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J47_BringBackAFriendWhoHasBeenAwayForAMonth()
+    public void BringBackAFriendWhoHasBeenAwayForAMonth()
     {
         if (Isolate()) return;
         SeedServerFriends();
@@ -204,7 +204,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J51_PlayGamesSignsInAndShowsTheZoneAchievementAndTheLeaderboard()
+    public void PlayGamesSignsInAndShowsTheZoneAchievementAndTheLeaderboard()
     {
         if (Isolate()) return;
         StartServer();
@@ -247,7 +247,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J52_SignInComparesLocalAndCloudProgressAndRestoresTheCloudOnChoice()
+    public void SignInComparesLocalAndCloudProgressAndRestoresTheCloudOnChoice()
     {
         if (Isolate()) return;
         int localMoney = SignInUpToTheCloudChoice();
@@ -263,7 +263,7 @@ public class SocialTests : GameTest
     }
 
     [Fact]
-    public void J52_ChoosingTheLocalProgressKeepsIt()
+    public void ChoosingTheLocalProgressKeepsIt()
     {
         if (Isolate()) return;
         int localMoney = SignInUpToTheCloudChoice();
