@@ -94,7 +94,7 @@ public class AllFriendController : MonoBehaviour
 			// decides whether the loading overlay is shown.
 			TALTETRA.RequestVirality.GiveLife(friendData.SocialId);
 
-			ViralityLibItem viralityLibItem = ViralityLibrary.instance.GetByType(14);
+			ViralityLibItem viralityLibItem = ViralityLibrary.instance.GetByType(ViralityType.Invite);
 
 			// CanSendLife is cleared along with the button, so a later Load with the same data
 			// keeps the send button disabled.
