@@ -122,13 +122,4 @@ public class WindowFeedbackSendController : OrientableWindowController
         
         base.Close(false, true);
     }
-
-    protected override void OnDestroy()
-    {
-        if (Main.instance != null)
-        {
-            Main.instance.onEscapeClick -= OnBackBtnClick;
-        }
-        base.OnDestroy();
-    }
 }
