@@ -2712,7 +2712,7 @@ public class PlayPanel : MonoBehaviour {
         }
 
         GemData gem = cell.gem;
-        if (gem != null && gem.isFixed && gem.libItem.isColored && gem.color == blowColor) {
+        if (gem != null && gem.isFixed && gem.libItem.isColored && gem.color == blowColor && !cell.hasTornado) {
           cellDatas.Add (cell);
         }
       }
@@ -4380,7 +4380,7 @@ public class PlayPanel : MonoBehaviour {
       for (int col = 0; col < colCount; col++) {
         CellData cell = line [col];
 
-        if (!cell.enabled) {
+        if (!cell.enabled || cell.hasTornado) {
           continue;
         }
 
@@ -4395,7 +4395,7 @@ public class PlayPanel : MonoBehaviour {
     List<CellData> involvedCells = new List<CellData> ();
 
     int k = 0;
-    // Picks distinct random simple gems; tornado cells are redrawn.
+    // Picks distinct random simple gems; cells under a tornado are no candidates.
     while (k < totalCandidates && k < cellsToTransformCount) {
       CellData cell = candidateCells.GetRandomElement ();
       if (cell.hasTornado) {
