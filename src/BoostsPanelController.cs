@@ -171,8 +171,8 @@ public class BoostsPanelController : MonoBehaviour
         if (PlayPanel.instance.activeBoost != null)
         {
             var item = FindBoostItem(PlayPanel.instance.activeBoost.id);
-            // FindBoostItem returns null if the active boost is not in this bar.
-            item.SetActive(true);
+            // FindBoostItem returns null if the active boost is not in this bar; then none is marked.
+            if (item != null) item.SetActive(true);
             currentBoost = item;
         }
     }
@@ -326,9 +326,9 @@ public class BoostsPanelController : MonoBehaviour
 
     public void UpdatePanel(int boostId)
     {
-        // Adds a bought boost only if the level did not already list it and fewer than 5 items are
-        // present.
-        if (!LevelScene.levelData.levelLib.boostAfterStarts.Contains(boostId) && boostsObjects.Count < MAX_ITEMS_COUNT)
+        // Adds a bought boost only if neither the level nor the bar already holds it and fewer than
+        // 5 items are present.
+        if (!LevelScene.levelData.levelLib.boostAfterStarts.Contains(boostId) && FindBoostItem(boostId) == null && boostsObjects.Count < MAX_ITEMS_COUNT)
         {
             Initialize(new List<int>() { boostId });
             StartCoroutine(ResizeItemsCoroutine());
