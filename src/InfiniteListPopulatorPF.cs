@@ -143,11 +143,12 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 	{
 		if (newIndex < oldIndex) {
 
-			// The view jumps a whole pool span. With 30 views of width 300, that is 9000.
-			item.localPosition += new Vector3(poolSize* cellWidth, 0f, 0f);
+			// The view jumps a whole pool span to the left, where earlier data sits. With 30 views
+			// of width 300, that is 9000.
+			item.localPosition -= new Vector3(poolSize* cellWidth, 0f, 0f);
 			
 		} else {
-			item.localPosition -= new Vector3(poolSize* cellWidth, 0f, 0f);
+			item.localPosition += new Vector3(poolSize* cellWidth, 0f, 0f);
 			
 		}
 
