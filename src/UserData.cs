@@ -1581,11 +1581,11 @@ public class UserData
         }
         else if (buffLibItem.isMaxLife)
         {
-            // The max-life buff raises the temporary life cap and is stored with zero time. Adding
-            // it while already held throws, because Dictionary.Add rejects duplicates.
+            // The max-life buff raises the temporary life cap and is stored with zero time; one
+            // already held is stored over.
             UserData.instance.life.ChangeTempMaxCount(buffLibItem.bonus.maxLiving);
             buffData = new UserBuffData(0, 0);
-            UserData.instance.buffs.Add(id, buffData);
+            UserData.instance.buffs[id] = buffData;
         }
     }
 
