@@ -57,10 +57,12 @@ public class WindowSpecialOfferController : WindowController
         _specialOffer = BankLibrary.instance.items.Find(i => i.targetId == targetId);
         var ids = BankLibrary.instance.identifiers.ToArray();
 
-        // If the store has no product with this id, SetProduct closes the window at once.
+        // If the store has no product with this id, SetProduct closes the window at once, and it
+        // is not opened.
         SetProduct(_specialOffer.identifier);
 
-        StartCoroutine(LoadCoroutine());
+        if (IAPManager.Instance.storeController.products.WithStoreSpecificID(_specialOffer.identifier) != null)
+            StartCoroutine(LoadCoroutine());
     }
     protected void SetProductForEditor()
     {

@@ -139,6 +139,11 @@ public class WindowTests : LevelTest
         Assert.Empty(WindowsManager.instance.OpenedWindows);
         Assert.Equal(money, Money);
         Assert.NotNull(Find("specialOffer/_offerBtn"));
+
+        // An offer whose product the store lacks closes at once and is not opened afterwards.
+        BankLibrary.instance.items.Find(i => i.targetId == TargetLibrary.instance.FindTargetId()).identifier = "com.game.special_offer_new";
+        Do("click specialOffer/_offerBtn", "wait 2");
+        Assert.Empty(WindowsManager.instance.OpenedWindows);
         NoErrors();
     }
 
