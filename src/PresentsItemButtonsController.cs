@@ -172,6 +172,7 @@ public class PresentsItemButtonsController : MonoBehaviour
             // 2.
             if (presentsUI.CurrentAction == 0)
             {
+                int lifeDropCount = lifeDropIndex >= 0 ? viralityItem.drops.items[lifeDropIndex].count : 0;
                 if (needOnceToAll && lifeDropIndex >= 0)
                 {
                     int maxLifeValue = UserData.instance.life.maxCount - UserData.instance.life.count;
@@ -193,9 +194,9 @@ public class PresentsItemButtonsController : MonoBehaviour
 
                 if (needOnceToAll && lifeDropIndex >= 0)
                 {
-                    // Reset to 1 after showing, because the library item is shared and ApplyDrop
+                    // Restored after showing, because the library item is shared and ApplyDrop
                     // needs the per-row amount.
-                    viralityItem.drops.items[lifeDropIndex].count = 1;
+                    viralityItem.drops.items[lifeDropIndex].count = lifeDropCount;
                 }
             }
 

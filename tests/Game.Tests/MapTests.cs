@@ -209,6 +209,17 @@ public class MapTests : GameTest
         Assert.True(WaitFor(() => GlobalSceneManager.instance.IsMapScene() && MapScene.instance != null, 10f), "back did not return to the map");
         Wait(1);
         Assert.Equal(new[] { "3" }, ((JObject)ServerStore()["notifications"]).Properties().Select(p => p.Name));
+
+        // Get-all on a gift of two lives, with a life missing, leaves the shared gift at two lives.
+        BaseDropItem life = ViralityLibrary.instance.GetItem(2).drops.items[0];
+        life.count = 2;
+        UserData.instance.life.ChangeCount(-1);
+        Do("click mailBtn");
+        Assert.True(WaitFor(() => Present("3") != null, 10f), "no present");
+        Wait(1);
+        Do("click getAllButton");
+        Assert.True(WaitFor(() => Present("3") == null, 3f), "get all left the present");
+        Assert.Equal(2, life.count);
     }
 
     [Fact]
