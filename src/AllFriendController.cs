@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class AllFriendController : MonoBehaviour
@@ -90,8 +91,8 @@ public class AllFriendController : MonoBehaviour
 		}
 		else
 		{
-			// The life is requested before the confirm dialog opens; the dialog's answer only
-			// decides whether the loading overlay is shown.
+			// The life is requested before the confirm dialog opens; the dialog's answer decides
+			// whether the friend is notified, under the loading overlay.
 			TALTETRA.RequestVirality.GiveLife(friendData.SocialId);
 
 			ViralityLibItem viralityLibItem = ViralityLibrary.instance.GetByType(ViralityType.Invite);
@@ -106,6 +107,7 @@ public class AllFriendController : MonoBehaviour
 				if (isOk)
 				{
 					WindowsManager.instance.ShowLoading();
+					PlatformCurrent.Notification(viralityLibItem.wallMessage, new string[] { friendData.SocialId }, string.Empty, OnSendNotificationDone);
 				}
 			};
 
@@ -116,7 +118,7 @@ public class AllFriendController : MonoBehaviour
 		}
 	}
 
-	private void OnSendNotificationDone(string response)
+	private void OnSendNotificationDone(List<SocialResponse> response)
 	{
 		WindowsManager.instance.HideLoading();
 	}
@@ -143,6 +145,7 @@ public class AllFriendController : MonoBehaviour
 				if (isOk)
 				{
 					WindowsManager.instance.ShowLoading();
+					PlatformCurrent.Notification(ViralityLibrary.instance.GetByType(ViralityType.Invite).wallMessage, new string[] { friendData.SocialId }, "send_invite", OnInviteNotificationDone);
 					// Load checks notAppInvites, so recording the id keeps this invite button
 					// disabled when the entry is loaded again.
 					UserData.instance.notAppInvites.Add(friendData.SocialId);
@@ -157,7 +160,7 @@ public class AllFriendController : MonoBehaviour
 	}
 
 
-	private void OnInviteNotificationDone(string response)
+	private void OnInviteNotificationDone(List<SocialResponse> response)
 	{
 		WindowsManager.instance.HideLoading();
 	}
