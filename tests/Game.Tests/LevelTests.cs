@@ -267,8 +267,51 @@ public class LevelTests : LevelTest
         Controls.instance.convertingTurnsToLineGemCoef = 100;
         Controls.instance.convertingTurnsToScore = 1000003;
 
-        // A horizontal line gem fired along each shell row (the double shells' row twice) meets the shell goal in three
-        // moves at most: before each, the board is painted with no match, whatever the fill brought.
+        int left = MeetTheShellGoalWithLineGems();
+        Assert.True(left > 1, "no move was left");
+        // The moves left were spent on the winning bonus.
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", Errors));
+        Assert.Equal(0, Level.turnLeftCount);
+        Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(6).bestScore);
+        // The one line gem's ticks, 0.3 s apart, go on under the win window.
+        Assert.True(WaitFor(() => Level.score / 1000003 == left - 1, 10f), $"{Level.score / 1000003} of {left - 1} moves scored");
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void TheClewBlastAndTheWinningBonusDrawNoCellUnderATornado()
+    {
+        if (Isolate()) return;
+        StartToMenu();
+        UserData.instance.tutorial.PassScenario(100500);
+        Do("click playBtn");
+        LevelLibrary.instance.GetItem(6).restriction.value = 100;
+        OpenFromMap(6);
+        WaitForPlay();
+
+        // A clew matched in the bottom row blasts every gem of its colour but the one under a tornado.
+        Controls.instance.blowClewCount = 100;
+        PaintWithNoMatch();
+        Level.gems.TransformGem(Cell(5, 0).gem, GemLibrary.instance.clewItem);
+        Cell(5, 1).gem.ChangeColor(Cell(5, 0).gem.color);
+        Cell(1, 3).AddTornado();
+        int moves = Level.turnLeftCount;
+        Swap(Cell(4, 2), Cell(5, 2));
+        Assert.True(Panel.interactionAllowed && Level.turnLeftCount == moves - 1, "the clew move did not play out\n" + string.Join("\n", Errors));
+
+        // More moves left than simple gems: the bonus draws every simple gem but the one under a tornado.
+        Controls.instance.convertingTurnsToLineGemCoef = 1;
+        Level.cells.list.Last(c => c.enabled && c.gem != null).AddTornado();
+        MeetTheShellGoalWithLineGems();
+        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 60f), "no win window\n" + string.Join("\n", Errors));
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>A horizontal line gem fired along each shell row (the double shells' row twice) meets the shell goal in three
+    /// moves at most: before each, the board is painted with no match, whatever the fill brought. Returns the moves left
+    /// before the last.</summary>
+    private int MeetTheShellGoalWithLineGems()
+    {
         int left = 0;
         foreach (int row in new[] { 2, 3, 3 }.TakeWhile(_ => !Level.TestConditionComplete(0)))
         {
@@ -282,14 +325,7 @@ public class LevelTests : LevelTest
             Swap(Cell(row + 1, 2), Cell(row, 2));
         }
         Assert.True(Level.TestConditionComplete(0), "the shell goal was not met in three line-gem moves");
-        Assert.True(left > 1, "no move was left");
-        // The moves left were spent on the winning bonus.
-        Assert.True(WaitFor(() => Find("WindowLevelWin(Clone)") != null, 20f), "no win window\n" + string.Join("\n", Errors));
-        Assert.Equal(0, Level.turnLeftCount);
-        Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(6).bestScore);
-        // The one line gem's ticks, 0.3 s apart, go on under the win window.
-        Assert.True(WaitFor(() => Level.score / 1000003 == left - 1, 10f), $"{Level.score / 1000003} of {left - 1} moves scored");
-        Assert.Empty(Errors);
+        return left;
     }
 
     [Fact]
