@@ -2725,9 +2725,6 @@ public class PlayPanel : MonoBehaviour {
     while (k < cellCounts && k < blowCount) {
 
       CellData cellData = cellDatas.GetRandomElement();
-      if (cellData.hasTornado) {
-        continue;
-      }
       if (involvedCells.IndexOf (cellData) >= 0) {
         continue;
       }
@@ -4398,10 +4395,6 @@ public class PlayPanel : MonoBehaviour {
     // Picks distinct random simple gems; cells under a tornado are no candidates.
     while (k < totalCandidates && k < cellsToTransformCount) {
       CellData cell = candidateCells.GetRandomElement ();
-      if (cell.hasTornado) {
-        continue;
-      }
-
       if (involvedCells.IndexOf (cell) >= 0) {
         continue;
       }
